@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class BonusHighlightPower : ChampPower {
+
+
+    public override void ActivatePower(int powerNumber)
+    {
+        for (int i = 0; i < this.powerSteps.Count; ++i)
+        {
+            this.powerSteps[i].InitStepWithPowerNumber(this, powerNumber);
+        }
+        base.ActivatePower(powerNumber);
+    }
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ServerInformation
+{
+    public string serverId;
+    public string databasePrefix;
+}

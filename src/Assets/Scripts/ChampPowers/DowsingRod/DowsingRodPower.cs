@@ -1,0 +1,19 @@
+using UnityEngine;
+using SimpleJSON;
+
+public class DowsingRodPower : ChampPower 
+{
+    public DowsingRodPower()
+    {
+    }
+
+    public override void ActivatePower(int powerNumber) 
+	{
+		for (int i = 0; i < this.powerSteps.Count; i++) 
+		{
+			this.powerSteps[i].InitStepWithPowerNumber(this, powerNumber);
+		}
+		
+		base.ActivatePower(powerNumber);
+	}
+}

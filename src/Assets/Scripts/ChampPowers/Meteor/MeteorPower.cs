@@ -1,0 +1,19 @@
+using UnityEngine;
+using SimpleJSON;
+
+public class MeteorPower : ChampPower 
+{
+    public MeteorPower()
+    {
+    }
+
+    public override void ActivatePower(int powerNumber) 
+	{
+		for (int i = 0; i < powerSteps.Count; i++) 
+		{
+			powerSteps[i].InitStepWithPowerNumber(this, powerNumber);
+		}
+		
+		base.ActivatePower(powerNumber);
+	}
+}

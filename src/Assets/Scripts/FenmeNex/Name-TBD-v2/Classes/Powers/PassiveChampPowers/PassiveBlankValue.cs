@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class PassiveBlankValue : PassivePower
+{
+    public override int GetPointsForLetter(string letter, int basePoints,
+        bool isBeingPlaced, SpecialBoardTileType tileType)
+    {
+        if (letter.ToUpper() == letter)
+            return GameManager.Instance.designInformation.GetLetterScore(letter.ToLower());
+        return basePoints;
+    }
+}

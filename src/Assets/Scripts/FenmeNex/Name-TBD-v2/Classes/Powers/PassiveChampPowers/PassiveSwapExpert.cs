@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PassiveSwapExpert : PassivePower
+{
+    public override bool IsSwapExpert()
+    {
+        return true;
+    }
+}

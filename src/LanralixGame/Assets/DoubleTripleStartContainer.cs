@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class DoubleTripleStartContainer : MonoBehaviour
+{
+	private ChampPower powerRef;
+
+	public void Open(ChampPower _powerRef)
+	{
+		powerRef = _powerRef;
+	}
+
+	public void OnCancel()
+	{
+		powerRef.PreviousStep();
+	}
+
+	public void OnUseIt()
+	{
+		powerRef.NextStep();
+	}
+}

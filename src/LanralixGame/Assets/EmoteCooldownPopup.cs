@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class EmoteCooldownPopup : MonoBehaviour
+{
+	public void Close()
+	{
+		UIManager.Instance.Close(this);
+	}
+}
