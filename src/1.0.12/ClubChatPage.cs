@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Firebase.Database;
 using Firebase.Functions;
-using Stores;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Firebase.Database;
-using Stores;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -141,7 +141,7 @@ public class ClubRequestsPage : MonoBehaviour
     {
         foreach (var request in requests)
         {
-            if (request.State == ClubMembershipRequestState.Pending)
+            if (request.State == ClubJoinRequest.RequestState.Pending)
             {
                 var cell = Instantiate(pendingCellPrefab);
                 cell.Initialize(request);

@@ -342,7 +342,7 @@ public class CreateAccountEmailPage : MenuPage
                return;
             }
 
-            if (GameManager.Instance.localSaveHandler.GetLoginCredential().loginType == SignInTypes.Account)
+            if (GameManager.Instance.localSaveHandler.GetLoginCredential().loginType == LoginType.Anon)
             {
                 GameManager.Instance.localSaveHandler.UpdateStoredCredentialsToEmail(userEmail, userPass);
             }

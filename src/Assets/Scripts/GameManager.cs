@@ -1,4 +1,3 @@
-using LetterID;
 using Newtonsoft.Json;
 using SimpleJSON;
 using System;

@@ -129,7 +129,7 @@ public class CampaignPage : MenuPage {
 			return;
 		}
 
-		if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Available || progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Locked) {
+		if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Available || progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Unavailable) {
 			if(progress.InProgressGameId != null && progress.ProgressNodeIndex == index) {
 				GameManager.Instance.stateMachine.ChangeState(GameStates.Solo, new Dictionary<string, object> {
 					{ "gameId", progress.InProgressGameId }
@@ -141,7 +141,7 @@ public class CampaignPage : MenuPage {
 		} else if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.TimeLocked) {
 			GameObject popup = UIManager.Instance.ShowPopup(MenuPopups.CampaignTimerSkipPopup);
 			popup.GetComponent<CampaignTimerSkipPopup>().Show(progress);
-		} else if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Locked) {
+		} else if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Unavailable) {
 			UIManager.Instance.OpenInformationPopup("Level Unavailable!", "Keep playing and winning levels to unlock this level.", false);
 		} else {
 			UIManager.Instance.OpenInformationPopup("Level Complete!", "You already beat this level.", false);

@@ -187,7 +187,7 @@ public class FriendsPage : MenuPage {
         {
             UserFriend currentFriend = friendList[i];
 
-            if (currentFriend.TimeSinceOnline() > 3*Constants.WEEK_MILLIS && !GameManager.Instance.userData.userDetails.IsFbFriend(currentFriend.userId)) {
+            if (currentFriend.TimeSinceOnline() > 3*SimpleTime.MillisecondsPerWeek && !GameManager.Instance.userData.userDetails.IsFbFriend(currentFriend.userId)) {
                 continue;
             }
 

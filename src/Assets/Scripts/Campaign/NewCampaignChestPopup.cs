@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static GlobalConstants;
 
 public class CampaignChestRevealPopup : MonoBehaviour {
     [SerializeField] private Image chestImageInitial;

@@ -32,7 +32,7 @@ public class CampaignLevelNodeUI : MonoBehaviour
 
     public void Refresh() {
         var nodeState = progress.GetStateForNodeIndex(index);
-        if (nodeState == CampaignProgress.NodeState.Locked) {
+        if (nodeState == CampaignProgress.NodeState.Unavailable) {
             SetupUnavailable();
         }
         else if (nodeState == CampaignProgress.NodeState.TimeLocked) {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static GlobalConstants;
 using Debug = UnityEngine.Debug;
 
 public class CampaignGameOverPopup : GameOverPopup

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SimpleJSON;
-using Stores;
 using UnityEngine;
 
 public class LettersCollectionItem

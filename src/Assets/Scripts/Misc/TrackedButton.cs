@@ -22,6 +22,8 @@ public enum TrackedButtonId
     AwardChampScreenSkip,
     SuffixAddedPlayAgainButton,
     RackRefreshButton,
+    InGamePageRecallButton,
+    InGamePageShuffleButton,
 }
 
 public class TrackedButton : MonoBehaviour

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using BoardVisualCreation;
+using static BoardVisualCreation;
 using UnityEngine;
 
 public class SwapFreeTileSelect : PowerStepBase {

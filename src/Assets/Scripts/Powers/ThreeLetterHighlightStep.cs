@@ -1,4 +1,4 @@
-using BoardVisualCreation;
+using static BoardVisualCreation;
 using System;
 using UnityEngine;
 

@@ -223,7 +223,7 @@ public class Player
         get
         {
             if (!IsRackReady)
-                DLog.Warning("Rack should be ready before it's fetched. YO!");
+                BLLogger.LogWarning("Rack should be ready before it's fetched. YO!");
             return rack;
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Firebase.Database;
 using SimpleJSON;
-using Stores;
 using UnityEngine;
 
 public class Rack

@@ -115,7 +115,7 @@ public class UITopBar : DooberReceiver
 
             SoundManager.PlaySoundForTrigger(SoundEffectTrigger.TapOnLobbyButton);
             var iapPage = UIManager.Instance.ShowPopup(MenuPopups.IapPopup).GetComponent<IapsPage>();
-            iapPage.Show(sectionIndex:0);
+            iapPage.Show(tab:0);
             AnalyticsManager.Instance.TrackIapButtonsTapped(GameManager.Instance.userData.User, UIManager.Instance.ActivePageType, false);
         }
     }
@@ -128,7 +128,7 @@ public class UITopBar : DooberReceiver
 
             SoundManager.PlaySoundForTrigger(SoundEffectTrigger.TapOnLobbyButton);
             var iapPage = UIManager.Instance.ShowPopup(MenuPopups.IapPopup).GetComponent<IapsPage>();
-            iapPage.Show(sectionIndex:1);
+            iapPage.Show(tab:1);
             AnalyticsManager.Instance.TrackIapButtonsTapped(GameManager.Instance.userData.User, UIManager.Instance.ActivePageType, false);
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BoardVisualCreation;
+using static BoardVisualCreation;
 using SimpleJSON;
 
 public class HighlightPlayableWordsAction : PassiveAction

@@ -1,4 +1,3 @@
-using FBLobby;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -312,6 +311,21 @@ public class UIManager : MonoBehaviour
         var lobbyPage = page.GetComponent<LobbyPage>();
         callback(lobbyPage);
 
+    }
+
+    // The generic forms: each page class has the MenuPages member of its name
+    public void DoIfActive<T>(Action<T> callback) where T : MenuPage
+    {
+        if (activePageType.ToString() == typeof(T).Name)
+        {
+            callback(activePage.GetComponent<T>());
+        }
+    }
+
+    public void ShowWithArgs<T>(Action<T> callback) where T : MenuPage
+    {
+        var page = GetAndMakeActive(typeof(T).Name.ToEnum<MenuPages>());
+        callback(page.GetComponent<T>());
     }
 
     public void DoIfActive(Action<ObjectiveListPage> callback)

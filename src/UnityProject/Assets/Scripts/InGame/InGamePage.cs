@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GameEnums;
 using UnityEngine.UI;
-using PowerTutorialExternal;
 
 /* InGamePage : MenuPage
  * This is the screen that is active while the user is actively playing a game.

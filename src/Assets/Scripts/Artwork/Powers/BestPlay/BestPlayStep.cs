@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameEnums;
 using SimpleJSON;
 using System.Collections.Generic;
 

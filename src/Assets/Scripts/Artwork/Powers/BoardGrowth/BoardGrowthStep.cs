@@ -1,4 +1,3 @@
-using GameEnums;
 using System.Collections.Generic;
 using UnityEngine;
 

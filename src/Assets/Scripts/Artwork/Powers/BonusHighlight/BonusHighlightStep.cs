@@ -1,4 +1,3 @@
-using GameEnums;
 using UnityEngine;
 
 public class BonusHighlightStep  : PowerStepBase {

@@ -91,7 +91,7 @@ public class GuestClubPage : MonoBehaviour
 		joinCell.SetActive(!active);
 		leaderHeader.transform.SetSiblingIndex(0);
 		ClubMemberCell clubMemberCell = UnityEngine.Object.Instantiate(memberCellPrefab);
-		clubMemberCell.Initialize(user, dictionary[ClubMembershipLevel.Leader][0], showDetails: false);
+		clubMemberCell.Initialize(user, dictionary[ClubMembershipLevel.Leader][0], showAdminOptions: false);
 		memberCells.Add(clubMemberCell);
 		clubMemberCell.transform.SetParent(scrollContentLayer.transform, worldPositionStays: false);
 		clubMemberCell.transform.SetSiblingIndex(scrollContentLayer.transform.childCount - 4);
@@ -101,7 +101,7 @@ public class GuestClubPage : MonoBehaviour
 			foreach (ClubMember item2 in dictionary[ClubMembershipLevel.Officer])
 			{
 				clubMemberCell = UnityEngine.Object.Instantiate(memberCellPrefab);
-				clubMemberCell.Initialize(user, item2, showDetails: false);
+				clubMemberCell.Initialize(user, item2, showAdminOptions: false);
 				memberCells.Add(clubMemberCell);
 				clubMemberCell.transform.SetParent(scrollContentLayer.transform, worldPositionStays: false);
 				clubMemberCell.transform.SetSiblingIndex(scrollContentLayer.transform.childCount - 3);
@@ -113,7 +113,7 @@ public class GuestClubPage : MonoBehaviour
 			foreach (ClubMember item3 in dictionary[ClubMembershipLevel.Member])
 			{
 				clubMemberCell = UnityEngine.Object.Instantiate(memberCellPrefab);
-				clubMemberCell.Initialize(user, item3, showDetails: false);
+				clubMemberCell.Initialize(user, item3, showAdminOptions: false);
 				memberCells.Add(clubMemberCell);
 				clubMemberCell.transform.SetParent(scrollContentLayer.transform, worldPositionStays: false);
 				clubMemberCell.transform.SetSiblingIndex(scrollContentLayer.transform.childCount - 2);

@@ -26,7 +26,7 @@ public class PlaceholderStep : PowerStepBase
         base.EnterStep();
         isStateActive = true;
         UIManager.Instance.OpenInformationPopup("Placeholder", "This power has not been built yet!",
-            ExitToNextStep, dismissAutomatically: true);
+            ExitToNextStep);
     }
 
     public override void ExitToNextStep()

@@ -176,12 +176,12 @@ public class ShootForTheStarsStartStep : PowerStepBase
             if ((champPower as ShootForTheStarsPower).BingoOnly)
             {
                 UIManager.Instance.OpenInformationPopup(champPower.powerName, "No bingos found :-(",
-                    RefreshAndExit, dismissAutomatically: false);
+                    RefreshAndExit);
             }
             else
             {
                 UIManager.Instance.OpenInformationPopup(champPower.powerName, "No word found :-(",
-                    RefreshAndExit, dismissAutomatically: false);
+                    RefreshAndExit);
             }
         }
     }

@@ -1,0 +1,17 @@
+public enum AssetType
+{
+    SkinSprite,
+    PowerIcon,
+    PowerPrefab,
+    PassivePowerPrefab,
+    MaterialsSprite,
+    ObjectivesSprite,
+    TilesSprite,
+    MarketingSprite,
+    Sound,
+    TextAsset,
+    AnimatorPrefab,
+    ClubIconSprite,
+    LetterTile,
+    Unknown,
+}

@@ -1,0 +1,7 @@
+public enum AIPlayerType
+{
+    BotMove,
+    BestMove,
+    AlwaysPass,
+    AlwaysNull,
+}

@@ -1,0 +1,12 @@
+public enum MoveStatus
+{
+    LegalMove,
+    NoTilesOnBoard,
+    FirstMoveOneTile,
+    InvalidPositions,
+    TilesNotInLine,
+    SpaceBetweenTiles,
+    NotLegalWords,
+    FirstMoveNotCoveringStar,
+    NotAdjacentToPlayedTiles,
+}

@@ -1,0 +1,10 @@
+public enum GameStartMode
+{
+    Unknown,
+    SmartMatch,
+    SomeoneNew,
+    ClubMember,
+    Rematch,
+    Campaign,
+    Tutorial,
+}

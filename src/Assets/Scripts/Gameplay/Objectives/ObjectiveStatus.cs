@@ -1,0 +1,8 @@
+public enum ObjectiveStatus
+{
+    NotStarted,
+    InProgress,
+    Accomplished,
+    Collected,
+    Hidden,
+}

@@ -1,0 +1,5 @@
+public enum BoardTileStates
+{
+    Unavailable,
+    Available,
+}

@@ -1,0 +1,8 @@
+public enum ClubMembershipLevel
+{
+    Founder,
+    Leader,
+    Officer,
+    Member,
+    NotAMember,
+}

@@ -1,0 +1,6 @@
+public enum FirebaseInstanceEnum
+{
+    Prod,
+    ReleaseIxsaFen,
+    StagingBlDev,
+}

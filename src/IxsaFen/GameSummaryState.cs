@@ -1,0 +1,18 @@
+public enum GameSummaryState
+{
+    ActiveCampaign,
+    EndedNeverEverSeen,
+    EndedSeen,
+    EndedUnseen,
+    FinishedCampaign,
+    NoUserSummary,
+    PendingMatchmaking,
+    PendingMatchmakingPendingYourMove,
+    Rejected,
+    TheirMove,
+    TheirMoveUnseen,
+    TheyRejected,
+    TheyRejectedUnseen,
+    UnknownGameState,
+    YourMove,
+}

@@ -1,0 +1,7 @@
+public enum ClubRetreivalState
+{
+    NotStarted,
+    Fetching,
+    Ready,
+    Failed,
+}

@@ -1,0 +1,5 @@
+public enum ClubType
+{
+    Open,
+    InviteOnly,
+}

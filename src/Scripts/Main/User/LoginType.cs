@@ -1,0 +1,6 @@
+public enum LoginType
+{
+    Anon,
+    Email,
+    Facebook,
+}

@@ -1,0 +1,5 @@
+public enum BLSignInCompleteState
+{
+    ExistingEmailAccount,
+    NewEmailAccount,
+}

@@ -1,0 +1,5 @@
+public enum CaseModification
+{
+    ForceUpperCase,
+    ForceLowerCase,
+}

@@ -1,0 +1,5 @@
+public enum Truncation
+{
+    Truncate,
+    Elipses,
+}

@@ -1,0 +1,7 @@
+public enum NotificationMessageType
+{
+    Campaign,
+    ChatMessage,
+    EndTurn,
+    SecondChamp,
+}

@@ -1,0 +1,10 @@
+public enum AccountStatus
+{
+    Unknown,
+    EmptyEmail,
+    MalformedEmail,
+    AccountDoesNotExist,
+    AccountDoesExist,
+    IncorrectPassword,
+    ValidCredentials,
+}

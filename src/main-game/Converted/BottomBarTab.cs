@@ -1,0 +1,8 @@
+public enum BottomBarTab
+{
+    ClubPage,
+    FriendsPage,
+    GamesPage,
+    ObjectivesPage,
+    ShopPage,
+}
