@@ -1,0 +1,13 @@
+// Stand-in for Unity's UnityEngine.Ray: an origin and a direction.
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        public Vector3 origin;
+        public Vector3 direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+
+        public Vector3 GetPoint(float distance) { return origin + direction * distance; }
+    }
+}

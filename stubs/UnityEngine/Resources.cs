@@ -1,0 +1,125 @@
+// Stand-in for Unity's UnityEngine.Resources: Load reads files under the program's Resources/ folder (a
+// TextAsset for .txt/.json/.bytes). A path with no file gives a blank placeholder: for a GameObject (or a
+// component of one), a GameObject named after the path's last part that carries the game's MonoBehaviour of that
+// name when there is one, its serialized fields of engine-object types filled with blank placeholder objects
+// (children) and its serialized lists empty; for other art (sprites, materials, clips), a blank object of that
+// type. Missing text is null. The host may register ready-made objects under a path.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityStandIn;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
+        static readonly string[] textExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml" };
+
+        public static string Folder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        /// <summary>Makes Load(path) return this object (the host's stand-in for a prefab or asset of the project).</summary>
+        public static void Register(string path, Object obj) { registered[path] = obj; }
+
+        internal static void Clear() { loaded.Clear(); }
+
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static Object Load(string path, Type type)
+        {
+            Object obj;
+            if (!registered.TryGetValue(path, out obj) && !loaded.TryGetValue(path + "|" + type.FullName, out obj))
+            {
+                obj = LoadFile(path, type) ?? Placeholder(path, type);
+                loaded[path + "|" + type.FullName] = obj;
+            }
+            if (obj is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            return obj;
+        }
+
+        static Object LoadFile(string path, Type type)
+        {
+            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+            foreach (string ext in textExtensions)
+            {
+                string file = Path.Combine(Folder, path + ext);
+                if (File.Exists(file)) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            }
+            return null;
+        }
+
+        static Object Placeholder(string path, Type type)
+        {
+            string name = path.Split('/').Last();
+            if (type == typeof(TextAsset)) return null;
+            if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                GameObject go = new GameObject(name, true);
+                Type script = GameType(name) ?? (typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract ? type : null);
+                if (script != null) Fill(go.AddComponent(script), 0);
+                return go;
+            }
+            if (type.IsAbstract) return null;
+            var asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+
+        static Type GameType(string name)
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.GetName().Name != "Assembly-CSharp") continue;
+                Type t = assembly.GetType(name);
+                if (t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract) return t;
+            }
+            return null;
+        }
+
+        /// <summary>Gives a placeholder's serialized fields what Unity's loader would: blank objects, empty lists.</summary>
+        static void Fill(object target, int depth)
+        {
+            foreach (FieldInfo f in Cloner.SerializedFields(target.GetType()))
+            {
+                if (f.GetValue(target) != null || f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+                Type t = f.FieldType;
+                object value = null;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
+                else if (depth < 3 && t == typeof(GameObject)) value = Child(target, f.Name).gameObject;
+                else if (depth < 3 && (t == typeof(Transform) || t == typeof(RectTransform))) value = Child(target, f.Name);
+                else if (depth < 3 && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
+                {
+                    Component c = Child(target, f.Name).gameObject.AddComponent(t);
+                    Fill(c, depth + 1);
+                    value = c;
+                }
+                else if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject))
+                {
+                    var asset = (Object)Activator.CreateInstance(t, true);
+                    asset.name = f.Name;
+                    value = asset;
+                }
+                else if (Cloner.IsSerializedClass(t) && depth < 3)
+                {
+                    value = Activator.CreateInstance(t, true);
+                    Fill(value, depth + 1);
+                }
+                if (value != null) f.SetValue(target, value);
+            }
+        }
+
+        static Transform Child(object owner, string name)
+        {
+            Transform parent = (owner as Component)?.transform;
+            var go = new GameObject(name, true);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go.transform;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for Unity's UnityEngine.Touch: one finger's touch.
+namespace UnityEngine
+{
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+}
