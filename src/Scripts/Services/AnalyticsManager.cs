@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DeltaDNA;
 using Logger = DeltaDNA.Logger;
+using Product = DeltaDNA.Product;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
