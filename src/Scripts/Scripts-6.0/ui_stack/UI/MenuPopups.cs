@@ -43,5 +43,6 @@ public enum MenuPopups
     TrueSwapPowerPopup,
     TutorialHelpPopup,
     TutorialHelpWithChampPopup,
+    WildCardPopup,
     WordFinderSpinnerPopup,
 }
