@@ -343,6 +343,9 @@ public class User {
             champLevels = new ChampLevels();
         }
 
+        if ( objectivesProgressManager != null ) {
+            objectivesProgressManager.StopListeners();
+        }
         if( obj != null && obj[ "ObjectiveProgress" ] != null ) {
             objectivesProgressManager = new ObjectivesProgressManager( this, obj[ "ObjectiveProgress" ].AsObject );
         }else {

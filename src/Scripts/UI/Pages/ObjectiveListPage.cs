@@ -80,6 +80,7 @@ public class ObjectiveListPage : MenuPage
 
     public void OnClickLettersCollectionButton()
     {
+        UIManager.Instance.ShowPage(MenuPages.LettersCollectionPage, false);
         UIManager.Instance.DoIfActive((LettersCollectionPage obj) => { obj.Init(user, collectionProgress); });
     }
 

@@ -144,6 +144,11 @@ public class ObjectivesProgressManager
         GameManager.Instance.eventManager.OnObjectiveEvent -= this.OnObjectiveEvent;
     }
 
+    public void StopListeners()
+    {
+        GameManager.Instance.eventManager.OnObjectiveEvent -= this.OnObjectiveEvent;
+    }
+
     private void OnObjectiveEvent(string eventType, JSONObject metaData)
     {
         // Don't record any new events until we have a valid list to compare to
