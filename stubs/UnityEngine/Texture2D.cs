@@ -5,6 +5,14 @@ namespace UnityEngine
 {
     public class Texture2D : Texture
     {
+        public Texture2D()
+        {
+        }
 
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
     }
 }

@@ -60,6 +60,6 @@ public class UserOnlineStatusData
     {
         if (IsOnline) return 0;
         if (loginTime == 0) return -1;
-        return (int)(Epoch.CurrentMillsecond() - loginTime);
+        return Epoch.CurrentMillsecond() - loginTime;
     }
 }

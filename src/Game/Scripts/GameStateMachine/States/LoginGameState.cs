@@ -199,6 +199,7 @@ public class LoginGameState : GameState {
 
     public void ContinueLogin(Dictionary<string, object> creds) {
         credentials = creds;
+        firebaseUser = FirebaseAuth.DefaultInstance.CurrentUser;
         GameManager.Instance.saveStateManager.GetUserProfileById(
             firebaseUser.UserId, (string result)=>{
                 OnDownloadWordUserCallback(firebaseUser.UserId, result);

@@ -13,4 +13,6 @@ public enum MenuPages
     FriendsPage,
     CampaignPage,
     ProfilePage,
+    LoginPage,
+    CreateAccountEmailPage,
 }
