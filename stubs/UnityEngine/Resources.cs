@@ -5,11 +5,10 @@
 // (children) and its serialized lists empty; for other art (sprites, materials, clips), a blank object of that
 // type. Missing text is null. The host may register ready-made objects under a path.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
+using System.Linq;
 using UnityStandIn;
 
 namespace UnityEngine
@@ -60,7 +59,7 @@ namespace UnityEngine
             {
                 GameObject go = new GameObject(name, true);
                 Type script = GameType(name) ?? (typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract ? type : null);
-                if (script != null) Fill(go.AddComponent(script), 0);
+                if (script != null) Placeholders.Fill(go.AddComponent(script), true);
                 return go;
             }
             if (type.IsAbstract) return null;
@@ -78,48 +77,6 @@ namespace UnityEngine
                 if (t != null && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract) return t;
             }
             return null;
-        }
-
-        /// <summary>Gives a placeholder's serialized fields what Unity's loader would: blank objects, empty lists.</summary>
-        static void Fill(object target, int depth)
-        {
-            foreach (FieldInfo f in Cloner.SerializedFields(target.GetType()))
-            {
-                if (f.GetValue(target) != null || f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
-                Type t = f.FieldType;
-                object value = null;
-                if (t == typeof(string)) value = "";
-                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
-                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
-                else if (depth < 3 && t == typeof(GameObject)) value = Child(target, f.Name).gameObject;
-                else if (depth < 3 && (t == typeof(Transform) || t == typeof(RectTransform))) value = Child(target, f.Name);
-                else if (depth < 3 && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
-                {
-                    Component c = Child(target, f.Name).gameObject.AddComponent(t);
-                    Fill(c, depth + 1);
-                    value = c;
-                }
-                else if (typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject))
-                {
-                    var asset = (Object)Activator.CreateInstance(t, true);
-                    asset.name = f.Name;
-                    value = asset;
-                }
-                else if (Cloner.IsSerializedClass(t) && depth < 3)
-                {
-                    value = Activator.CreateInstance(t, true);
-                    Fill(value, depth + 1);
-                }
-                if (value != null) f.SetValue(target, value);
-            }
-        }
-
-        static Transform Child(object owner, string name)
-        {
-            Transform parent = (owner as Component)?.transform;
-            var go = new GameObject(name, true);
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go.transform;
         }
     }
 }
