@@ -8,5 +8,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public int sortingOrder { get; set; }
+        public Vector2 size { get; set; }
     }
 }

@@ -1718,7 +1718,7 @@ public class Game
         return SpecialBoardTileTypeToLetterMultiplier(GetBoardSquareAt(r, c));
     }
 
-    private int SpecialBoardTileTypeToWordMultiplier(SpecialBoardTileType t)
+    public static int SpecialBoardTileTypeToWordMultiplier(SpecialBoardTileType t)
     {
         switch(t)
         {
@@ -1735,7 +1735,7 @@ public class Game
         }
     }
     
-    private int SpecialBoardTileTypeToLetterMultiplier(SpecialBoardTileType t)
+    public static int SpecialBoardTileTypeToLetterMultiplier(SpecialBoardTileType t)
     {
         switch(t)
         {
