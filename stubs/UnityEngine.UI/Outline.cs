@@ -1,0 +1,7 @@
+// Stand-in for Unity's UnityEngine.UI.Outline: an outline text effect (a Shadow).
+namespace UnityEngine.UI
+{
+    public class Outline : Shadow
+    {
+    }
+}
