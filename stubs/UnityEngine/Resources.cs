@@ -59,7 +59,7 @@ namespace UnityEngine
             {
                 GameObject go = new GameObject(name, true);
                 Type script = GameType(name) ?? (typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract ? type : null);
-                if (script != null) Placeholders.Fill(go.AddComponent(script), true);
+                if (script != null) Placeholders.AddScript(go, script, true, 0);
                 return go;
             }
             if (type.IsAbstract) return null;

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// One start of the program as the host runs it (its main scene, then frames), on a data folder of its own. Every
+// exception the engine logs is kept: a job that throws fails its test.
+public sealed class GameRun : IDisposable
+{
+    public readonly string Data;
+    public readonly List<string> Exceptions = new List<string>();
+
+    public GameRun(string data = null)
+    {
+        Data = data ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = Data;
+        Engine.Clear();
+        Engine.LogHandler = (type, message) => { if (type == "Exception") Exceptions.Add(message); };
+        MainScene.Build();
+    }
+
+    public static GameManager Game { get { return GameManager.Instance; } }
+    public static User User { get { return GameManager.Instance.userData.User; } }
+
+    /// <summary>Runs frames until the condition holds; fails on a logged exception or when it never holds.</summary>
+    public void Until(Func<bool> condition, string what, int frames = 900)
+    {
+        bool reached = Engine.RunUntil(() => Exceptions.Count > 0 || condition(), frames);
+        Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
+        Assert.True(reached, "never reached: " + what);
+    }
+
+    public void UntilPage(MenuPages page) { Until(() => UIManager.Instance.ActivePageType == page, "page " + page); }
+
+    public T Page<T>() where T : MenuPage { return (T)UIManager.Instance.GetActivePage(); }
+
+    /// <summary>Acts as the player: runs the handler on the loop, then its continuations; fails on an exception.</summary>
+    public void Do(Action action)
+    {
+        Engine.Do(action);
+        Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
+    }
+
+    public void Dispose() { Engine.Clear(); }
+
+    /// <summary>Starts the host program itself on this data folder and returns what it printed.</summary>
+    public static string RunHost(string data, int frames)
+    {
+        var start = new ProcessStartInfo("dotnet", "Host.dll " + frames + " --data \"" + data + "\"")
+        {
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true,
+        };
+        using (Process host = Process.Start(start))
+        {
+            string output = host.StandardOutput.ReadToEnd();
+            host.WaitForExit();
+            return output;
+        }
+    }
+}
