@@ -1,7 +1,9 @@
-// The host's part of the prefabs that have no file here: the children the game's code looks up by name (Find) and
-// the components it expects beside a script, which a blank placeholder cannot know. Everything else of a prefab
-// stays a blank placeholder.
+// The host's part of the prefabs that have no file here: the children the game's code looks up by name (Find), the
+// components it expects beside a script, the cells that are prefabs of their own and the optional parts a prefab
+// lacks, which a blank placeholder cannot know. Everything else of a prefab stays a blank placeholder.
 using System;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -14,15 +16,59 @@ public static class PrefabStructure
     static readonly string[] tabBarPages = { "MainPage", "ClubPage", "FriendsPage", "ShopPage", "MissionsPage" };
     static readonly string[] tabBarButtons = { "ShopButton", "ObjectivesButton", "GamesButton", "FriendsButton", "ClubButton" };
 
+    // Cells that are prefabs of their own, not children of their page or popup (a live copy would update and show
+    // with nothing in it): the page or popup, then the fields leading to the cell
+    static readonly string[][] cellPrefabs = { new[] { "MissionToastsPopup", "toastPrefab" }, new[] { "ObjectiveListPage", "uiObjectivesPrefab" },
+        new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
+        new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" } };
+    // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
+    static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
+
     /// <summary>Adds the named children to the blank placeholders of the pages and popups.</summary>
     public static void Add()
     {
         Placeholders.Companions[typeof(ChampSprite)] = new[] { typeof(Image) };
+        // The pages that show the player's currencies carry the top bar (MenuPage.Show)
+        foreach (MenuPages page in new[] { MenuPages.MainPage, MenuPages.ShopPage })
+            Placeholders.Fill(Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).AddComponent<UITopBar>(), true);
         foreach (MenuPages page in pagesWithTabBar)
         {
             GameObject prefab = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page);
             AddTabs(Child(prefab.transform, "BottomTabBar", typeof(UIBottomTabBar)));
         }
+        // InformationPopup.Setup: each background's "Title" and "Information" texts
+        Transform information = Resources.Load<GameObject>("Prefabs/UIPrefabs/InformationPopup").transform;
+        foreach (string background in new[] { "nonHelpBg", "helpBg" })
+            foreach (string text in new[] { "Title", "Information" })
+                Child(information.Find(background), text, typeof(Text));
+        foreach (string[] path in cellPrefabs)
+        {
+            Component cell = (Component)Field(path, path.Length);
+            cell.transform.SetParent(null, false);
+            // UIObjectivesItem.SetUpBanner: each banner's "Description" text; the reward cell's letter (UIRewardItem.UpdateUI)
+            // lies deeper than blank placeholders are filled
+            if (cell is UIObjectivesItem item)
+            {
+                foreach (GameObject banner in new[] { item.activeBannerEasy, item.activeBannerMedium, item.activeBannerHard,
+                    item.completeBannerEasy, item.completeBannerMedium, item.completeBannerHard })
+                    Child(banner.transform, "Description", typeof(Text));
+                Placeholders.Fill(item.uiRewardItemPrefab.lettersCollectionLetter, true);
+            }
+        }
+        foreach (string[] path in emptyFields)
+        {
+            object holder = Field(path, path.Length - 1);
+            holder.GetType().GetField(path[path.Length - 1], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, null);
+        }
+    }
+
+    // The page or popup path[0], then the value of each field of path[1..length)
+    static object Field(string[] path, int length)
+    {
+        object value = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + path[0]).GetComponents<MonoBehaviour>().First(c => c.GetType().Name == path[0]);
+        for (int i = 1; i < length; i++)
+            value = value.GetType().GetField(path[i], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(value);
+        return value;
     }
 
     // UIBottomTabBar.Init: a child per page, each with the five buttons, each with a "Badge" holding a "Text"

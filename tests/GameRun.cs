@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using SimpleJSON;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -44,6 +46,39 @@ public sealed class GameRun : IDisposable
     {
         Engine.Do(action);
         Assert.True(Exceptions.Count == 0, string.Join("\n", Exceptions));
+    }
+
+    public T Popup<T>(MenuPopups popup) where T : Component { return UIManager.Instance.GetActivePopup(popup).GetComponent<T>(); }
+
+    /// <summary>A first start as a new player: signs up as a guest, is given the starter champ, taps through the
+    /// first-time slides and tip and starts the story mode as they ask, then goes back to the main page.</summary>
+    public void SignUpAsGuest(string name = "Wordsmith")
+    {
+        UntilPage(MenuPages.InitialLoginPage);
+        InitialLoginPage login = Page<InitialLoginPage>();
+        Do(() =>
+        {
+            login.GetComponentInChildren<InputField>().text = name;
+            login.OnUserNameInputChanged();
+            login.OnPlayAsGuest();
+        });
+        UntilPage(MenuPages.MainPage);
+        Until(() => UIManager.Instance.IsPopupActive(MenuPopups.FtuePopup), "the first-time slides");
+        Do(() => Popup<FtueSlidePopup>(MenuPopups.FtuePopup).OnTap());
+        Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpWithChampPopup), "the story mode tip");
+        Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpWithChampPopup).OnNext());
+        Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignIntroPopup), "the story mode intro");
+        Do(() => Popup<CampaignIntroPopup>(MenuPopups.CampaignIntroPopup).OnPlayTapped());
+        UntilPage(MenuPages.CampaignPage);
+        Do(() => Page<CampaignPage>().OnBackButton());
+        UntilPage(MenuPages.MainPage);
+    }
+
+    /// <summary>The user's details as the backend stand-in has saved them.</summary>
+    public JSONNode SavedUser()
+    {
+        JSONNode database = JSON.Parse(File.ReadAllText(Path.Combine(Data, "firebase-database.json")));
+        return database["local"]["UserStates"]["UserDetail"][User.UserId];
     }
 
     public void Dispose() { Engine.Clear(); }

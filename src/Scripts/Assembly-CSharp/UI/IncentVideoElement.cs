@@ -71,6 +71,7 @@ public class IncentVideoElement : MonoBehaviour
 				}
 
 				GameManager.Instance.userData.User.AddItemGroup(dropped, 1);
+				GameManager.Instance.saveStateManager.UpdateUser(GameManager.Instance.userData.User, () => { });
 
 				UIManager.Instance.DooberLayer.SpawnDoobersFromBottomOfScreen(dropped, 1);
 				AnalyticsManager.Instance.TrackRewardAdWatched(GameManager.Instance.userData.User, dropped);

@@ -116,7 +116,7 @@ public class UITopBar : DooberReceiver
             SoundManager.PlaySoundForTrigger(SoundEffectTrigger.TapOnLobbyButton);
             var iapPage = UIManager.Instance.ShowPopup(MenuPopups.IapPopup).GetComponent<IapsPage>();
             iapPage.Show(tab:0);
-            AnalyticsManager.Instance.TrackIapButtonsTapped(GameManager.Instance.userData.User, UIManager.Instance.ActivePageType, false);
+            AnalyticsManager.Instance.TrackIapButtonsTapped(GameManager.Instance.userData.User, UIManager.Instance.ActivePageType, true);
         }
     }
 
