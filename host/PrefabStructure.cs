@@ -28,6 +28,8 @@ public static class PrefabStructure
     public static void Add()
     {
         Placeholders.Companions[typeof(ChampSprite)] = new[] { typeof(Image) };
+        Placeholders.Companions[typeof(ProgressBarController)] = new[] { typeof(Image) };
+        Placeholders.Companions[typeof(UIRackTile)] = new[] { typeof(TileIntroAnimation) };
         // The pages that show the player's currencies carry the top bar (MenuPage.Show)
         foreach (MenuPages page in new[] { MenuPages.MainPage, MenuPages.ShopPage })
             Placeholders.Fill(Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).AddComponent<UITopBar>(), true);
@@ -60,6 +62,18 @@ public static class PrefabStructure
             object holder = Field(path, path.Length - 1);
             holder.GetType().GetField(path[path.Length - 1], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, null);
         }
+        // The lobby's skin carousel clones its base cell, a champ skin cell
+        Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/LobbyPage").GetComponentInChildren<Carousel>(true);
+        carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
+        Placeholders.Fill(carousel.baseCell, true);
+        // A rack tile's and a board tile's mesh, whose material takes the player's colours
+        Resources.Load<UIRackTile>("Tiles/RackChiclet").tileObject.AddComponent<MeshRenderer>();
+        Resources.Load<LetterTile>("Tiles/Chiclet").tileObject.AddComponent<MeshRenderer>();
+        // The club page's create tab loads the club create/edit page under another name
+        Resources.Load<CreateEditClubPage>("CreateOrEditClubPage");
+        // The chat pages' scroll views scroll the container of the messages
+        ScrollContent(Resources.Load<GameObject>("Prefabs/UIPrefabs/UserChatPage"), "messagesContainer");
+        ScrollContent(Resources.Load<GameObject>("ClubChatPage"), "chatContentLayer");
     }
 
     // The page or popup path[0], then the value of each field of path[1..length)
@@ -84,6 +98,11 @@ public static class PrefabStructure
                 Child(Child(button, "Badge"), "Text", typeof(Text));
             }
         }
+    }
+
+    static void ScrollContent(GameObject page, string content)
+    {
+        page.GetComponentInChildren<ScrollRect>(true).content = (RectTransform)page.transform.Find(content);
     }
 
     static Transform Child(Transform parent, string name, params Type[] components)

@@ -31,13 +31,18 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             Object obj;
-            if (!registered.TryGetValue(path, out obj) && !loaded.TryGetValue(path + "|" + type.FullName, out obj))
+            // One prefab a path, whatever type it is asked as; other assets by path and type
+            string key = IsPrefab(type) ? path : path + "|" + type.FullName;
+            if (!registered.TryGetValue(path, out obj) && !loaded.TryGetValue(key, out obj))
             {
                 obj = LoadFile(path, type) ?? Placeholder(path, type);
-                loaded[path + "|" + type.FullName] = obj;
+                loaded[key] = obj;
             }
-            if (obj is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
-            return obj;
+            if (!(obj is GameObject go) || !typeof(Component).IsAssignableFrom(type)) return obj;
+            // A placeholder asked for a script it lacks gets it, as if the prefab had carried it
+            if (go.GetComponent(type) == null && go.isAsset && !registered.ContainsKey(path) && typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract)
+                Placeholders.AddScript(go, type, true, 0);
+            return go.GetComponent(type);
         }
 
         static Object LoadFile(string path, Type type)
@@ -55,7 +60,7 @@ namespace UnityEngine
         {
             string name = path.Split('/').Last();
             if (type == typeof(TextAsset)) return null;
-            if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            if (IsPrefab(type))
             {
                 GameObject go = new GameObject(name, true);
                 Type script = GameType(name) ?? (typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract ? type : null);
@@ -66,6 +71,11 @@ namespace UnityEngine
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;
+        }
+
+        static bool IsPrefab(Type type)
+        {
+            return type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
         }
 
         static Type GameType(string name)
