@@ -37,6 +37,7 @@ public static class MainScene
             GameObject board = new GameObject("Board");
             BoardMechanic boardMechanic = board.AddComponent<BoardMechanic>();
             BoardVisualCreation boardVisualCreation = board.AddComponent<BoardVisualCreation>();
+            boardMechanic.boardVisualCreation = boardVisualCreation;
             GameObject boardCamera = new GameObject("BoardCamera", typeof(Camera));
             Set(boardVisualCreation, "boardCam", boardCamera.AddComponent<BoardCamera>());
 
@@ -54,6 +55,7 @@ public static class MainScene
 
             UIManager uiManager = new GameObject("UIManager").AddComponent<UIManager>();
             uiManager.gameObject.AddComponent<Image>();
+            ((RectTransform)uiManager.transform).sizeDelta = new Vector2(1080f, 1920f); // the canvas's reference size
             Set(uiManager, "safeAreaContainer", Child(uiManager, "SafeArea", typeof(Image)));
             Set(uiManager, "menuPagesNames", Enum.GetNames(typeof(MenuPages)).Select(n => n == "None" ? "" : n).ToList());
             Set(uiManager, "menuPopupsNames", Enum.GetValues(typeof(MenuPopups)).Cast<MenuPopups>()

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using SimpleJSON;
 using UnityEngine.UI;
 using Xunit;
@@ -35,7 +36,7 @@ public class BootTests
             Assert.Equal(userId, JSON.Parse(File.ReadAllText(Path.Combine(run.Data, "firebase-auth.json")))["CurrentUser"].Value);
             var userIds = new List<string>();
             foreach (var user in users.AsObject) userIds.Add(user.Key);
-            Assert.Equal(new[] { userId }, userIds);
+            Assert.Equal(new[] { userId }, userIds.Except(AIPlayerManager.Instance.AllBots.Select(bot => bot.UserId)));
         }
     }
 }

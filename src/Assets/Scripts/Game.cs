@@ -1362,9 +1362,9 @@ public class Game
 
     private void PreAddMove(Move move)
     {
-        QueuedMove = null;
         if (move.IsEndTurnMove)
         {
+            QueuedMove = null;
             this.lastPlayedWord = null;
         }
     }

@@ -1,0 +1,290 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SimpleJSON;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The core game: a new guest starts a SmartMatch from the main page (the first one is against a bot), lays a word
+// from the rack on the board and plays it, the bot answers, the game ends and is listed on the main page; and the
+// rules under them: refused moves, bonus squares.
+public class GameplayTests
+{
+    [Fact]
+    public void NewGuestStartsASmartMatchAgainstABotOnTheBoardFromConfig()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+
+            Assert.Equal(GameStartMode.SmartMatch, game.GameStartMode);
+            Assert.Contains(AIPlayerManager.Instance.AllBots, bot => bot.UserId == game.RemotePlayer.UserId);
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+            BoardTile[][] board = BoardMechanic.Instance.boardVisualCreation.gameBoard;
+            Assert.Equal(15, board.Length);
+            Assert.Equal(SpecialBoardTileType.TW, board[0][0].boardType);
+            Assert.Equal(SpecialBoardTileType.DL, board[7][3].boardType);
+            Assert.Equal(SpecialBoardTileType.CN, board[7][7].boardType);
+            Assert.Equal(7, game.LocalPlayer.Rack.Letters.Count);
+            Assert.Equal(game.LocalPlayer.Rack.Letters, RackView().GetCurrentLetters().OrderBy(t => t.rackIndex).Select(t => t.Letter));
+            Assert.Equal(GameRun.User.UserId, SavedGame(run, game, game.RemotePlayer.UserId)["P1User"].Value);
+        }
+    }
+
+    [Fact]
+    public void AWordLaidFromTheRackIsPlayedSavedAndTheRackRefilled()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+            Rack rack = game.LocalPlayer.Rack;
+            List<int> tiles = WordFromRack(rack);
+            string word = string.Concat(tiles.Select(i => rack.Letters[i]));
+            int inBag = game.LetterBag.RemainingCount;
+
+            for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], 7, 7 + i);
+            int points = game.LocalPlayer.GetProposedMove().getMoveSummary().points;
+            PlayAndWaitForSave(run, game);
+
+            Assert.False(game.CurrentPlayer.IsLocalPlayer);
+            Assert.True(points > 0);
+            Assert.Equal(points, game.LocalPlayer.Score);
+            Assert.Equal(7, rack.Letters.Count(letter => letter != null));
+            Assert.Equal(inBag - word.Length, game.LetterBag.RemainingCount);
+            BoardTile[][] board = BoardMechanic.Instance.boardVisualCreation.gameBoard;
+            Assert.Equal(word, string.Concat(Enumerable.Range(7, word.Length).Select(c => board[7][c].letterTileRef.Letter)));
+            JSONNode move = SavedGame(run, game, game.RemotePlayer.UserId)["TurnLog"]["Turns"].AsArray[0]["Moves"].AsArray[0];
+            Assert.Equal(points, move["S"].AsInt);
+            Assert.Equal(word, string.Concat(Items(move["Data"]).OrderBy(l => l["c"].AsInt).Select(l => l["l"].Value)));
+        }
+    }
+
+    [Fact]
+    public void TheBotAnswersWithALegalWordAfterItsThinkTimeAndTheTurnComesBack()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+            List<int> tiles = WordFromRack(game.LocalPlayer.Rack);
+            for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], 7, 7 + i);
+            PlayAndWaitForSave(run, game);
+            // The games' first-time prompt offers another game at once: not now
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpPopup), "the offer of another game");
+            run.Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpPopup).OnCancel());
+
+            run.Until(() => game.QueuedMove != null, "the bot's move");
+            NormalMove botMove = Assert.IsType<NormalMove>(game.QueuedMove.Item2);
+            MoveSummary summary = botMove.getMoveSummary();
+            Assert.True(summary.isLegalMove);
+            Assert.True(DictionaryWordCheck.Instance.IsInShortList(summary.primaryWord));
+            run.Until(() => { Thread.Sleep(5); return game.CurrentPlayer.IsLocalPlayer; }, "the bot's move after its think time", 1000);
+
+            Assert.Equal(3, game.TurnNumber);
+            Assert.Equal(summary.points, game.RemotePlayer.Score);
+            // the bot's champ (Merlin) acts at its turn start too; its word still came after it
+            JSONNode botTurn = game.DetailJSONObject["TurnLog"]["Turns"].AsArray[1]["Moves"];
+            Assert.Equal(new[] { "HM", "N" }, Items(botTurn).Select(move => move["Type"].Value));
+            BoardTile[][] board = BoardMechanic.Instance.boardVisualCreation.gameBoard;
+            run.Until(() => botMove.getTurns().All(l => board[l.r][l.c].letterTileRef?.Letter == l.letter), "the bot's word on the board");
+            Text botScore = run.Page<InGamePage>().transform.Find("rightPlayerScoreNotSelected").GetComponent<Text>();
+            run.Until(() => botScore.text == summary.points.ToString(), "the bot's score shown");
+        }
+    }
+
+    [Fact]
+    public void AResignedGameEndsWithItsRewardAndIsListedOnTheMainPage()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+            int xp = GameRun.User.XpEarnedSinceLastLevelUp;
+
+            run.Do(() => run.Page<InGamePage>().OnOptionsButton());
+            run.Do(() => Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnResignButton());
+            run.Do(() => Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.GameOverPopup), "the game over popup");
+
+            Assert.Equal(game.RemotePlayer.UserId, game.WinLossStatus);
+            Assert.Equal(xp + 2, GameRun.User.XpEarnedSinceLastLevelUp);
+            GameOverPopup gameOver = Popup<GameOverPopup>(MenuPopups.GameOverPopup);
+            Assert.Equal("YOU'VE RESIGNED!", gameOver.transform.Find("LoseBannerText").GetComponent<Text>().text);
+            Assert.Equal(game.RemotePlayer.UserId, SavedGame(run, game, GameRun.User.UserId)["WinLossStatus"].Value);
+
+            run.Do(() => gameOver.OnMainMenu());
+            run.UntilPage(MenuPages.MainPage);
+            Transform ended = run.Page<MainPage>().transform.Find("endedGamesContainer");
+            Assert.True(ended.gameObject.activeSelf);
+            Assert.Equal(game.GameId, Assert.Single(ended.GetComponentsInChildren<UIMainPageGames>()).GetGameId());
+        }
+    }
+
+    [Fact]
+    public void WrongWordsAndPlacementsAreRefusedWithTheGamesMessageAndNothingIsSaved()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+            Rack rack = game.LocalPlayer.Rack;
+            string saved = SavedGame(run, game, GameRun.User.UserId).ToString();
+            List<int> word = WordFromRack(rack);
+            List<int> notWord = Orders(Enumerable.Range(0, 7).Where(i => rack.Letters[i] != " ").ToList(), 2)
+                .First(pair => !DictionaryWordCheck.Instance.IsValidWord(rack.Letters[pair[0]] + rack.Letters[pair[1]]));
+            var cases = new[]
+            {
+                (notWord, new[] { (7, 7), (7, 8) }, rack.Letters[notWord[0]] + rack.Letters[notWord[1]] + " is not a valid word!"),
+                (word, word.Select((t, i) => (0, i)).ToArray(), "The first word must cover the star in the middle of the board."),
+                (word.Take(2).ToList(), new[] { (7, 7), (8, 8) }, "Your letters must be in one row or one column."),
+            };
+
+            foreach ((List<int> tiles, (int, int)[] squares, string message) in cases)
+            {
+                for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], squares[i].Item1, squares[i].Item2);
+                run.Do(() => run.Page<InGamePage>().OnEndTurn());
+
+                InformationPopup popup = Popup<InformationPopup>(MenuPopups.InformationPopup);
+                Assert.Equal("Invalid Move", popup.transform.Find("nonHelpBg/Title").GetComponent<Text>().text);
+                Assert.Equal(message, popup.transform.Find("nonHelpBg/Information").GetComponent<Text>().text);
+                run.Do(() => popup.Close());
+                run.Do(() => run.Page<InGamePage>().OnUndoButton());
+                Assert.False(rack.HasProposedAnything());
+            }
+            run.Until(() => RackView().GetCurrentLetters().Count == 7, "the tiles back on the rack");
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+            Assert.Equal(0, game.LocalPlayer.Score);
+            Assert.Equal(saved, SavedGame(run, game, GameRun.User.UserId).ToString());
+        }
+    }
+
+    [Fact]
+    public void BonusSquaresUnderAPlayedWordMultiplyItsLettersAndTheWord()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+            Rack rack = game.LocalPlayer.Rack;
+            // The game's own move finder lists the rack's moves (as the hint power does): take one over bonus squares
+            List<MoveOption> options = null;
+            run.Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(game.LocalPlayer.Champ, game.GetCurrentGrid(),
+                game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), rack.AvailableLetters, found => options = found)));
+            run.Until(() => options != null, "the rack's moves");
+            SpecialBoardTileType[,] bonus = game.GetBonusTiles();
+            MoveOption option = options.First(o => o.word == o.word.ToLower() && o.placedIndexes.Count < 7
+                && o.range.Coordinates.Any(c => bonus[c.Item1, c.Item2] != SpecialBoardTileType.CN
+                    && bonus[c.Item1, c.Item2] != SpecialBoardTileType.None));
+
+            int letters = 0, wordMultiplier = 1;
+            var used = new List<int>();
+            for (int i = 0; i < option.word.Length; i++)
+            {
+                string letter = option.word.Substring(i, 1);
+                int row = option.range.Coordinates[i].Item1, column = option.range.Coordinates[i].Item2;
+                SpecialBoardTileType square = bonus[row, column];
+                // letter value (+1 for an a: the starter champ's passive) x 2 or 3 on DL/TL; the word x 2 or 3 on DW/TW
+                letters += (GameManager.Instance.designInformation.GetLetterScore(letter) + (letter == "a" ? 1 : 0))
+                    * (square == SpecialBoardTileType.DL ? 2 : square == SpecialBoardTileType.TL ? 3 : 1);
+                wordMultiplier *= square == SpecialBoardTileType.DW ? 2 : square == SpecialBoardTileType.TW ? 3 : 1;
+                int tile = Enumerable.Range(0, 7).First(t => rack.Letters[t] == letter && !used.Contains(t));
+                used.Add(tile);
+                Drop(run, tile, row, column);
+            }
+            PlayAndWaitForSave(run, game);
+
+            Assert.Equal(letters * wordMultiplier, game.LocalPlayer.Score);
+            Assert.Equal(option.points, game.LocalPlayer.Score);
+        }
+    }
+
+    // A new guest's way to a game against a bot: the sign-up, the first-time slides and the story mode's intro (a new
+    // player's first stop), back to the main page, SmartMatch (the first one is against a bot), Play in the lobby with
+    // the starter champ; then the board opens, the rack's tiles fly in and the player's turn starts. The bag's shuffle
+    // and the bot's pick use Unity's Random: a fixed seed gives the same racks and bot (Max) on every run; the tests
+    // still read the letters from the rack.
+    static Game StartBotGame(GameRun run)
+    {
+        Random.InitState(13);
+        run.UntilPage(MenuPages.InitialLoginPage);
+        InitialLoginPage login = run.Page<InitialLoginPage>();
+        run.Do(() =>
+        {
+            login.GetComponentInChildren<InputField>().text = "Wordsmith";
+            login.OnUserNameInputChanged();
+            login.OnPlayAsGuest();
+        });
+        run.UntilPage(MenuPages.MainPage);
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.FtuePopup), "the first-time slides");
+        run.Do(() => Popup<FtueSlidePopup>(MenuPopups.FtuePopup).OnTap());
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpWithChampPopup), "the story mode prompt");
+        run.Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpWithChampPopup).OnConfirm());
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignIntroPopup), "the story mode intro");
+        run.Do(() => Popup<CampaignIntroPopup>(MenuPopups.CampaignIntroPopup).OnPlayTapped());
+        run.UntilPage(MenuPages.CampaignPage);
+        run.Do(() => run.Page<CampaignPage>().OnBackButton());
+        run.UntilPage(MenuPages.MainPage);
+
+        MainPage main = run.Page<MainPage>();
+        run.Do(() => main.OnCreateGameButton());
+        run.Do(() => main.OnMatchmaking());
+        run.UntilPage(MenuPages.LobbyPage);
+        run.Do(() => run.Page<LobbyPage>().OnStart());
+        run.UntilPage(MenuPages.InGamePage);
+        Game game = GameManager.Instance.userData.currentPlayingGame;
+        run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7
+            && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the board, the rack and the player's turn");
+        return game;
+    }
+
+    // Drags a rack tile onto a square as a finger does: the tile, pressed, follows the finger over the square and is
+    // let go there.
+    static void Drop(GameRun run, int rackIndex, int row, int column)
+    {
+        BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
+        run.Do(() =>
+        {
+            UIRackTile tile = board.BoardRack.GetRackTileForRackIndex(rackIndex);
+            tile.OnPointerDown(null);
+            tile.transform.position = board.BoardCamera.boardCam.WorldToScreenPoint(board.gameBoard[row][column].transform.position);
+            tile.OnPointerUp(null);
+        });
+    }
+
+    // The play button, then the frames until the move is applied and saved
+    static void PlayAndWaitForSave(GameRun run, Game game)
+    {
+        int turn = game.TurnNumber;
+        run.Do(() => run.Page<InGamePage>().OnEndTurn());
+        run.Until(() => SavedGame(run, game, GameRun.User.UserId)["TurnLog"]["Turns"].AsArray.Count == turn, "the move saved");
+    }
+
+    // The rack indexes of the shortest dictionary word the rack's letters make (blanks aside), trying their orders
+    static List<int> WordFromRack(Rack rack)
+    {
+        List<int> tiles = Enumerable.Range(0, 7).Where(i => rack.Letters[i] != " ").ToList();
+        return Enumerable.Range(2, 6).SelectMany(length => Orders(tiles, length))
+            .First(order => DictionaryWordCheck.Instance.IsValidWord(string.Concat(order.Select(i => rack.Letters[i]))));
+    }
+
+    static IEnumerable<List<int>> Orders(List<int> items, int length)
+    {
+        if (length == 0) return new[] { new List<int>() };
+        return items.SelectMany(first => Orders(items.Where(i => i != first).ToList(), length - 1)
+            .Select(rest => rest.Prepend(first).ToList()));
+    }
+
+    static IEnumerable<JSONNode> Items(JSONNode array)
+    {
+        return Enumerable.Range(0, array.AsArray.Count).Select(i => array.AsArray[i]);
+    }
+
+    static BoardRack RackView() { return BoardMechanic.Instance.boardVisualCreation.BoardRack; }
+
+    static T Popup<T>(MenuPopups popup) where T : Component { return UIManager.Instance.GetActivePopup(popup).GetComponent<T>(); }
+
+    // The game as the backend stand-in keeps it for a player
+    static JSONNode SavedGame(GameRun run, Game game, string userId)
+    {
+        JSONNode database = JSON.Parse(File.ReadAllText(Path.Combine(run.Data, "firebase-database.json")));
+        return database["local"]["UserGameStates"][userId]["GameDetail"][game.GameId];
+    }
+}
