@@ -69,6 +69,13 @@ public static class PrefabStructure
         // A rack tile's and a board tile's mesh, whose material takes the player's colours
         Resources.Load<UIRackTile>("Tiles/RackChiclet").tileObject.AddComponent<MeshRenderer>();
         Resources.Load<LetterTile>("Tiles/Chiclet").tileObject.AddComponent<MeshRenderer>();
+        // The game page's layout (a 1080x1920 canvas, the page at its centre): the board's viewport lies between the game
+        // id line above the rack and the activity log under the header
+        Transform inGamePage = Resources.Load<GameObject>("Prefabs/UIPrefabs/InGamePage").transform;
+        inGamePage.Find("gameIdText").localPosition = new Vector3(0f, -576f, 0f);
+        inGamePage.Find("playerActivityBgSmall").localPosition = new Vector3(0f, 576f, 0f);
+        inGamePage.Find("rackStartGroove").localPosition = new Vector3(-525f, -710f, 0f);
+        Placeholders.Fill(inGamePage.Find("optionsButton").gameObject.AddComponent<PressedObjectController>(), true);
         // The club page's create tab loads the club create/edit page under another name
         Resources.Load<CreateEditClubPage>("CreateOrEditClubPage");
         // The chat pages' scroll views scroll the container of the messages
