@@ -63,6 +63,10 @@ public static class MainScene
 
             foreach (Component c in new Component[] { uiManager, boardMechanic, boardVisualCreation, gameManager.designInformation })
                 Placeholders.Fill(c);
+            // UIObjectivesProgressToast.SetUpBanner: each banner of the missions' toast has a "Description" text
+            var toast = (UIObjectivesProgressToast)uiManager.GetType().GetField("uiObjectiveToastsPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(uiManager);
+            foreach (GameObject banner in new[] { toast.BannerEasy, toast.BannerMedium, toast.BannerHard })
+                Placeholders.AddChild(banner.transform, "Description", typeof(Text));
         });
     }
 

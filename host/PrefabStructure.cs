@@ -78,6 +78,9 @@ public static class PrefabStructure
         Placeholders.Fill(inGamePage.Find("optionsButton").gameObject.AddComponent<PressedObjectController>(), true);
         // The club page's create tab loads the club create/edit page under another name
         Resources.Load<CreateEditClubPage>("CreateOrEditClubPage");
+        // The main page's games list scrolls in a view that downloads the games again when pulled down
+        Transform gamesView = Child(Resources.Load<GameObject>("Prefabs/UIPrefabs/MainPage").transform, "gamesScrollView", typeof(ScrollRect), typeof(UIGamesRefreshPull));
+        gamesView.GetComponent<ScrollRect>().content = (RectTransform)Child(gamesView, "content");
         // The chat pages' scroll views scroll the container of the messages
         ScrollContent(Resources.Load<GameObject>("Prefabs/UIPrefabs/UserChatPage"), "messagesContainer");
         ScrollContent(Resources.Load<GameObject>("ClubChatPage"), "chatContentLayer");

@@ -74,6 +74,19 @@ public sealed class GameRun : IDisposable
         UntilPage(MenuPages.MainPage);
     }
 
+    /// <summary>From the main page, a new SmartMatch (a new player's first is against a bot): its lobby, then the game
+    /// page; gives the game.</summary>
+    public Game StartSmartMatch()
+    {
+        MainPage main = Page<MainPage>();
+        Do(() => main.OnCreateGameButton());
+        Do(() => main.OnMatchmaking());
+        UntilPage(MenuPages.LobbyPage);
+        Do(() => Page<LobbyPage>().OnStart());
+        UntilPage(MenuPages.InGamePage);
+        return GameManager.Instance.userData.currentPlayingGame;
+    }
+
     /// <summary>The user's details as the backend stand-in has saved them.</summary>
     public JSONNode SavedUser()
     {

@@ -13,9 +13,11 @@ namespace Facebook.Unity
         static string accountName;
         static List<string> accountFriendIds;
 
-        /// <summary>Not in the SDK: the Facebook account the next login logs in (a test's own call).</summary>
+        /// <summary>Not in the SDK: the Facebook account the next login logs in (a test's own call); until then nobody
+        /// is logged in.</summary>
         public static void SetStandInAccount(string userId, string name, List<string> friendUserIds)
         {
+            AccessToken.CurrentAccessToken = null;
             accountUserId = userId;
             accountName = name;
             accountFriendIds = friendUserIds;
