@@ -61,8 +61,12 @@ public static class MainScene
             Set(uiManager, "menuPopupsNames", Enum.GetValues(typeof(MenuPopups)).Cast<MenuPopups>()
                 .Select(p => popupPrefabs.TryGetValue(p, out string name) ? name : p.ToString()).ToList());
 
+            Set(uiManager, "uiObjectiveToastsPrefab", Resources.Load<UIObjectivesProgressToast>("UIObjectivesProgressToast"));
             foreach (Component c in new Component[] { uiManager, boardMechanic, boardVisualCreation, gameManager.designInformation })
                 Placeholders.Fill(c);
+            // The top bar that drops down over pages without one (doobers fly to it) lies deeper: its level bar's fill
+            foreach (ProgressBarController bar in uiManager.GetComponentsInChildren<ProgressBarController>(true))
+                Placeholders.Fill(bar);
         });
     }
 

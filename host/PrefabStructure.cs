@@ -81,6 +81,33 @@ public static class PrefabStructure
         // The chat pages' scroll views scroll the container of the messages
         ScrollContent(Resources.Load<GameObject>("Prefabs/UIPrefabs/UserChatPage"), "messagesContainer");
         ScrollContent(Resources.Load<GameObject>("ClubChatPage"), "chatContentLayer");
+        // UIObjectivesProgressToast.SetUpBanner: each banner's "Description" text (the scene's UIManager holds the toast)
+        UIObjectivesProgressToast toast = Resources.Load<UIObjectivesProgressToast>("UIObjectivesProgressToast");
+        foreach (GameObject banner in new[] { toast.BannerEasy, toast.BannerMedium, toast.BannerHard })
+            Child(banner.transform, "Description", typeof(Text));
+        // The story map: a place for each of the campaign's four nodes, from the bottom of the map up
+        CampaignMap map = Resources.Load<CampaignMap>("Campaign/CampaignMap");
+        for (int i = 0; i < 4; i++)
+        {
+            Transform place = Child(map.transform, "Node" + i);
+            place.localPosition = new Vector3(0f, -1800f + 400f * i, 0f);
+            map.nodeLocations.Add(place.gameObject);
+        }
+        // The chest's popup shows two rewards, each as a currency or a champ
+        CampaignChestRevealPopup chest = Resources.Load<CampaignChestRevealPopup>("Prefabs/UIPrefabs/CampaignChestRevealPopup");
+        for (int i = 0; i < 2; i++)
+            foreach (string list in new[] { "rewardCurrencyRoot", "rewardChampRoot", "rewardChampImage", "rewardChampText", "rewardCurrencyImage", "rewardCurrencyText" })
+                AddToList(chest, list, "Reward" + i);
+    }
+
+    // A new child of the component's object added to its list field (the child itself, or its component of the
+    // list's type)
+    static void AddToList(Component owner, string field, string child)
+    {
+        var list = (System.Collections.IList)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        Type type = list.GetType().GetGenericArguments()[0];
+        Transform item = Child(owner.transform, field + child, type == typeof(GameObject) ? new Type[0] : new[] { type });
+        list.Add(type == typeof(GameObject) ? (object)item.gameObject : item.GetComponent(type));
     }
 
     // The page or popup path[0], then the value of each field of path[1..length)

@@ -74,6 +74,31 @@ public sealed class GameRun : IDisposable
         UntilPage(MenuPages.MainPage);
     }
 
+    /// <summary>Drags a rack tile onto a square as a finger does: the tile, pressed, follows the finger over the square
+    /// and is let go there.</summary>
+    public void Drop(int rackIndex, int row, int column)
+    {
+        BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
+        Do(() =>
+        {
+            UIRackTile tile = board.BoardRack.GetRackTileForRackIndex(rackIndex);
+            tile.OnPointerDown(null);
+            tile.transform.position = board.BoardCamera.boardCam.WorldToScreenPoint(board.gameBoard[row][column].transform.position);
+            tile.OnPointerUp(null);
+        });
+    }
+
+    /// <summary>The moves the local player's rack makes on the board, as the game's own move finder lists them (as the
+    /// hint power does).</summary>
+    public List<MoveOption> RackMoves(Game game)
+    {
+        List<MoveOption> options = null;
+        Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(game.LocalPlayer.Champ, game.GetCurrentGrid(),
+            game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), game.LocalPlayer.Rack.AvailableLetters, found => options = found)));
+        Until(() => options != null, "the rack's moves");
+        return options;
+    }
+
     /// <summary>The user's details as the backend stand-in has saved them.</summary>
     public JSONNode SavedUser()
     {

@@ -44,7 +44,7 @@ public class GameplayTests
             string word = string.Concat(tiles.Select(i => rack.Letters[i]));
             int inBag = game.LetterBag.RemainingCount;
 
-            for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], 7, 7 + i);
+            for (int i = 0; i < tiles.Count; i++) run.Drop(tiles[i], 7, 7 + i);
             int points = game.LocalPlayer.GetProposedMove().getMoveSummary().points;
             PlayAndWaitForSave(run, game);
 
@@ -68,7 +68,7 @@ public class GameplayTests
         {
             Game game = StartBotGame(run);
             List<int> tiles = WordFromRack(game.LocalPlayer.Rack);
-            for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], 7, 7 + i);
+            for (int i = 0; i < tiles.Count; i++) run.Drop(tiles[i], 7, 7 + i);
             PlayAndWaitForSave(run, game);
             // The games' first-time prompt offers another game at once: not now
             run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpPopup), "the offer of another game");
@@ -140,7 +140,7 @@ public class GameplayTests
 
             foreach ((List<int> tiles, (int, int)[] squares, string message) in cases)
             {
-                for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], squares[i].Item1, squares[i].Item2);
+                for (int i = 0; i < tiles.Count; i++) run.Drop(tiles[i], squares[i].Item1, squares[i].Item2);
                 run.Do(() => run.Page<InGamePage>().OnEndTurn());
 
                 InformationPopup popup = Popup<InformationPopup>(MenuPopups.InformationPopup);
@@ -164,11 +164,8 @@ public class GameplayTests
         {
             Game game = StartBotGame(run);
             Rack rack = game.LocalPlayer.Rack;
-            // The game's own move finder lists the rack's moves (as the hint power does): take one over bonus squares
-            List<MoveOption> options = null;
-            run.Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(game.LocalPlayer.Champ, game.GetCurrentGrid(),
-                game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), rack.AvailableLetters, found => options = found)));
-            run.Until(() => options != null, "the rack's moves");
+            // One of the rack's moves over bonus squares
+            List<MoveOption> options = run.RackMoves(game);
             SpecialBoardTileType[,] bonus = game.GetBonusTiles();
             MoveOption option = options.First(o => o.word == o.word.ToLower() && o.placedIndexes.Count < 7
                 && o.range.Coordinates.Any(c => bonus[c.Item1, c.Item2] != SpecialBoardTileType.CN
@@ -187,7 +184,7 @@ public class GameplayTests
                 wordMultiplier *= square == SpecialBoardTileType.DW ? 2 : square == SpecialBoardTileType.TW ? 3 : 1;
                 int tile = Enumerable.Range(0, 7).First(t => rack.Letters[t] == letter && !used.Contains(t));
                 used.Add(tile);
-                Drop(run, tile, row, column);
+                run.Drop(tile, row, column);
             }
             PlayAndWaitForSave(run, game);
 
@@ -233,20 +230,6 @@ public class GameplayTests
         run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7
             && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the board, the rack and the player's turn");
         return game;
-    }
-
-    // Drags a rack tile onto a square as a finger does: the tile, pressed, follows the finger over the square and is
-    // let go there.
-    static void Drop(GameRun run, int rackIndex, int row, int column)
-    {
-        BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
-        run.Do(() =>
-        {
-            UIRackTile tile = board.BoardRack.GetRackTileForRackIndex(rackIndex);
-            tile.OnPointerDown(null);
-            tile.transform.position = board.BoardCamera.boardCam.WorldToScreenPoint(board.gameBoard[row][column].transform.position);
-            tile.OnPointerUp(null);
-        });
     }
 
     // The play button, then the frames until the move is applied and saved

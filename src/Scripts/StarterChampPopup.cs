@@ -31,6 +31,7 @@ public class StarterChampPopup : MenuPopup
         User user = GameManager.Instance.userData.User;
         user.AddQuantityForItem(GameManager.Instance.itemManager.getItemById(starterChamp.ChampId), 1);
         user.StarterChampId = starterChamp.ChampId;
+        user.LastBoughtChamp = starterChamp;
         user.HasStarterChamp = true;
         AnalyticsManager.Instance.TrackChampAutoAssigned(user, starterChamp);
         GameManager.Instance.saveStateManager.UpdateUser(user, () => { });

@@ -15,7 +15,7 @@ namespace Firebase
 {
     internal static class JsonTree
     {
-        public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
+        public static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (long)FirebaseApp.ClockAhead.TotalMilliseconds; } }
 
         // Firebase's key order: keys that are 32-bit integers first, by value; then the others, ordinally.
         public static int CompareKeys(string a, string b)

@@ -1,0 +1,453 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Firebase;
+using SimpleJSON;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Around the games: the missions (objectives) and the letter collection their rewards fill, and the story mode (the
+// campaign): its map, its levels against the campaign AI, the cooldown between them and the chest on the way.
+public class MetaTests
+{
+    static User User { get { return GameRun.User; } }
+    static List<ObjectiveProgress> Missions { get { return User.ObjectivesProgressManager.Progresses; } }
+
+    [Fact]
+    public void ANewPlayersMissionsProgressInAGameWithToastsAndAreCollected()
+    {
+        using (GameRun run = Returning(NewPlayer()))
+        {
+            // The day's missions, shown on the main page, one a slot: those a new player (champ level 1) is eligible for
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.MissionToastsPopup), "the day's missions");
+            OpenMissions(run);
+            Assert.Equal(new[] { "Start a game", "Collect 30 coins", "Finish 3 games" }, Shown(run).Select(item => Banner(item).text));
+            Assert.All(Shown(run), item => Assert.StartsWith("0/", item.progressText.text));
+            ObjectiveProgress startGame = Missions[0], coins = Missions[1];
+            Assert.Equal(new[] { "G", "O" }, new[] { startGame, coins }.Select(m => m.LetterReward.DisplayLetter).OrderBy(l => l));
+            run.Do(() => UIManager.Instance.GetActivePage().BottomTabBar.OnGamesButton());
+            run.UntilPage(MenuPages.MainPage);
+
+            // Starting a story level accomplishes the first: collected from its toast, its coins move the second on
+            Game game = PlayForMissions(run);
+            Assert.Equal(ObjectiveStatus.Collected, startGame.Status);
+            Assert.Equal(1, User.QuantityForItem(startGame.LetterReward.Item));
+            run.Until(() => run.SavedUser()["Inventory"]["Items"][startGame.LetterReward.Item.ItemId]["Earned"].AsInt == 1, "the letter saved");
+            run.Until(() => Toast(coins)?.progressText.text == "10/30" && Toast(coins).IncompleteState.activeSelf, "the mission's progress toast");
+            // The level's coins accomplish it; the missions page collects it
+            WinAndLeaveForMainPage(run, game);
+            Assert.Equal(ObjectiveStatus.Accomplished, coins.Status);
+            Assert.Equal(30, User.QuantityForItemId(Item.SoftCurrency));
+            OpenMissions(run);
+            Assert.Equal(ObjectiveStatus.Collected, coins.Status);
+            Assert.True(Shown(run)[1].completedContainer.activeSelf);
+            Assert.Equal(50, User.QuantityForItemId(Item.SoftCurrency));
+            Assert.Equal(1, User.QuantityForItem(coins.LetterReward.Item));
+            Assert.Equal("0/3 Completed", Shown(run)[2].progressText.text);
+        }
+    }
+
+    [Fact]
+    public void MissionsLeftUnfinishedWhenTheDayEndsAreTrashedAndTheirSlotsWaitTheirCooldown()
+    {
+        string data;
+        int dayEnd;
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            data = run.Data;
+            dayEnd = User.ObjectivesProgressManager.GetNextDailyExpiration();
+        }
+        using (GameRun run = new GameRun(data))
+        {
+            // The player comes back a few seconds before the day's end, and watches the missions page as the day ends
+            FirebaseApp.ClockAhead = TimeSpan.FromSeconds(dayEnd - 5 - Epoch.CurrentClientTime());
+            Returning(run);
+            OpenMissions(run);
+            Assert.All(Missions, mission => Assert.Equal(dayEnd, mission.ExpirationDate));
+            Assert.All(Shown(run), item => Assert.True(item.activeContainer.activeSelf));
+            run.Until(() => { Thread.Sleep(10); return Missions.All(mission => mission.Objective == null); }, "the day's end", 1000);
+
+            int cooldown = ObjectiveSlotManager.Instance.SlotForId("Easy").Cooldown;
+            Assert.All(Missions, mission => Assert.InRange(mission.Cooldown - Epoch.Current(), cooldown - 2, cooldown));
+            run.Until(() => Shown(run).All(item => item.cooldownContainer.activeSelf && !item.activeContainer.activeSelf
+                && System.Text.RegularExpressions.Regex.IsMatch(item.cooldownText.text, "^(60m|59m 5.s)$")), "the cooldowns counting down");
+            // Back on the page, the slots still wait: no new missions during the cooldown
+            run.Do(() => UIManager.Instance.GetActivePage().BottomTabBar.OnGamesButton());
+            run.UntilPage(MenuPages.MainPage);
+            OpenMissions(run);
+            Assert.All(Missions, mission => Assert.Null(mission.Objective));
+            Assert.All(Shown(run), item => Assert.True(item.cooldownContainer.activeSelf));
+        }
+    }
+
+    [Fact]
+    public void AMissionCountsOnlyTheEventsItsFilterMatchesUpToItsAmountAndIsOfferedOnlyToEligiblePlayers()
+    {
+        using (GameRun run = Returning(NewPlayer()))
+        {
+            ObjectiveProgress coins = Missions.Single(mission => mission.Objective.Id == "CollectCoins");
+            ItemManager items = GameManager.Instance.itemManager;
+            // Gems, a letter and spent coins are not collected coins
+            run.Do(() =>
+            {
+                ObjectiveEvents.RegisterCollectItemEvent(items.getItemById(Item.HardCurrency), 5);
+                ObjectiveEvents.RegisterCollectItemEvent(coins.LetterReward.Item, 1);
+                ObjectiveEvents.RegisterSpendItemEvent(Item.SoftCurrency, 10);
+                ObjectiveEvents.RegisterCollectItemEvent(items.getItemById(Item.SoftCurrency), 12);
+            });
+            Assert.Equal(12, coins.Progress);
+            Assert.Equal(ObjectiveStatus.InProgress, coins.Status);
+            run.Do(() => ObjectiveEvents.RegisterCollectItemEvent(items.getItemById(Item.SoftCurrency), 100));
+            Assert.Equal(30, coins.Progress);
+            Assert.Equal(ObjectiveStatus.Accomplished, coins.Status);
+
+            // The easy slot's other mission (play words) needs champ level 2: a level 1 player has none left to be offered
+            ObjectiveProgress spare = new ObjectiveProgress(User.ObjectivesProgressManager, "Easy");
+            JSONObject player = User.GetUserData();
+            Assert.Equal(1, player["ChampLevel"].AsInt);
+            Assert.False(spare.ChooseObjective(player, Epoch.Current()));
+            player["ChampLevel"] = 2;
+            Assert.True(spare.ChooseObjective(player, Epoch.Current()));
+            Assert.Equal("PlayWords", spare.Objective.Id);
+        }
+    }
+
+    [Fact]
+    public void CollectedLettersShowOnTheCollectionPageAndTheFullCollectionGivesItsPrize()
+    {
+        using (GameRun run = Returning(NewPlayer()))
+        {
+            LettersCollection collection = LettersCollectionManager.Instance.GetLettersCollectionWithId("Go");
+            // Each of two missions brings a letter of the collection: a story level's start and its coins
+            WinAndLeaveForMainPage(run, PlayForMissions(run));
+            OpenMissions(run);
+            Assert.Equal(0, User.QuantityForItemId(Item.HardCurrency));
+
+            run.Do(() => run.Page<ObjectiveListPage>().OnClickLettersCollectionButton());
+            run.UntilPage(MenuPages.LettersCollectionPage);
+            Assert.Equal(new[] { "G", "O" }, OwnedLetters(run));
+            Assert.True(User.LettersCollectionProgress.IsPrizeCompleted(collection.GrandPrize));
+            Assert.Equal(10, User.QuantityForItemId(Item.HardCurrency));
+            run.Until(() => run.SavedUser()["Inventory"]["Items"][Item.HardCurrency]["Earned"].AsInt == 10, "the prize saved");
+            Assert.Contains("\"Go_All\"", run.SavedUser()["LettersCollectionProgress"]["Progress"]["Go"]["CompletedPrizes"].ToString());
+            // Seen again, it is not given twice
+            run.Do(() => run.Page<LettersCollectionPage>().Close());
+            run.UntilPage(MenuPages.ObjectiveListPage);
+            run.Do(() => run.Page<ObjectiveListPage>().OnClickLettersCollectionButton());
+            run.UntilPage(MenuPages.LettersCollectionPage);
+            Assert.Equal(10, User.QuantityForItemId(Item.HardCurrency));
+        }
+    }
+
+    [Fact]
+    public void AStoryLevelIsPlayedAgainstItsCampaignAIAndItsWinOpensTheNextNodeAfterItsCooldown()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            Game game = StartLevel(run, 0);
+
+            // The level's game: its AI (who starts) against the player, with the level's turn limit
+            CampaignLevelNode level = (CampaignLevelNode)CampaignConfigManager.Instance.CampaignNodeForId("Story1_Level1");
+            Assert.Equal(GameStartMode.Campaign, game.GameStartMode);
+            Assert.Equal(AIPlayerManager.Instance.GetCampaignAiForId(level.campaignAiId).UserId, game.RemotePlayer.UserId);
+            Assert.Equal(1, game.TurnLimit);
+            Assert.True(game.RemotePlayer.Score > 0);
+            CampaignProgress progress = User.campaignProgress.ActiveProgress;
+            Assert.Equal(game.GameId, progress.InProgressGameId);
+
+            PlayBestWord(run, game);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
+            Assert.Equal(game.LocalPlayer.UserId, game.WinLossStatus);
+            Assert.True(run.Popup<CampaignGameOverPopup>(MenuPopups.CampaignGameOverPopup).transform.Find("WinBanner").gameObject.activeSelf);
+            Assert.Equal(level.victoryReward.Items[Item.SoftCurrency], User.QuantityForItemId(Item.SoftCurrency));
+            Assert.Equal(1, progress.ProgressNodeIndex);
+            Assert.Equal(CampaignProgress.NodeState.TimeLocked, progress.ProgressNodeState);
+            Assert.Null(progress.InProgressGameId);
+            run.Until(() => run.SavedUser()["CampaignProgress"]["Campaigns"]["Story1"]["ProgressNodeIndex"].AsInt == 1, "the progress saved");
+
+            run.Do(() => run.Popup<CampaignGameOverPopup>(MenuPopups.CampaignGameOverPopup).OnCloseButton());
+            run.UntilPage(MenuPages.CampaignPage);
+            CampaignPage map = run.Page<CampaignPage>();
+            Assert.Equal("1/3 Challengers Defeated", map.transform.Find("progressText").GetComponent<Text>().text);
+            Assert.True(Node(map, 0).transform.Find("completedRoot").gameObject.activeSelf);
+            Assert.True(Node(map, 1).transform.Find("timerWidget").gameObject.activeSelf);
+            Assert.Matches("^(60m|59m 5.s)$", Node(map, 1).transform.Find("timerText").GetComponent<Text>().text);
+        }
+    }
+
+    [Fact]
+    public void AStoryNodeInCooldownIsOpenedAtOnceForItsPriceInCoins()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            WinLevel(run, 0);
+            CampaignPage map = run.Page<CampaignPage>();
+            run.Do(() => Node(map, 1).OnTap());
+            CampaignTimerSkipPopup skip = run.Popup<CampaignTimerSkipPopup>(MenuPopups.CampaignTimerSkipPopup);
+            Assert.Equal("10", skip.transform.Find("coinsCost").GetComponent<Text>().text);
+            Assert.Equal("20", skip.transform.Find("coinsAmount").GetComponent<Text>().text);
+
+            run.Do(() => skip.OnPlayNowTapped());
+            run.Do(() => run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.CampaignTimerSkipPopup));
+            Assert.Equal(10, User.QuantityForItemId(Item.SoftCurrency));
+            Assert.Equal(CampaignProgress.NodeState.Available, User.campaignProgress.ActiveProgress.ProgressNodeState);
+            run.Until(() => run.SavedUser()["CampaignProgress"]["Campaigns"]["Story1"]["ProgressNodeState"].AsInt
+                == (int)CampaignProgress.NodeState.Available, "the open node saved");
+            Assert.Equal(10, run.SavedUser()["Inventory"]["Items"][Item.SoftCurrency]["Spent"].AsInt);
+            run.Do(() => Node(map, 1).OnTap());
+            Assert.True(run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup).transform.Find("playBtn").gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void TheChestOnTheStoryMapOpensWithItsRewardAfterTheLevelBeforeIt()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            WinLevel(run, 0);
+            run.Do(() => Node(run.Page<CampaignPage>(), 1).OnTap());
+            run.Do(() => run.Popup<CampaignTimerSkipPopup>(MenuPopups.CampaignTimerSkipPopup).OnPlayNowTapped());
+            run.Do(() => run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            run.Do(() => run.Page<CampaignPage>().OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            Game game = StartLevel(run, 1);
+            PlayBestWord(run, game);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
+            run.Do(() => run.Popup<CampaignGameOverPopup>(MenuPopups.CampaignGameOverPopup).OnCloseButton());
+            int coins = User.QuantityForItemId(Item.SoftCurrency);
+
+            // Back on the map, the chest opens by itself
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignChestReveal), "the chest");
+            CampaignChestRevealPopup chest = run.Popup<CampaignChestRevealPopup>(MenuPopups.CampaignChestReveal);
+            Assert.Equal(new[] { "5", "50" }, chest.GetComponentsInChildren<Text>().Where(t => t.name.StartsWith("rewardCurrencyText"))
+                .Select(t => t.text).OrderBy(t => t));
+            run.Do(() => chest.OnChestTapped());
+            run.Do(() => chest.OnCloseTapped());
+
+            Assert.Equal(coins + 50, User.QuantityForItemId(Item.SoftCurrency));
+            Assert.Equal(5, User.QuantityForItemId(Item.HardCurrency));
+            CampaignProgress progress = User.campaignProgress.ActiveProgress;
+            Assert.Equal(3, progress.ProgressNodeIndex);
+            Assert.Equal(CampaignProgress.NodeState.Complete, progress.GetStateForNodeIndex(2));
+            // The map shows the chest claimed and the last level cooling down
+            CampaignMap map = run.Page<CampaignPage>().GetComponentInChildren<CampaignMap>();
+            Assert.True(map.nodeLocations[2].GetComponentInChildren<CampaignTreasureNodeUI>().transform.Find("claimedRoot").gameObject.activeSelf);
+            Assert.True(Node(run.Page<CampaignPage>(), 3).transform.Find("timerWidget").gameObject.activeSelf);
+            run.Until(() => run.SavedUser()["CampaignProgress"]["Campaigns"]["Story1"]["ProgressNodeIndex"].AsInt == 3, "the progress saved");
+            Assert.Equal(5, run.SavedUser()["Inventory"]["Items"][Item.HardCurrency]["Earned"].AsInt);
+        }
+    }
+
+    [Fact]
+    public void AStoryNodeInCooldownCannotStartItsPriceFallsWithTheTimeLeftAndItOpensWhenTheCooldownEnds()
+    {
+        string data;
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            WinLevel(run, 0);
+            run.Do(() => run.Page<CampaignPage>().OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            // The main page's story cell counts down; a tap leads to the price of an early start, not to the level
+            CampaignMainPageCell cell = run.Page<MainPage>().GetComponentInChildren<CampaignMainPageCell>();
+            Assert.True(cell.transform.Find("cooldownHolder").gameObject.activeSelf);
+            Assert.Matches("^Ready in (60m|59m)$", cell.transform.Find("cooldownTimer").GetComponent<Text>().text);
+            run.Do(() => cell.OnTap());
+            run.UntilPage(MenuPages.CampaignPage);
+            Assert.True(UIManager.Instance.IsPopupActive(MenuPopups.CampaignTimerSkipPopup));
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.CampaignLevelSelectPopup));
+            data = run.Data;
+        }
+        using (GameRun run = new GameRun(data))
+        {
+            // About half the cooldown later, half the price
+            FirebaseApp.ClockAhead = TimeSpan.FromMinutes(31);
+            Returning(run);
+            run.Do(() => run.Page<MainPage>().GetComponentInChildren<CampaignMainPageCell>().OnTap());
+            run.UntilPage(MenuPages.CampaignPage);
+            CampaignTimerSkipPopup skip = run.Popup<CampaignTimerSkipPopup>(MenuPopups.CampaignTimerSkipPopup);
+            Assert.Equal("5", skip.transform.Find("coinsCost").GetComponent<Text>().text);
+            Assert.Matches("^(29m|28m 5.s)$", skip.transform.Find("timeRemaining").GetComponent<Text>().text);
+        }
+        using (GameRun run = new GameRun(data))
+        {
+            FirebaseApp.ClockAhead = TimeSpan.FromMinutes(61);
+            run.UntilPage(MenuPages.MainPage);
+            CampaignMainPageCell cell = run.Page<MainPage>().GetComponentInChildren<CampaignMainPageCell>();
+            Assert.True(cell.transform.Find("startGameHolder").gameObject.activeSelf);
+            run.Do(() => cell.OnTap());
+            run.UntilPage(MenuPages.CampaignPage);
+            Assert.True(run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup).transform.Find("playBtn").gameObject.activeSelf);
+            Assert.Equal(CampaignProgress.NodeState.Available, User.campaignProgress.ActiveProgress.ProgressNodeState);
+        }
+    }
+
+    [Fact]
+    public void AResignedStoryLevelLeavesTheMapAsItWasAndOffersARematch()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            Game game = StartLevel(run, 0);
+            run.Do(() => run.Page<InGamePage>().OnOptionsButton());
+            run.Do(() => run.Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnResignButton());
+            run.Do(() => run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
+
+            CampaignGameOverPopup gameOver = run.Popup<CampaignGameOverPopup>(MenuPopups.CampaignGameOverPopup);
+            Assert.Equal(game.RemotePlayer.UserId, game.WinLossStatus);
+            Assert.Equal("YOU'VE RESIGNED!", gameOver.transform.Find("LoseBannerText").GetComponent<Text>().text);
+            Assert.True(gameOver.transform.Find("rematchButton").gameObject.activeSelf);
+            CampaignProgress progress = User.campaignProgress.ActiveProgress;
+            Assert.Equal(0, progress.ProgressNodeIndex);
+            Assert.Equal(CampaignProgress.NodeState.Available, progress.ProgressNodeState);
+            Assert.Null(progress.InProgressGameId);
+            Assert.Equal(0, User.QuantityForItemId(Item.SoftCurrency));
+
+            run.Do(() => gameOver.OnRematchMenu());
+            run.UntilPage(MenuPages.CampaignPage);
+            Assert.True(run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup).transform.Find("playBtn").gameObject.activeSelf);
+        }
+    }
+
+    // A player's first start (sign-up, first-time slides, the story mode's intro): their data folder
+    static string NewPlayer()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            return run.Data;
+        }
+    }
+
+    static GameRun Returning(string data)
+    {
+        return Returning(new GameRun(data));
+    }
+
+    // The player's next start: the missions, open since the starter champ has a level, welcome them on the main page
+    // (with the day's missions)
+    static GameRun Returning(GameRun run)
+    {
+        run.UntilPage(MenuPages.MainPage);
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the missions' welcome");
+        run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+        return run;
+    }
+
+    static void OpenMissions(GameRun run)
+    {
+        run.Do(() => UIManager.Instance.GetActivePage().BottomTabBar.OnObjectivesButton());
+        run.UntilPage(MenuPages.ObjectiveListPage);
+    }
+
+    static UIObjectivesItem[] Shown(GameRun run)
+    {
+        return run.Page<ObjectiveListPage>().GetComponentsInChildren<UIObjectivesItem>();
+    }
+
+    // The description on the banner of the item's slot
+    static Text Banner(UIObjectivesItem item)
+    {
+        return new[] { item.activeBannerEasy, item.activeBannerMedium, item.activeBannerHard }.Single(b => b.activeSelf)
+            .transform.Find("Description").GetComponent<Text>();
+    }
+
+    static UIObjectivesProgressToast Toast(ObjectiveProgress mission)
+    {
+        return UIManager.Instance.GetComponentsInChildren<UIObjectivesProgressToast>().LastOrDefault(toast =>
+            new[] { toast.BannerEasy, toast.BannerMedium, toast.BannerHard }.Any(b => b.activeSelf
+                && b.transform.Find("Description").GetComponent<Text>().text == mission.Objective.Description));
+    }
+
+    static IEnumerable<string> OwnedLetters(GameRun run)
+    {
+        return run.Page<LettersCollectionPage>().transform.Find("lettersContainer").GetComponentsInChildren<LettersCollectionLetter>()
+            .Where(letter => letter.letterOwned.gameObject.activeSelf).Select(letter => letter.letterOwned.text);
+    }
+
+    static CampaignLevelNodeUI Node(CampaignPage map, int index)
+    {
+        return map.GetComponentInChildren<CampaignMap>().nodeLocations[index].GetComponentInChildren<CampaignLevelNodeUI>();
+    }
+
+    // From the main page: the story mode's map (once its first-time pan is over), the level's node and Play in its
+    // popup; the level's board opens, the campaign AI (who starts) plays, then it is the player's turn
+    static Game StartLevel(GameRun run, int node)
+    {
+        run.Do(() => run.Page<MainPage>().OnStoryModeButton(1));
+        run.UntilPage(MenuPages.CampaignPage);
+        CampaignPage map = run.Page<CampaignPage>();
+        run.Until(() => !map.transform.Find("inputScrim").gameObject.activeSelf, "the map's intro");
+        run.Do(() => Node(map, node).OnTap());
+        run.Do(() => run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup).OnPlayButton());
+        run.UntilPage(MenuPages.InGamePage);
+        Game game = GameManager.Instance.userData.currentPlayingGame;
+        run.Until(() => game.CurrentPlayer.IsLocalPlayer && game.DetailJSONObject["TurnStarted"].AsInt == 1
+            && BoardMechanic.Instance.boardVisualCreation.BoardRack.GetCurrentLetters().Count == 7, "the AI's word and the player's turn");
+        return game;
+    }
+
+    // The rack's best scoring word (blanks aside) laid tile by tile and played: against the easy AI of the first
+    // levels, it wins the one-turn level
+    static void PlayBestWord(GameRun run, Game game)
+    {
+        MoveOption best = run.RackMoves(game).Where(o => o.word == o.word.ToLower()).OrderByDescending(o => o.points).First();
+        List<string> rack = game.LocalPlayer.Rack.Letters.ToList();
+        foreach (int i in best.placedIndexes)
+        {
+            int tile = rack.IndexOf(best.word.Substring(i, 1));
+            rack[tile] = null;
+            run.Drop(tile, best.range.Coordinates[i].Item1, best.range.Coordinates[i].Item2);
+        }
+        run.Do(() => run.Page<InGamePage>().OnEndTurn());
+    }
+
+    // A level won from the main page, back on the map
+    static void WinLevel(GameRun run, int node)
+    {
+        Game game = StartLevel(run, node);
+        PlayBestWord(run, game);
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
+        Assert.Equal(game.LocalPlayer.UserId, game.WinLossStatus);
+        BackOnMap(run);
+    }
+
+    // The game over popup closed, back on the map; the games' first-time prompt (offered while the next node cools
+    // down) answered "not now"
+    static void BackOnMap(GameRun run)
+    {
+        run.Do(() => run.Popup<CampaignGameOverPopup>(MenuPopups.CampaignGameOverPopup).OnCloseButton());
+        run.UntilPage(MenuPages.CampaignPage);
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpWithChampPopup), "the games' first-time prompt");
+        run.Do(() => run.Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpWithChampPopup).OnCancel());
+    }
+
+    // From the main page, a story level for the day's missions: its start accomplishes the first, whose toast the
+    // player taps to collect it; then it is the player's turn
+    static Game PlayForMissions(GameRun run)
+    {
+        ObjectiveProgress startGame = Missions[0];
+        Game game = StartLevel(run, 0);
+        Assert.Equal(ObjectiveStatus.Accomplished, startGame.Status);
+        run.Until(() => Toast(startGame)?.progressText.text == "1/1" && Toast(startGame).CompleteButton.activeSelf, "the accomplished mission's toast");
+        run.Do(() => Toast(startGame).OnCompleteButton());
+        return game;
+    }
+
+    static void WinAndLeaveForMainPage(GameRun run, Game game)
+    {
+        PlayBestWord(run, game);
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
+        BackOnMap(run);
+        run.Do(() => run.Page<CampaignPage>().OnBackButton());
+        run.UntilPage(MenuPages.MainPage);
+    }
+}
