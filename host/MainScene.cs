@@ -61,12 +61,12 @@ public static class MainScene
             Set(uiManager, "menuPopupsNames", Enum.GetValues(typeof(MenuPopups)).Cast<MenuPopups>()
                 .Select(p => popupPrefabs.TryGetValue(p, out string name) ? name : p.ToString()).ToList());
 
+            Set(uiManager, "uiObjectiveToastsPrefab", Resources.Load<UIObjectivesProgressToast>("UIObjectivesProgressToast"));
             foreach (Component c in new Component[] { uiManager, boardMechanic, boardVisualCreation, gameManager.designInformation })
                 Placeholders.Fill(c);
-            // UIObjectivesProgressToast.SetUpBanner: each banner of the missions' toast has a "Description" text
-            var toast = (UIObjectivesProgressToast)uiManager.GetType().GetField("uiObjectiveToastsPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(uiManager);
-            foreach (GameObject banner in new[] { toast.BannerEasy, toast.BannerMedium, toast.BannerHard })
-                Placeholders.AddChild(banner.transform, "Description", typeof(Text));
+            // The top bar that drops down over pages without one (doobers fly to it) lies deeper: its level bar's fill
+            foreach (ProgressBarController bar in uiManager.GetComponentsInChildren<ProgressBarController>(true))
+                Placeholders.Fill(bar);
         });
     }
 
