@@ -40,6 +40,11 @@ public static class MainScene
             boardMechanic.boardVisualCreation = boardVisualCreation;
             GameObject boardCamera = new GameObject("BoardCamera", typeof(Camera));
             Set(boardVisualCreation, "boardCam", boardCamera.AddComponent<BoardCamera>());
+            // The tile and the outline that hints show on the board (BoardVisualCreation.CreateHintTile, HintRange)
+            Set(boardVisualCreation, "letterHintPrefab", Resources.Load<LetterTile>("Prefabs/LetterHintTile"));
+            Set(boardVisualCreation, "wordRangePrefab", Resources.Load<RangeOutline>("Prefabs/RangeOutline").gameObject);
+            // The circle that darkens the board around a power's effect (BoardVisualCreation.ActivateDarkenCircle)
+            Set(boardVisualCreation, "darkenCircle", Child(boardVisualCreation, "darkenCircle", typeof(SpriteRenderer)));
 
             GameObject managers = new GameObject("GameManager");
             GameManager gameManager = managers.AddComponent<GameManager>();

@@ -1,7 +1,9 @@
 // The host's part of the prefabs that have no file here: the children the game's code looks up by name (Find), the
-// components it expects beside a script, the cells that are prefabs of their own and the optional parts a prefab
-// lacks, which a blank placeholder cannot know. Everything else of a prefab stays a blank placeholder.
+// components it expects beside a script, the cells that are prefabs of their own, the optional parts a prefab lacks
+// and the steps a power's prefab lists, which a blank placeholder cannot know. Everything else of a prefab stays a
+// blank placeholder.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -20,9 +22,36 @@ public static class PrefabStructure
     // with nothing in it): the page or popup, then the fields leading to the cell
     static readonly string[][] cellPrefabs = { new[] { "MissionToastsPopup", "toastPrefab" }, new[] { "ObjectiveListPage", "uiObjectivesPrefab" },
         new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
-        new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" } };
+        new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
+        new[] { "LobbyPage", "uiChampPrefab" } };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
+
+    // Each power prefab's steps (ChampPower.powerSteps), in the order they run: a power's start step opens its popup, then
+    // the step that takes the player's pick, or the one step that applies the power
+    static readonly Dictionary<Type, Type[]> powerSteps = new Dictionary<Type, Type[]>
+    {
+        { typeof(BestPlayPower), new[] { typeof(BestPlayStep) } },
+        { typeof(BestWordSlowRevealPower), new[] { typeof(BestWordSlowRevealStep) } },
+        { typeof(BoardGrowthPower), new[] { typeof(BoardGrowthStep) } },
+        { typeof(BonusHighlightPower), new[] { typeof(BonusHighlightStep) } },
+        { typeof(BoosterPower), new[] { typeof(BoosterSelectTileStep) } },
+        { typeof(DoubleNextWordPower), new[] { typeof(DoubleNextWordStep) } },
+        { typeof(DoubleTriple), new[] { typeof(DoubleTripleStart), typeof(DoubleTripleSelectTile) } },
+        { typeof(DowsingRodPower), new[] { typeof(DowsingRodHighlightTiles) } },
+        { typeof(HighlightPlayableMovesPower), new[] { typeof(HighlightPlayableMovesStep) } },
+        { typeof(HighlightPlayableTilesPower), new[] { typeof(HighlightPlayableTilesStep) } },
+        { typeof(InfoPower), new[] { typeof(InfoStep) } },
+        { typeof(MeteorPower), new[] { typeof(MeteorStartStep), typeof(MeteorSelectTileStep) } },
+        { typeof(MorphLetter), new[] { typeof(MorphLetterStart), typeof(MorphLetterTileSelect), typeof(MorphLetterSelect) } },
+        { typeof(NTileMoveDetector), new[] { typeof(NTileMoveDetectorHighlightStep) } },
+        { typeof(PassTurnForPointsPower), new[] { typeof(PassTurnForPointsStep) } },
+        { typeof(PlaceholderPower), new[] { typeof(PlaceholderStep) } },
+        { typeof(ShootForTheStarsPower), new[] { typeof(ShootForTheStarsStartStep) } },
+        { typeof(SwapFree), new[] { typeof(SwapFreeStart), typeof(SwapFreeTileSelect) } },
+        { typeof(ThreeLetterDetector), new[] { typeof(ThreeLetterDetectorStart), typeof(ThreeLetterHighlightStep) } },
+        { typeof(ThreePointSprinklePower), new[] { typeof(ThreePointSprinkleStep) } },
+    };
 
     /// <summary>Adds the named children to the blank placeholders of the pages and popups.</summary>
     public static void Add()
@@ -30,6 +59,11 @@ public static class PrefabStructure
         Placeholders.Companions[typeof(ChampSprite)] = new[] { typeof(Image) };
         Placeholders.Companions[typeof(ProgressBarController)] = new[] { typeof(Image) };
         Placeholders.Companions[typeof(UIRackTile)] = new[] { typeof(TileIntroAnimation) };
+        // A board square and a letter tile on it are hit by the board camera's rays (the powers' picks on the board)
+        Placeholders.Companions[typeof(BoardTile)] = new[] { typeof(Collider) };
+        Placeholders.Companions[typeof(LetterTile)] = new[] { typeof(Collider) };
+        // A letter to pick in the power popups is a button
+        Placeholders.Companions[typeof(SwapFreeUILetter)] = new[] { typeof(Button) };
         // The pages that show the player's currencies carry the top bar (MenuPage.Show)
         foreach (MenuPages page in new[] { MenuPages.MainPage, MenuPages.ShopPage })
             Placeholders.Fill(Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).AddComponent<UITopBar>(), true);
@@ -66,9 +100,12 @@ public static class PrefabStructure
         Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/LobbyPage").GetComponentInChildren<Carousel>(true);
         carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
         Placeholders.Fill(carousel.baseCell, true);
-        // A rack tile's and a board tile's mesh, whose material takes the player's colours
+        // A rack tile's, a board tile's and a hint tile's mesh, whose material takes the player's colours; a rack tile's
+        // overlay (a selection border) is a mesh too
         Resources.Load<UIRackTile>("Tiles/RackChiclet").tileObject.AddComponent<MeshRenderer>();
+        Resources.Load<UIRackTile>("Tiles/RackChiclet").transform.Find("tileOverlayPrefab").gameObject.AddComponent<MeshRenderer>();
         Resources.Load<LetterTile>("Tiles/Chiclet").tileObject.AddComponent<MeshRenderer>();
+        Resources.Load<LetterTile>("Prefabs/LetterHintTile").tileObject.AddComponent<MeshRenderer>();
         // The game page's layout (a 1080x1920 canvas, the page at its centre): the board's viewport lies between the game
         // id line above the rack and the activity log under the header
         Transform inGamePage = Resources.Load<GameObject>("Prefabs/UIPrefabs/InGamePage").transform;
@@ -78,6 +115,18 @@ public static class PrefabStructure
         Placeholders.Fill(inGamePage.Find("optionsButton").gameObject.AddComponent<PressedObjectController>(), true);
         // The club page's create tab loads the club create/edit page under another name
         Resources.Load<CreateEditClubPage>("CreateOrEditClubPage");
+        // The power prefabs (Resources "Prefabs/Powers/<class>") carry their steps
+        foreach (KeyValuePair<Type, Type[]> power in powerSteps)
+        {
+            ChampPower prefab = Resources.Load<ChampPower>("Prefabs/Powers/" + power.Key.Name);
+            var steps = (List<PowerStepBase>)typeof(ChampPower).GetField("powerSteps", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(prefab);
+            foreach (Type step in power.Value)
+            {
+                Component component = prefab.gameObject.AddComponent(step);
+                Placeholders.Fill(component, true);
+                steps.Add((PowerStepBase)component);
+            }
+        }
         // The chat pages' scroll views scroll the container of the messages
         ScrollContent(Resources.Load<GameObject>("Prefabs/UIPrefabs/UserChatPage"), "messagesContainer");
         ScrollContent(Resources.Load<GameObject>("ClubChatPage"), "chatContentLayer");

@@ -6,6 +6,7 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BotGame;
 
 // The core game: a new guest starts a SmartMatch from the main page (the first one is against a bot), lays a word
 // from the rack on the board and plays it, the bot answers, the game ends and is listed on the main page; and the
@@ -194,97 +195,5 @@ public class GameplayTests
             Assert.Equal(letters * wordMultiplier, game.LocalPlayer.Score);
             Assert.Equal(option.points, game.LocalPlayer.Score);
         }
-    }
-
-    // A new guest's way to a game against a bot: the sign-up, the first-time slides and the story mode's intro (a new
-    // player's first stop), back to the main page, SmartMatch (the first one is against a bot), Play in the lobby with
-    // the starter champ; then the board opens, the rack's tiles fly in and the player's turn starts. The bag's shuffle
-    // and the bot's pick use Unity's Random: a fixed seed gives the same racks and bot (Max) on every run; the tests
-    // still read the letters from the rack.
-    static Game StartBotGame(GameRun run)
-    {
-        Random.InitState(13);
-        run.UntilPage(MenuPages.InitialLoginPage);
-        InitialLoginPage login = run.Page<InitialLoginPage>();
-        run.Do(() =>
-        {
-            login.GetComponentInChildren<InputField>().text = "Wordsmith";
-            login.OnUserNameInputChanged();
-            login.OnPlayAsGuest();
-        });
-        run.UntilPage(MenuPages.MainPage);
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.FtuePopup), "the first-time slides");
-        run.Do(() => Popup<FtueSlidePopup>(MenuPopups.FtuePopup).OnTap());
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpWithChampPopup), "the story mode prompt");
-        run.Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpWithChampPopup).OnConfirm());
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignIntroPopup), "the story mode intro");
-        run.Do(() => Popup<CampaignIntroPopup>(MenuPopups.CampaignIntroPopup).OnPlayTapped());
-        run.UntilPage(MenuPages.CampaignPage);
-        run.Do(() => run.Page<CampaignPage>().OnBackButton());
-        run.UntilPage(MenuPages.MainPage);
-
-        MainPage main = run.Page<MainPage>();
-        run.Do(() => main.OnCreateGameButton());
-        run.Do(() => main.OnMatchmaking());
-        run.UntilPage(MenuPages.LobbyPage);
-        run.Do(() => run.Page<LobbyPage>().OnStart());
-        run.UntilPage(MenuPages.InGamePage);
-        Game game = GameManager.Instance.userData.currentPlayingGame;
-        run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7
-            && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the board, the rack and the player's turn");
-        return game;
-    }
-
-    // Drags a rack tile onto a square as a finger does: the tile, pressed, follows the finger over the square and is
-    // let go there.
-    static void Drop(GameRun run, int rackIndex, int row, int column)
-    {
-        BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
-        run.Do(() =>
-        {
-            UIRackTile tile = board.BoardRack.GetRackTileForRackIndex(rackIndex);
-            tile.OnPointerDown(null);
-            tile.transform.position = board.BoardCamera.boardCam.WorldToScreenPoint(board.gameBoard[row][column].transform.position);
-            tile.OnPointerUp(null);
-        });
-    }
-
-    // The play button, then the frames until the move is applied and saved
-    static void PlayAndWaitForSave(GameRun run, Game game)
-    {
-        int turn = game.TurnNumber;
-        run.Do(() => run.Page<InGamePage>().OnEndTurn());
-        run.Until(() => SavedGame(run, game, GameRun.User.UserId)["TurnLog"]["Turns"].AsArray.Count == turn, "the move saved");
-    }
-
-    // The rack indexes of the shortest dictionary word the rack's letters make (blanks aside), trying their orders
-    static List<int> WordFromRack(Rack rack)
-    {
-        List<int> tiles = Enumerable.Range(0, 7).Where(i => rack.Letters[i] != " ").ToList();
-        return Enumerable.Range(2, 6).SelectMany(length => Orders(tiles, length))
-            .First(order => DictionaryWordCheck.Instance.IsValidWord(string.Concat(order.Select(i => rack.Letters[i]))));
-    }
-
-    static IEnumerable<List<int>> Orders(List<int> items, int length)
-    {
-        if (length == 0) return new[] { new List<int>() };
-        return items.SelectMany(first => Orders(items.Where(i => i != first).ToList(), length - 1)
-            .Select(rest => rest.Prepend(first).ToList()));
-    }
-
-    static IEnumerable<JSONNode> Items(JSONNode array)
-    {
-        return Enumerable.Range(0, array.AsArray.Count).Select(i => array.AsArray[i]);
-    }
-
-    static BoardRack RackView() { return BoardMechanic.Instance.boardVisualCreation.BoardRack; }
-
-    static T Popup<T>(MenuPopups popup) where T : Component { return UIManager.Instance.GetActivePopup(popup).GetComponent<T>(); }
-
-    // The game as the backend stand-in keeps it for a player
-    static JSONNode SavedGame(GameRun run, Game game, string userId)
-    {
-        JSONNode database = JSON.Parse(File.ReadAllText(Path.Combine(run.Data, "firebase-database.json")));
-        return database["local"]["UserGameStates"][userId]["GameDetail"][game.GameId];
     }
 }

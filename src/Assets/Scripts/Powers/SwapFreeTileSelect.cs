@@ -22,7 +22,7 @@ public class SwapFreeTileSelect : PowerStepBase {
 	public override void EnterStep () {
 		base.EnterStep ();
 		GameManager.Instance.eventManager.OnUndoTurn.Invoke ();
-		UIManager.Instance.ShowPopup (MenuPopups.SwapFreePowerPopup).GetComponent<SwapFreePowerPopup> ().OpenPopup (champPower);
+		UIManager.Instance.GetActivePopup (MenuPopups.SwapFreePowerPopup).GetComponent<SwapFreePowerPopup> ().OpenPopup (champPower);
 		UIManager.Instance.GetActivePopup (MenuPopups.SwapFreePowerPopup).GetComponent<SwapFreePowerPopup> ().GoToSwapView ();
 		selectedTiles = new List<UIRackTile> ();
 	}

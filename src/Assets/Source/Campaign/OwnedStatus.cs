@@ -3,7 +3,7 @@ public enum OwnedStatus
 {
     Owned,
     OwnedD,
-    Rented,
     FreeRotation,
+    Rented = FreeRotation, // the lobby's name for a champ played for free this period (User.GetOwnedStatus gives FreeRotation)
     UnOwned,
 }

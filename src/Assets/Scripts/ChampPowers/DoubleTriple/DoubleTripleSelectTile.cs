@@ -33,7 +33,7 @@ public class DoubleTripleSelectTile : PowerStepBase
 		});
 
 		isStateActive = true;
-		UIManager.Instance.ShowPopup(MenuPopups.DoubleTriplePowerPopup).GetComponent<DoubleTriplePowerPopup>().OpenPopup(champPower);
+		UIManager.Instance.GetActivePopup(MenuPopups.DoubleTriplePowerPopup).GetComponent<DoubleTriplePowerPopup>().OpenPopup(champPower);
 		UIManager.Instance.GetActivePopup(MenuPopups.DoubleTriplePowerPopup).GetComponent<DoubleTriplePowerPopup>().GoToSwapTile();
 		
 		selectedTile = null;

@@ -54,7 +54,6 @@ public class DowsingRodHighlightTiles : PowerStepBase
     {
 		BoardMechanic.Instance.boardVisualCreation.StartCoroutine(ShowOnBoard());
 
-		selectedTile = null;
 		isStateActive = false;
     }
 
@@ -176,6 +175,8 @@ public class DowsingRodHighlightTiles : PowerStepBase
 		{
 			UIManager.Instance.OpenInformationPopup("Dowsing Rod", "No locations found :-(", RefreshAndExit, true);
 		}
+
+		selectedTile = null;
 	}
 
 	private void RefreshAndExit()

@@ -540,7 +540,8 @@ public class PowerVisualRunner
             page.StartCoroutine(UIUtils.MoveObjectTo(container.gameObject, startPos, 0.5f));
 
             // Do the tile changes
-            animator.SetInteger("PowerProgress", 1);
+            if (animator != null)
+                animator.SetInteger("PowerProgress", 1);
 
             foreach (BoardGrowthInfo growth in info)
             {

@@ -1,0 +1,352 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using SimpleJSON;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static BotGame;
+
+// Champs' powers in a game against a bot: the power button dragged from the game screen onto the board starts the
+// power, its steps run (popups, taps on rack tiles and board squares), its move is applied and saved, a charge is
+// spent and its effect shows; passive powers in the scoring and a champ's power at its turn start; the limits on
+// starting a power. The starter champ carries Double Next Word, Pass For Points and Three Point Sprinkle; the others
+// are the lobby's free champs.
+public class PowersTests
+{
+    [Fact]
+    public void DoubleNextWordIsUsedAtOnceAndTheWordPlayedNextScoresDouble()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+
+            UsePower(run, 0);
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "X2"), "the power's move saved");
+            Assert.Equal(0, game.LocalPlayer.GetChargesRemaining(0));
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[0].AsInt);
+            Assert.Equal(2, SavedPlayer(run, game)["NextTurnBonusMultiplier"].AsInt);
+
+            int points = PlayWord(run, game);
+            Assert.Equal(2 * points, game.LocalPlayer.Score);
+            run.Until(() => ScoreText(run, "leftPlayerScoreNotSelected") == (2 * points).ToString(), "the doubled score shown");
+            Assert.Equal(2 * points, SavedPlayer(run, game)["Score"].AsInt);
+        }
+    }
+
+    [Fact]
+    public void BoosterAddsItsPointsToTheRackTileTappedInItsPopup()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "alice");
+            int tile = Enumerable.Range(0, 7).First(i => game.LocalPlayer.Rack.Letters[i] != " ");
+            int letterPoints = GameManager.Instance.designInformation.GetLetterScore(game.LocalPlayer.Rack.Letters[tile]);
+
+            UsePower(run, 0);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.BoosterPopup), "the booster's popup");
+            BoosterPopup popup = Popup<BoosterPopup>(MenuPopups.BoosterPopup);
+            TapRackTile(run, tile);
+            run.Do(() => popup.UseIt());
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "BW"), "the power's move saved");
+
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "BW");
+            Assert.Equal(tile, move["Data"]["RackIndex"].AsInt);
+            Assert.Equal(2, move["Data"]["Points"].AsInt);
+            Assert.Equal(2, SavedPlayer(run, game)["Charges"].AsArray[0].AsInt);
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.BoosterPopup));
+            Assert.Equal(letterPoints + 2, game.LocalPlayer.Rack.GetPointsForRackIndex(tile));
+            run.Until(() => RackView().GetRackTileForRackIndex(tile).GetScore().GetComponent<TMPro.TextMeshPro>().text
+                == (letterPoints + 2).ToString(), "the boosted points on the rack tile");
+        }
+    }
+
+    [Fact]
+    public void MeteorBlocksTheBoardSquareTappedAfterItsConfirmation()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "biggie");
+
+            UsePower(run, 0);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.ConfirmationPopup), "the meteor's confirmation");
+            run.Do(() => Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.MeteorPowerPopup), "the meteor's popup");
+            TapSquare(run, 6, 6);
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "MT"), "the power's move saved");
+
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "MT");
+            Assert.Equal(new[] { 6, 6 }, new[] { move["Data"]["R"].AsInt, move["Data"]["C"].AsInt });
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[0].AsInt);
+            Assert.Equal(SpecialBoardTileType.MR, game.GetBonusTiles()[6, 6]);
+            run.Until(() => !UIManager.Instance.IsPopupActive(MenuPopups.MeteorPowerPopup), "the popup closed");
+            Assert.Equal(SpecialBoardTileType.MR, BoardMechanic.Instance.boardVisualCreation.gameBoard[6][6].boardType);
+            // a tile dropped on the blocked square goes back to the rack
+            Drop(run, 0, 6, 6);
+            Assert.False(game.LocalPlayer.Rack.HasProposedAnything());
+        }
+    }
+
+    [Fact]
+    public void BestPlayHintShowsTheBestWordsSquaresWithTwoOfItsLetters()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "robin");
+
+            UsePower(run, 1);
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "HBPM"), "the power's move saved");
+            Assert.Equal(1, SavedPlayer(run, game)["Charges"].AsArray[1].AsInt);
+            Assert.Equal(HintBestPlayEffect.TypeCode, SavedPlayer(run, game)["Effects"].AsArray[0]["Type"].Value);
+
+            BoardWord best = null;
+            run.Do(() => game.GetBestWord(word => best = word));
+            run.Until(() => best != null, "the best word");
+            BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
+            run.Until(() => HintTiles().Count() == best.word.Length, "the hint on the board");
+            foreach (LetterTile hint in HintTiles())
+            {
+                int i = best.range.Coordinates.FindIndex(c => board.gameBoard[c.Item1][c.Item2].transform.position.x == hint.transform.position.x
+                    && board.gameBoard[c.Item1][c.Item2].transform.position.y == hint.transform.position.y);
+                Assert.True(hint.Letter == " " || hint.Letter == best.word.Substring(i, 1), hint.Letter + " at " + i + " of " + best.word);
+            }
+            Assert.Equal(2, HintTiles().Count(hint => hint.Letter != " "));
+        }
+    }
+
+    [Fact]
+    public void PassForPointsAddsItsPointsAndPassesTheTurnToTheBot()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+
+            UsePower(run, 1);
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "PTP"), "the power's move saved");
+
+            Assert.Equal(15, game.LocalPlayer.Score);
+            Assert.False(game.CurrentPlayer.IsLocalPlayer);
+            Assert.Equal(2, game.TurnNumber);
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "PTP");
+            Assert.True(move["E"].AsBool);
+            Assert.Equal(15, SavedPlayer(run, game)["Score"].AsInt);
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[1].AsInt);
+            run.Until(() => ScoreText(run, "leftPlayerScoreNotSelected") == "15", "the points shown");
+        }
+    }
+
+    // Merlin's passive (Words Aplenty): a play that makes two words scores the words and one point more
+    [Fact]
+    public void APassivePowerAddsToTheScoreOfAPlayThatMakesSeveralWords()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "merlin");
+            PlayWord(run, game);
+            WaitForTheBot(run, game);
+            int score = game.LocalPlayer.Score;
+
+            List<MoveOption> options = null;
+            Rack rack = game.LocalPlayer.Rack;
+            run.Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(game.LocalPlayer.Champ, game.GetCurrentGrid(),
+                game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), rack.AvailableLetters, found => options = found)));
+            run.Until(() => options != null, "the rack's moves");
+            // a row word of the rack's letters with exactly one of them under or over a board letter, making a column word
+            string[,] grid = game.GetCurrentGrid();
+            System.Func<System.Tuple<int, int>, bool> crosses = c => Letter(grid, c.Item1 - 1, c.Item2) != null || Letter(grid, c.Item1 + 1, c.Item2) != null;
+            MoveOption option = options.First(o => o.word == o.word.ToLower() && o.range.isRow
+                && o.placedIndexes.Count(i => crosses(o.range.Coordinates[i])) == 1);
+            List<(int, int)> placed = option.placedIndexes.Select(i => (option.range.Coordinates[i].Item1, option.range.Coordinates[i].Item2)).ToList();
+            var letters = (string[,])grid.Clone();
+            foreach (int i in option.placedIndexes) letters[option.range.Coordinates[i].Item1, option.range.Coordinates[i].Item2] = option.word.Substring(i, 1);
+            System.Tuple<int, int> cross = option.range.Coordinates[option.placedIndexes.Single(i => crosses(option.range.Coordinates[i]))];
+            int top = cross.Item1, bottom = cross.Item1;
+            while (Letter(letters, top - 1, cross.Item2) != null) top--;
+            while (Letter(letters, bottom + 1, cross.Item2) != null) bottom++;
+            int words = WordScore(game, letters, placed, option.range.Coordinates.Select(c => (c.Item1, c.Item2)))
+                + WordScore(game, letters, placed, Enumerable.Range(top, bottom - top + 1).Select(r => (r, cross.Item2)));
+
+            var used = new List<int>();
+            foreach ((int row, int column) in placed)
+            {
+                int tile = Enumerable.Range(0, 7).First(t => rack.Letters[t] == letters[row, column] && !used.Contains(t));
+                used.Add(tile);
+                Drop(run, tile, row, column);
+            }
+            MoveSummary summary = game.LocalPlayer.GetProposedMove().getMoveSummary();
+            Assert.Equal(2, summary.words.Count);
+
+            run.Do(() => run.Page<InGamePage>().OnEndTurn());
+            run.Until(() => !game.CurrentPlayer.IsLocalPlayer, "the word played");
+            Assert.Equal(words + 1, summary.points);
+            Assert.Equal(score + words + 1, game.LocalPlayer.Score);
+        }
+    }
+
+    // Merlin's power at his turn start shows words to play: it applies before the player's first move, and is saved
+    [Fact]
+    public void AChampsPowerAtTheTurnStartAppliesAndIsSaved()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "merlin");
+
+            JSONNode move = Assert.Single(SavedMoves(run, game));
+            Assert.Equal("HM", move["Type"].Value);
+            Assert.Equal(-1, move["PN"].AsInt);
+            JSONNode player = SavedPlayer(run, game);
+            Assert.Equal("Merlin says \"Here are some words you can play!\"", player["UnseenActions"].AsArray[0]["Message"].Value);
+            Assert.Equal("HighlightPlayableMovesEffect", player["Effects"].AsArray[0]["Type"].Value);
+            Assert.Equal(new[] { 2, 2, 2 }, Enumerable.Range(0, 3).Select(i => player["Charges"].AsArray[i].AsInt));
+            Assert.IsType<HighlightPlayableMovesEffect>(Assert.Single(game.LocalPlayer.ActiveEffects));
+            run.Until(() => BoardMechanic.Instance.boardVisualCreation.GetComponentsInChildren<RangeOutline>().Length == 1,
+                "a word's place outlined on the board");
+        }
+    }
+
+    // A power does not start once it is used this turn, on the bot's turn, nor with no charge left
+    [Fact]
+    public void APowerDoesNotStartTwiceATurnOnTheBotsTurnOrWithNoChargeLeft()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run);
+            UsePower(run, 2);
+            run.Until(() => Uses(run, game, "3PS") == 1, "the power's move saved");
+
+            UsePower(run, 2);
+            Frames(run, 30);
+            Assert.Equal(1, Uses(run, game, "3PS"));
+            Assert.Equal(1, game.LocalPlayer.GetChargesRemaining(2));
+
+            UsePower(run, 1);
+            run.Until(() => Uses(run, game, "PTP") == 1 && !game.CurrentPlayer.IsLocalPlayer, "the turn passed");
+            UsePower(run, 0);
+            Frames(run, 30);
+            Assert.Equal(0, Uses(run, game, "X2"));
+
+            WaitForTheBot(run, game);
+            UsePower(run, 1);
+            Frames(run, 30);
+            Assert.Equal(1, Uses(run, game, "PTP"));
+            Assert.Equal(15, game.LocalPlayer.Score);
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+
+            // the same power starts again on the player's next turn
+            UsePower(run, 2);
+            run.Until(() => Uses(run, game, "3PS") == 2, "the power used on the next turn");
+            Assert.Equal(0, game.LocalPlayer.GetChargesRemaining(2));
+        }
+    }
+
+    static int Uses(GameRun run, Game game, string moveType) { return SavedMoves(run, game).Count(m => m["Type"].Value == moveType); }
+
+    // Drags the power's button from the game screen and lets it go over the board, as a finger does
+    static void UsePower(GameRun run, int power)
+    {
+        UIPowerButtonDragDrop button = run.Page<InGamePage>().transform.Find("mySideSelectedpower" + (power + 1)).GetComponent<UIPowerButtonDragDrop>();
+        BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
+        var drag = new PointerEventData(EventSystem.current) { position = button.transform.position };
+        run.Do(() => button.OnBeginDrag(drag));
+        drag.position = board.BoardCamera.boardCam.WorldToScreenPoint(board.gameBoard[7][7].transform.position);
+        run.Do(() => button.OnDrag(drag));
+        run.Do(() => button.OnEndDrag(drag));
+    }
+
+    // A finger's tap on a rack tile: the touch begins over it (the UI's ray hits it) for a frame
+    static void TapRackTile(GameRun run, int rackIndex)
+    {
+        UIRackTile tile = RackView().GetRackTileForRackIndex(rackIndex);
+        EventSystem.current.Hits.Add(new RaycastResult { gameObject = tile.gameObject });
+        Tap(run, tile.transform.position);
+    }
+
+    // A finger's tap on a board square: the touch begins over it (the board camera's ray hits it) for a frame
+    static void TapSquare(GameRun run, int row, int column)
+    {
+        BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
+        BoardTile square = board.gameBoard[row][column];
+        Physics.Hits = new[] { new RaycastHit { collider = square.GetComponent<Collider>() } };
+        Tap(run, board.BoardCamera.boardCam.WorldToScreenPoint(square.transform.position));
+    }
+
+    static void Tap(GameRun run, Vector3 position)
+    {
+        Input.touches = new[] { new Touch { position = position, phase = TouchPhase.Began } };
+        Frames(run, 1);
+        Input.touches = new Touch[0];
+        EventSystem.current.Hits.Clear();
+        Physics.Hits = new RaycastHit[0];
+    }
+
+    // Runs frames, failing on an exception they log
+    static void Frames(GameRun run, int count)
+    {
+        int frame = 0;
+        run.Until(() => frame++ == count, count + " frames", count + 1);
+    }
+
+    // Lays the rack's shortest word from the centre and plays it; returns the word's points as the board showed them
+    static int PlayWord(GameRun run, Game game)
+    {
+        List<int> tiles = WordFromRack(game.LocalPlayer.Rack);
+        for (int i = 0; i < tiles.Count; i++) Drop(run, tiles[i], 7, 7 + i);
+        int points = game.LocalPlayer.GetProposedMove().getMoveSummary().points;
+        run.Do(() => run.Page<InGamePage>().OnEndTurn());
+        run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "N"), "the word saved");
+        return points;
+    }
+
+    // The bot's answer after its think time; the games' first-time offer of another game is declined
+    static void WaitForTheBot(GameRun run, Game game)
+    {
+        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpPopup), "the offer of another game");
+        run.Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpPopup).OnCancel());
+        run.Until(() => { Thread.Sleep(5); return game.CurrentPlayer.IsLocalPlayer; }, "the bot's move", 1000);
+        BoardTile[][] board = BoardMechanic.Instance.boardVisualCreation.gameBoard;
+        run.Until(() => Enumerable.Range(0, 15).All(r => Enumerable.Range(0, 15).All(c =>
+            string.IsNullOrEmpty(game.GetCurrentGrid()[r, c]) || board[r][c].letterTileRef != null))
+            && !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7, "the bot's word on the board and the rack refilled");
+    }
+
+    // A word's points: its letters' values (doubled or tripled on the letter squares of the tiles placed), then the
+    // word squares' multipliers under the tiles placed
+    static int WordScore(Game game, string[,] grid, List<(int, int)> placed, IEnumerable<(int, int)> squares)
+    {
+        int letters = 0, multiplier = 1;
+        foreach ((int row, int column) in squares)
+        {
+            SpecialBoardTileType bonus = placed.Contains((row, column)) ? game.GetBonusTiles()[row, column] : SpecialBoardTileType.None;
+            letters += GameManager.Instance.designInformation.GetLetterScore(grid[row, column])
+                * (bonus == SpecialBoardTileType.DL ? 2 : bonus == SpecialBoardTileType.TL ? 3 : 1);
+            multiplier *= bonus == SpecialBoardTileType.DW ? 2 : bonus == SpecialBoardTileType.TW ? 3 : 1;
+        }
+        return letters * multiplier;
+    }
+
+    // The letter on a square, null when there is none or the square is off the board
+    static string Letter(string[,] grid, int row, int column)
+    {
+        return row < 0 || row > 14 || string.IsNullOrEmpty(grid[row, column]) ? null : grid[row, column];
+    }
+
+    // The hint tiles on the board (the tiles not laid on a square)
+    static IEnumerable<LetterTile> HintTiles()
+    {
+        return BoardMechanic.Instance.boardVisualCreation.GetComponentsInChildren<LetterTile>().Where(tile => tile.boardTile == null);
+    }
+
+    static string ScoreText(GameRun run, string name) { return run.Page<InGamePage>().transform.Find(name).GetComponent<Text>().text; }
+
+    // Every move of the game as the backend stand-in keeps it for the player
+    static IEnumerable<JSONNode> SavedMoves(GameRun run, Game game)
+    {
+        return Items(SavedGame(run, game, GameRun.User.UserId)["TurnLog"]["Turns"]).SelectMany(turn => Items(turn["Moves"]));
+    }
+
+    static JSONNode SavedPlayer(GameRun run, Game game)
+    {
+        return SavedGame(run, game, GameRun.User.UserId)["Player" + game.LocalPlayer.PlayerNumber];
+    }
+}
