@@ -20,7 +20,9 @@ public static class PrefabStructure
     // with nothing in it): the page or popup, then the fields leading to the cell
     static readonly string[][] cellPrefabs = { new[] { "MissionToastsPopup", "toastPrefab" }, new[] { "ObjectiveListPage", "uiObjectivesPrefab" },
         new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
-        new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" } };
+        new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
+        new[] { "BlankLettersPopup", "letterPrefab" }, new[] { "SwapPopup", "letterTilePrefab" }, new[] { "MainPage", "uiGamesPrefab" },
+        new[] { "MainPage", "uiGamesPrefabLastCell" } };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
 
@@ -30,6 +32,7 @@ public static class PrefabStructure
         Placeholders.Companions[typeof(ChampSprite)] = new[] { typeof(Image) };
         Placeholders.Companions[typeof(ProgressBarController)] = new[] { typeof(Image) };
         Placeholders.Companions[typeof(UIRackTile)] = new[] { typeof(TileIntroAnimation) };
+        Placeholders.Companions[typeof(SwapUITile)] = new[] { typeof(Button) };
         // The pages that show the player's currencies carry the top bar (MenuPage.Show)
         foreach (MenuPages page in new[] { MenuPages.MainPage, MenuPages.ShopPage })
             Placeholders.Fill(Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).AddComponent<UITopBar>(), true);
@@ -76,6 +79,13 @@ public static class PrefabStructure
         inGamePage.Find("playerActivityBgSmall").localPosition = new Vector3(0f, 576f, 0f);
         inGamePage.Find("rackStartGroove").localPosition = new Vector3(-525f, -710f, 0f);
         Placeholders.Fill(inGamePage.Find("optionsButton").gameObject.AddComponent<PressedObjectController>(), true);
+        // Hidden until used: the input scrim over the board (while an animation plays), the emote dialog, the emote
+        // bubbles and the move toast
+        foreach (string hidden in new[] { "emoteScrim", "emoteDialog", "leftBubbleBackground", "rightBubbleBackground", "toastIconBackground" })
+            inGamePage.Find(hidden).gameObject.SetActive(false);
+        // The emote bubbles and the move toast show the message in a text of their own (InGamePage.ShowAnimAction)
+        typeof(InGamePage).GetField("toastMessages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(inGamePage.GetComponent<InGamePage>(),
+            new[] { "leftBubbleBackground", "rightBubbleBackground", "toastIconBackground" }.Select(n => Child(inGamePage.Find(n), "message", typeof(Text)).GetComponent<Text>()).ToList());
         // The club page's create tab loads the club create/edit page under another name
         Resources.Load<CreateEditClubPage>("CreateOrEditClubPage");
         // The main page's games list scrolls in a view that downloads the games again when pulled down

@@ -201,9 +201,9 @@ public class GameplayTests
     // the starter champ; then the board opens, the rack's tiles fly in and the player's turn starts. The bag's shuffle
     // and the bot's pick use Unity's Random: a fixed seed gives the same racks and bot (Max) on every run; the tests
     // still read the letters from the rack.
-    static Game StartBotGame(GameRun run)
+    internal static Game StartBotGame(GameRun run, int seed = 13)
     {
-        Random.InitState(13);
+        Random.InitState(seed);
         run.UntilPage(MenuPages.InitialLoginPage);
         InitialLoginPage login = run.Page<InitialLoginPage>();
         run.Do(() =>
@@ -237,7 +237,7 @@ public class GameplayTests
 
     // Drags a rack tile onto a square as a finger does: the tile, pressed, follows the finger over the square and is
     // let go there.
-    static void Drop(GameRun run, int rackIndex, int row, int column)
+    internal static void Drop(GameRun run, int rackIndex, int row, int column)
     {
         BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
         run.Do(() =>
@@ -250,7 +250,7 @@ public class GameplayTests
     }
 
     // The play button, then the frames until the move is applied and saved
-    static void PlayAndWaitForSave(GameRun run, Game game)
+    internal static void PlayAndWaitForSave(GameRun run, Game game)
     {
         int turn = game.TurnNumber;
         run.Do(() => run.Page<InGamePage>().OnEndTurn());
@@ -272,17 +272,17 @@ public class GameplayTests
             .Select(rest => rest.Prepend(first).ToList()));
     }
 
-    static IEnumerable<JSONNode> Items(JSONNode array)
+    internal static IEnumerable<JSONNode> Items(JSONNode array)
     {
         return Enumerable.Range(0, array.AsArray.Count).Select(i => array.AsArray[i]);
     }
 
-    static BoardRack RackView() { return BoardMechanic.Instance.boardVisualCreation.BoardRack; }
+    internal static BoardRack RackView() { return BoardMechanic.Instance.boardVisualCreation.BoardRack; }
 
     static T Popup<T>(MenuPopups popup) where T : Component { return UIManager.Instance.GetActivePopup(popup).GetComponent<T>(); }
 
     // The game as the backend stand-in keeps it for a player
-    static JSONNode SavedGame(GameRun run, Game game, string userId)
+    internal static JSONNode SavedGame(GameRun run, Game game, string userId)
     {
         JSONNode database = JSON.Parse(File.ReadAllText(Path.Combine(run.Data, "firebase-database.json")));
         return database["local"]["UserGameStates"][userId]["GameDetail"][game.GameId];

@@ -332,7 +332,7 @@ public class SocialTests
         return JSON.Parse(File.ReadAllText(Path.Combine(data, "firebase-database.json")));
     }
 
-    static JSONNode[] Children(JSONNode node)
+    internal static JSONNode[] Children(JSONNode node)
     {
         var children = new System.Collections.Generic.List<JSONNode>();
         foreach (var child in node.AsObject) children.Add(child.Value);
@@ -348,7 +348,7 @@ public class SocialTests
         UntilStarterChampSaved(run);
     }
 
-    static void SignUpWithEmail(GameRun run, string email, string password, string name)
+    internal static void SignUpWithEmail(GameRun run, string email, string password, string name)
     {
         run.UntilPage(MenuPages.InitialLoginPage);
         run.Do(() => run.Page<InitialLoginPage>().OnCreateAccount());
@@ -361,7 +361,7 @@ public class SocialTests
         UntilStarterChampSaved(run);
     }
 
-    static void SignInWithEmail(GameRun run, string email, string password)
+    internal static void SignInWithEmail(GameRun run, string email, string password)
     {
         run.UntilPage(MenuPages.InitialLoginPage);
         run.Do(() => run.Page<InitialLoginPage>().OnLogin());
@@ -373,7 +373,7 @@ public class SocialTests
     }
 
     /// <summary>A first start on a new device where a player signs up with email; gives the data folder.</summary>
-    static string NewUserWithEmail(string email, string password, string name, out string userId)
+    internal static string NewUserWithEmail(string email, string password, string name, out string userId)
     {
         using (GameRun run = new GameRun())
         {
@@ -398,7 +398,7 @@ public class SocialTests
     }
 
     /// <summary>The next start of the device without the game's saved sign-in (the accounts and database stay).</summary>
-    static GameRun StartWithoutSavedSignIn(string data)
+    internal static GameRun StartWithoutSavedSignIn(string data)
     {
         File.Delete(Path.Combine(data, "PlayerPrefs.json"));
         return new GameRun(data);
@@ -413,7 +413,7 @@ public class SocialTests
 
     /// <summary>The main page's username search; gives the lobby against the user found. The device's random numbers
     /// start from a known seed here, so the game's racks are known.</summary>
-    static LobbyPage SearchUser(GameRun run, string name)
+    internal static LobbyPage SearchUser(GameRun run, string name)
     {
         Random.InitState(3);
         MainPage main = run.Page<MainPage>();
@@ -424,7 +424,7 @@ public class SocialTests
     }
 
     /// <summary>Starts the game of the lobby and plays a three-letter word of the rack through the centre.</summary>
-    static void StartGameAndPlayAWord(GameRun run, LobbyPage lobby)
+    internal static void StartGameAndPlayAWord(GameRun run, LobbyPage lobby)
     {
         run.Do(() => lobby.OnStart());
         run.UntilPage(MenuPages.InGamePage);
