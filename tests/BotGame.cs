@@ -13,9 +13,9 @@ public static class BotGame
     // the starter champ or the champ picked there; then the board opens, the rack's tiles fly in and the player's turn starts. The bag's shuffle
     // and the bot's pick use Unity's Random: a fixed seed gives the same racks and bot (Max) on every run; the tests
     // still read the letters from the rack.
-    public static Game StartBotGame(GameRun run, string champId = null)
+    public static Game StartBotGame(GameRun run, string champId = null, int seed = 13)
     {
-        Random.InitState(13);
+        Random.InitState(seed);
         run.UntilPage(MenuPages.InitialLoginPage);
         InitialLoginPage login = run.Page<InitialLoginPage>();
         run.Do(() =>

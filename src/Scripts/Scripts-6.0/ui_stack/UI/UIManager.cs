@@ -501,14 +501,14 @@ public class UIManager : MonoBehaviour
     public void OpenInformationPopup(string title, string info, Action onClose, bool trackAsError = false)
     {
         var popup = ShowPopup(MenuPopups.InformationPopup);
-        var informationPopup = popup.GetComponent<InformationPopup>();
+        var informationPopup = popup?.GetComponent<InformationPopup>();
         if (informationPopup)
             informationPopup.Open(title, info, onClose, trackAsError, false);
     }
     public void OpenInformationPopup(string title, string info, bool trackAsError = false)
     {
         var popup = ShowPopup(MenuPopups.InformationPopup);
-        var informationPopup = popup.GetComponent<InformationPopup>();
+        var informationPopup = popup?.GetComponent<InformationPopup>();
         if (informationPopup)
             informationPopup.Open(title, info, trackAsError, false);
     }
@@ -516,7 +516,7 @@ public class UIManager : MonoBehaviour
     public void OpenInformationPopupWithHelp(string title, string info, Action onClose)
     {
         var popup = ShowPopup(MenuPopups.InformationPopup);
-        var informationPopup = popup.GetComponent<InformationPopup>();
+        var informationPopup = popup?.GetComponent<InformationPopup>();
         if (informationPopup)
             informationPopup.Open(title, info, onClose, false, true);
     }
