@@ -2,7 +2,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;
-using UnityEngine.UI;
 using Xunit;
 
 // The boot job: a first start reaches the login page, a guest sign-up reaches the main page, and a second start of
@@ -15,15 +14,7 @@ public class BootTests
         string userId;
         using (GameRun run = new GameRun())
         {
-            run.UntilPage(MenuPages.InitialLoginPage);
-            InitialLoginPage login = run.Page<InitialLoginPage>();
-            run.Do(() =>
-            {
-                login.GetComponentInChildren<InputField>().text = "Wordsmith";
-                login.OnUserNameInputChanged();
-                login.OnPlayAsGuest();
-            });
-            run.UntilPage(MenuPages.MainPage);
+            run.PlayAsGuest();
             Assert.Equal("wordsmith", GameRun.User.UserName);
             userId = GameRun.User.UserId;
 

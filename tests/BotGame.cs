@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using SimpleJSON;
 using UnityEngine;
-using UnityEngine.UI;
 
 // The way to a game against a bot and the player's moves in it, shared by the tests of the game and of the powers.
 public static class BotGame
@@ -16,34 +15,8 @@ public static class BotGame
     public static Game StartBotGame(GameRun run, string champId = null, int seed = 13)
     {
         Random.InitState(seed);
-        run.UntilPage(MenuPages.InitialLoginPage);
-        InitialLoginPage login = run.Page<InitialLoginPage>();
-        run.Do(() =>
-        {
-            login.GetComponentInChildren<InputField>().text = "Wordsmith";
-            login.OnUserNameInputChanged();
-            login.OnPlayAsGuest();
-        });
-        run.UntilPage(MenuPages.MainPage);
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.FtuePopup), "the first-time slides");
-        run.Do(() => Popup<FtueSlidePopup>(MenuPopups.FtuePopup).OnTap());
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpWithChampPopup), "the story mode prompt");
-        run.Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpWithChampPopup).OnConfirm());
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignIntroPopup), "the story mode intro");
-        run.Do(() => Popup<CampaignIntroPopup>(MenuPopups.CampaignIntroPopup).OnPlayTapped());
-        run.UntilPage(MenuPages.CampaignPage);
-        run.Do(() => run.Page<CampaignPage>().OnBackButton());
-        run.UntilPage(MenuPages.MainPage);
-
-        MainPage main = run.Page<MainPage>();
-        run.Do(() => main.OnCreateGameButton());
-        run.Do(() => main.OnMatchmaking());
-        run.UntilPage(MenuPages.LobbyPage);
-        if (champId != null)
-            run.Do(() => run.Page<LobbyPage>().GetComponentsInChildren<UIChamp>().Single(cell => cell.champRef.ChampId == champId).OnTap());
-        run.Do(() => run.Page<LobbyPage>().OnStart());
-        run.UntilPage(MenuPages.InGamePage);
-        Game game = GameManager.Instance.userData.currentPlayingGame;
+        run.SignUpAsGuest();
+        Game game = run.StartSmartMatch(champId);
         run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7
             && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the board, the rack and the player's turn");
         return game;

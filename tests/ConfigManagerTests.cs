@@ -5,17 +5,11 @@ using Xunit;
 // Boot applies the config as ConfigManager merges it: several parts deep-merged in order, read by dotted paths.
 public class ConfigManagerTests
 {
-    static ConfigManager Load(string parts)
+    [Fact]
+    public void LaterPartsMergeIntoEarlierOnesKeyByKeyAndMissingPathsGiveTheDefaults()
     {
         ConfigManager config = new GameObject("config").AddComponent<ConfigManager>();
-        config.setConfig(JSON.Parse(parts).AsArray);
-        return config;
-    }
-
-    [Fact]
-    public void LaterPartsMergeIntoEarlierOnesKeyByKey()
-    {
-        ConfigManager config = Load("[{\"A\":{\"B\":1,\"C\":\"x\"},\"L\":[1,2]},{\"A\":{\"B\":2,\"D\":{\"E\":true}},\"L\":{\"Item1\":9}}]");
+        config.setConfig(JSON.Parse("[{\"A\":{\"B\":1,\"C\":\"x\",\"Color\":\"#FF0000\"},\"L\":[1,2]},{\"A\":{\"B\":2,\"D\":{\"E\":true}},\"L\":{\"Item1\":9}}]").AsArray);
 
         Assert.Equal(2, config.GetInt("A.B"));
         Assert.Equal("x", config.GetString("A.C"));
@@ -23,12 +17,6 @@ public class ConfigManagerTests
         JSONArray list = config.GetJsonArray("L");
         Assert.Equal(1, list.Count);
         Assert.Equal(9, list[0].AsInt);
-    }
-
-    [Fact]
-    public void MissingPathsGiveTheDefaults()
-    {
-        ConfigManager config = Load("[{\"A\":{\"B\":1,\"Color\":\"#FF0000\"}}]");
 
         Assert.Equal(7, config.GetInt("A.Missing.Deeper", 7));
         Assert.Equal("none", config.GetString("Nowhere", "none"));

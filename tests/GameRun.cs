@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -23,7 +24,21 @@ public sealed class GameRun : IDisposable
         Application.persistentDataPath = Data;
         Engine.Clear();
         Engine.LogHandler = (type, message) => { if (type == "Exception") Exceptions.Add(message); };
+        // Unity's Random (the bag's shuffle, the AI's and the bot's picks, the missions) starts from the same seed at
+        // each start, whatever the tests before it drew
+        UnityEngine.Random.InitState(0);
         MainScene.Build();
+    }
+
+    /// <summary>A player's first start (the guest sign-up, the first-time slides, the story mode's intro): their data
+    /// folder.</summary>
+    public static string NewPlayer()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            return run.Data;
+        }
     }
 
     public static GameManager Game { get { return GameManager.Instance; } }
@@ -50,9 +65,8 @@ public sealed class GameRun : IDisposable
 
     public T Popup<T>(MenuPopups popup) where T : Component { return UIManager.Instance.GetActivePopup(popup).GetComponent<T>(); }
 
-    /// <summary>A first start as a new player: signs up as a guest, is given the starter champ, taps through the
-    /// first-time slides and tip and starts the story mode as they ask, then goes back to the main page.</summary>
-    public void SignUpAsGuest(string name = "Wordsmith")
+    /// <summary>A first start's login page: the player types a name and plays as a guest; the main page opens.</summary>
+    public void PlayAsGuest(string name = "Wordsmith")
     {
         UntilPage(MenuPages.InitialLoginPage);
         InitialLoginPage login = Page<InitialLoginPage>();
@@ -63,6 +77,13 @@ public sealed class GameRun : IDisposable
             login.OnPlayAsGuest();
         });
         UntilPage(MenuPages.MainPage);
+    }
+
+    /// <summary>A first start as a new player: signs up as a guest, is given the starter champ, taps through the
+    /// first-time slides and tip and starts the story mode as they ask, then goes back to the main page.</summary>
+    public void SignUpAsGuest(string name = "Wordsmith")
+    {
+        PlayAsGuest(name);
         Until(() => UIManager.Instance.IsPopupActive(MenuPopups.FtuePopup), "the first-time slides");
         Do(() => Popup<FtueSlidePopup>(MenuPopups.FtuePopup).OnTap());
         Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpWithChampPopup), "the story mode tip");
@@ -74,17 +95,50 @@ public sealed class GameRun : IDisposable
         UntilPage(MenuPages.MainPage);
     }
 
-    /// <summary>From the main page, a new SmartMatch (a new player's first is against a bot): its lobby, then the game
-    /// page; gives the game.</summary>
-    public Game StartSmartMatch()
+    /// <summary>A returning player's start: the main page, where the missions (open once the starter champ has a
+    /// level) welcome them with the day's missions; the welcome is closed.</summary>
+    public GameRun WelcomedBack()
+    {
+        UntilPage(MenuPages.MainPage);
+        Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the missions' welcome");
+        Do(() => Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+        return this;
+    }
+
+    /// <summary>From the main page, a new SmartMatch (a new player's first is against a bot): its lobby, where the
+    /// player may pick a champ (the starter champ otherwise), then the game page; gives the game.</summary>
+    public Game StartSmartMatch(string champId = null)
     {
         MainPage main = Page<MainPage>();
         Do(() => main.OnCreateGameButton());
         Do(() => main.OnMatchmaking());
         UntilPage(MenuPages.LobbyPage);
+        if (champId != null)
+            Do(() => Page<LobbyPage>().GetComponentsInChildren<UIChamp>().Single(cell => cell.champRef.ChampId == champId).OnTap());
         Do(() => Page<LobbyPage>().OnStart());
         UntilPage(MenuPages.InGamePage);
         return GameManager.Instance.userData.currentPlayingGame;
+    }
+
+    /// <summary>On the player's turn, lays the first three-letter word of the dictionary that the rack makes through
+    /// the centre and plays it; runs until it is played.</summary>
+    public void PlayAWord(Game game)
+    {
+        Until(() => !Page<InGamePage>().IsEmoteScrim && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the player's turn");
+        List<string> rack = game.LocalPlayer.Rack.Letters.ToList();
+        string word = File.ReadAllLines(Path.Combine(Resources.Folder, "Prefixes-3.txt")).First(w => w.Length == 3
+            && w.GroupBy(c => c).All(g => rack.Count(l => l == g.Key.ToString()) >= g.Count()));
+        Do(() =>
+        {
+            for (int i = 0; i < word.Length; i++)
+            {
+                int index = rack.IndexOf(word[i].ToString());
+                rack[index] = null;
+                BoardMechanic.Instance.boardController.MoveLetterToBoard(word[i].ToString(), index, 7, 6 + i);
+            }
+            Page<InGamePage>().OnEndTurn();
+        });
+        Until(() => !Game.saveStateManager.IsSumbittingMove() && game.LocalPlayer.Score > 0, "the word played");
     }
 
     /// <summary>Drags a rack tile onto a square as a finger does: the tile, pressed, follows the finger over the square
@@ -110,6 +164,18 @@ public sealed class GameRun : IDisposable
             game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), game.LocalPlayer.Rack.AvailableLetters, found => options = found)));
         Until(() => options != null, "the rack's moves");
         return options;
+    }
+
+    /// <summary>Lays a move of the move finder on the board: each letter it places, from a rack tile holding it.</summary>
+    public void Lay(Game game, MoveOption move)
+    {
+        List<string> rack = game.LocalPlayer.Rack.Letters.ToList();
+        foreach (int i in move.placedIndexes)
+        {
+            int tile = rack.IndexOf(move.word.Substring(i, 1));
+            rack[tile] = null;
+            Drop(tile, move.range.Coordinates[i].Item1, move.range.Coordinates[i].Item2);
+        }
     }
 
     /// <summary>The user's details as the backend stand-in has saved them.</summary>

@@ -35,34 +35,6 @@ public class GameplayTests
     }
 
     [Fact]
-    public void AWordLaidFromTheRackIsPlayedSavedAndTheRackRefilled()
-    {
-        using (GameRun run = new GameRun())
-        {
-            Game game = StartBotGame(run);
-            Rack rack = game.LocalPlayer.Rack;
-            List<int> tiles = WordFromRack(rack);
-            string word = string.Concat(tiles.Select(i => rack.Letters[i]));
-            int inBag = game.LetterBag.RemainingCount;
-
-            for (int i = 0; i < tiles.Count; i++) run.Drop(tiles[i], 7, 7 + i);
-            int points = game.LocalPlayer.GetProposedMove().getMoveSummary().points;
-            PlayAndWaitForSave(run, game);
-
-            Assert.False(game.CurrentPlayer.IsLocalPlayer);
-            Assert.True(points > 0);
-            Assert.Equal(points, game.LocalPlayer.Score);
-            Assert.Equal(7, rack.Letters.Count(letter => letter != null));
-            Assert.Equal(inBag - word.Length, game.LetterBag.RemainingCount);
-            BoardTile[][] board = BoardMechanic.Instance.boardVisualCreation.gameBoard;
-            Assert.Equal(word, string.Concat(Enumerable.Range(7, word.Length).Select(c => board[7][c].letterTileRef.Letter)));
-            JSONNode move = SavedGame(run, game, game.RemotePlayer.UserId)["TurnLog"]["Turns"].AsArray[0]["Moves"].AsArray[0];
-            Assert.Equal(points, move["S"].AsInt);
-            Assert.Equal(word, string.Concat(Items(move["Data"]).OrderBy(l => l["c"].AsInt).Select(l => l["l"].Value)));
-        }
-    }
-
-    [Fact]
     public void TheBotAnswersWithALegalWordAfterItsThinkTimeAndTheTurnComesBack()
     {
         using (GameRun run = new GameRun())
@@ -159,12 +131,13 @@ public class GameplayTests
     }
 
     [Fact]
-    public void BonusSquaresUnderAPlayedWordMultiplyItsLettersAndTheWord()
+    public void AWordLaidOverBonusSquaresScoresTheirMultipliersIsSavedAndTheRackRefilled()
     {
         using (GameRun run = new GameRun())
         {
             Game game = StartBotGame(run);
             Rack rack = game.LocalPlayer.Rack;
+            int inBag = game.LetterBag.RemainingCount;
             // The game's own move finder lists the rack's moves (as the hint power does): take one over bonus squares
             List<MoveOption> options = run.RackMoves(game);
             SpecialBoardTileType[,] bonus = game.GetBonusTiles();
@@ -173,24 +146,28 @@ public class GameplayTests
                     && bonus[c.Item1, c.Item2] != SpecialBoardTileType.None));
 
             int letters = 0, wordMultiplier = 1;
-            var used = new List<int>();
             for (int i = 0; i < option.word.Length; i++)
             {
                 string letter = option.word.Substring(i, 1);
-                int row = option.range.Coordinates[i].Item1, column = option.range.Coordinates[i].Item2;
-                SpecialBoardTileType square = bonus[row, column];
+                SpecialBoardTileType square = bonus[option.range.Coordinates[i].Item1, option.range.Coordinates[i].Item2];
                 // letter value (+1 for an a: the starter champ's passive) x 2 or 3 on DL/TL; the word x 2 or 3 on DW/TW
                 letters += (GameManager.Instance.designInformation.GetLetterScore(letter) + (letter == "a" ? 1 : 0))
                     * (square == SpecialBoardTileType.DL ? 2 : square == SpecialBoardTileType.TL ? 3 : 1);
                 wordMultiplier *= square == SpecialBoardTileType.DW ? 2 : square == SpecialBoardTileType.TW ? 3 : 1;
-                int tile = Enumerable.Range(0, 7).First(t => rack.Letters[t] == letter && !used.Contains(t));
-                used.Add(tile);
-                run.Drop(tile, row, column);
             }
+            run.Lay(game, option);
             PlayAndWaitForSave(run, game);
 
+            Assert.False(game.CurrentPlayer.IsLocalPlayer);
             Assert.Equal(letters * wordMultiplier, game.LocalPlayer.Score);
             Assert.Equal(option.points, game.LocalPlayer.Score);
+            Assert.Equal(7, rack.Letters.Count(letter => letter != null));
+            Assert.Equal(inBag - option.word.Length, game.LetterBag.RemainingCount);
+            BoardTile[][] board = BoardMechanic.Instance.boardVisualCreation.gameBoard;
+            Assert.Equal(option.word, string.Concat(option.range.Coordinates.Select(c => board[c.Item1][c.Item2].letterTileRef.Letter)));
+            JSONNode move = SavedGame(run, game, game.RemotePlayer.UserId)["TurnLog"]["Turns"].AsArray[0]["Moves"].AsArray[0];
+            Assert.Equal(game.LocalPlayer.Score, move["S"].AsInt);
+            Assert.Equal(option.word, string.Concat(Items(move["Data"]).OrderBy(l => l[option.range.isRow ? "c" : "r"].AsInt).Select(l => l["l"].Value)));
         }
     }
 }

@@ -199,9 +199,7 @@ public class IngameTests
 
         using (GameRun run = new GameRun(data))
         {
-            run.UntilPage(MenuPages.MainPage);
-            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the missions' welcome");
-            run.Do(() => Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+            run.WelcomedBack();
             Game game = OpenGame(run, gameId);
             UntilPlayable(run);
             Assert.Equal(6, game.LetterBag.RemainingCount);
@@ -289,22 +287,11 @@ public class IngameTests
         using (GameRun run = new GameRun())
         {
             Game game = StartBotGame(run);
-            Rack rack = game.LocalPlayer.Rack;
             // the rack's best word, as the game's move finder lists them: 12 points ("maria"), past the config's first
             // threshold (10: "Great word!") and short of the second (20: "Amazing word!")
-            List<MoveOption> options = null;
-            run.Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(game.LocalPlayer.Champ, game.GetCurrentGrid(),
-                game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), rack.AvailableLetters, found => options = found)));
-            run.Until(() => options != null, "the rack's moves");
-            MoveOption best = options.OrderByDescending(o => o.points).First();
+            MoveOption best = run.RackMoves(game).OrderByDescending(o => o.points).First();
             Assert.Equal(12, best.points);
-            var used = new List<int>();
-            for (int i = 0; i < best.word.Length; i++)
-            {
-                int tile = Enumerable.Range(0, 7).First(t => rack.Letters[t] == best.word.Substring(i, 1) && !used.Contains(t));
-                used.Add(tile);
-                run.Drop(tile, best.range.Coordinates[i].Item1, best.range.Coordinates[i].Item2);
-            }
+            run.Lay(game, best);
             Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup));
             PlayAndWaitForSave(run, game);
 

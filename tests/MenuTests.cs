@@ -8,20 +8,23 @@ public class MenuTests
     static UIBottomTabBar TabBar { get { return UIManager.Instance.GetActivePage().BottomTabBar; } }
 
     [Fact]
-    public void TheTabBarOpensTheShopMissionsFriendsAndClubsAndGoesBackToTheGames()
+    public void TheMissionsTabIsLockedOnTheFirstStartAndTheTabBarOpensEachPageOnTheNext()
     {
         string data;
         using (GameRun run = new GameRun())
         {
+            // The user is made without a champ level: the missions stay locked
             run.SignUpAsGuest();
             data = run.Data;
+            run.Do(() => TabBar.OnObjectivesButton());
+            Assert.Equal(MenuPages.MainPage, UIManager.Instance.ActivePageType);
+            Assert.Contains(run.Popup<InformationPopup>(MenuPopups.InformationPopup).GetComponentsInChildren<Text>(),
+                text => text.text == "The Missions feature will unlock when you get a Champ to level 1");
         }
         using (GameRun run = new GameRun(data))
         {
             // The missions, unlocked since the starter champ has level 1, welcome the player on the main page
-            run.UntilPage(MenuPages.MainPage);
-            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the missions' welcome");
-            run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+            run.WelcomedBack();
 
             var tabs = new (Action tap, MenuPages page, string tab)[]
             {
@@ -38,21 +41,6 @@ public class MenuTests
                 Assert.True(TabBar.transform.Find(tab).gameObject.activeSelf, tab + " tab shown");
             }
             Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup));
-        }
-    }
-
-    [Fact]
-    public void TheMissionsTabStaysLockedWhileTheUserWasMadeWithoutAChampLevel()
-    {
-        using (GameRun run = new GameRun())
-        {
-            run.SignUpAsGuest();
-
-            run.Do(() => TabBar.OnObjectivesButton());
-
-            Assert.Equal(MenuPages.MainPage, UIManager.Instance.ActivePageType);
-            Assert.Contains(run.Popup<InformationPopup>(MenuPopups.InformationPopup).GetComponentsInChildren<Text>(),
-                text => text.text == "The Missions feature will unlock when you get a Champ to level 1");
         }
     }
 

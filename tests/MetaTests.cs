@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Firebase;
 using SimpleJSON;
@@ -18,7 +19,7 @@ public class MetaTests
     [Fact]
     public void ANewPlayersMissionsProgressInAGameWithToastsAndAreCollected()
     {
-        using (GameRun run = Returning(NewPlayer()))
+        using (GameRun run = new GameRun(GameRun.NewPlayer()).WelcomedBack())
         {
             // The day's missions, shown on the main page, one a slot: those a new player (champ level 1) is eligible for
             run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.MissionToastsPopup), "the day's missions");
@@ -64,7 +65,7 @@ public class MetaTests
         {
             // The player comes back a few seconds before the day's end, and watches the missions page as the day ends
             FirebaseApp.ClockAhead = TimeSpan.FromSeconds(dayEnd - 5 - Epoch.CurrentClientTime());
-            Returning(run);
+            run.WelcomedBack();
             OpenMissions(run);
             Assert.All(Missions, mission => Assert.Equal(dayEnd, mission.ExpirationDate));
             Assert.All(Shown(run), item => Assert.True(item.activeContainer.activeSelf));
@@ -73,7 +74,7 @@ public class MetaTests
             int cooldown = ObjectiveSlotManager.Instance.SlotForId("Easy").Cooldown;
             Assert.All(Missions, mission => Assert.InRange(mission.Cooldown - Epoch.Current(), cooldown - 2, cooldown));
             run.Until(() => Shown(run).All(item => item.cooldownContainer.activeSelf && !item.activeContainer.activeSelf
-                && System.Text.RegularExpressions.Regex.IsMatch(item.cooldownText.text, "^(60m|59m 5.s)$")), "the cooldowns counting down");
+                && ShowsAbout(item.cooldownText.text, cooldown)), "the cooldowns counting down");
             // Back on the page, the slots still wait: no new missions during the cooldown
             run.Do(() => UIManager.Instance.GetActivePage().BottomTabBar.OnGamesButton());
             run.UntilPage(MenuPages.MainPage);
@@ -86,7 +87,7 @@ public class MetaTests
     [Fact]
     public void AMissionCountsOnlyTheEventsItsFilterMatchesUpToItsAmountAndIsOfferedOnlyToEligiblePlayers()
     {
-        using (GameRun run = Returning(NewPlayer()))
+        using (GameRun run = new GameRun(GameRun.NewPlayer()).WelcomedBack())
         {
             ObjectiveProgress coins = Missions.Single(mission => mission.Objective.Id == "CollectCoins");
             ItemManager items = GameManager.Instance.itemManager;
@@ -118,7 +119,7 @@ public class MetaTests
     [Fact]
     public void CollectedLettersShowOnTheCollectionPageAndTheFullCollectionGivesItsPrize()
     {
-        using (GameRun run = Returning(NewPlayer()))
+        using (GameRun run = new GameRun(GameRun.NewPlayer()).WelcomedBack())
         {
             LettersCollection collection = LettersCollectionManager.Instance.GetLettersCollectionWithId("Go");
             // Each of two missions brings a letter of the collection: a story level's start and its coins
@@ -175,7 +176,8 @@ public class MetaTests
             Assert.Equal("1/3 Challengers Defeated", map.transform.Find("progressText").GetComponent<Text>().text);
             Assert.True(Node(map, 0).transform.Find("completedRoot").gameObject.activeSelf);
             Assert.True(Node(map, 1).transform.Find("timerWidget").gameObject.activeSelf);
-            Assert.Matches("^(60m|59m 5.s)$", Node(map, 1).transform.Find("timerText").GetComponent<Text>().text);
+            string timer = Node(map, 1).transform.Find("timerText").GetComponent<Text>().text;
+            Assert.True(ShowsAbout(timer, 60 * 60), timer);
         }
     }
 
@@ -258,7 +260,8 @@ public class MetaTests
             // The main page's story cell counts down; a tap leads to the price of an early start, not to the level
             CampaignMainPageCell cell = run.Page<MainPage>().GetComponentInChildren<CampaignMainPageCell>();
             Assert.True(cell.transform.Find("cooldownHolder").gameObject.activeSelf);
-            Assert.Matches("^Ready in (60m|59m)$", cell.transform.Find("cooldownTimer").GetComponent<Text>().text);
+            string timer = cell.transform.Find("cooldownTimer").GetComponent<Text>().text;
+            Assert.True(timer.StartsWith("Ready in ") && ShowsAbout(timer.Substring("Ready in ".Length), 60 * 60), timer);
             run.Do(() => cell.OnTap());
             run.UntilPage(MenuPages.CampaignPage);
             Assert.True(UIManager.Instance.IsPopupActive(MenuPopups.CampaignTimerSkipPopup));
@@ -269,12 +272,13 @@ public class MetaTests
         {
             // About half the cooldown later, half the price
             FirebaseApp.ClockAhead = TimeSpan.FromMinutes(31);
-            Returning(run);
+            run.WelcomedBack();
             run.Do(() => run.Page<MainPage>().GetComponentInChildren<CampaignMainPageCell>().OnTap());
             run.UntilPage(MenuPages.CampaignPage);
             CampaignTimerSkipPopup skip = run.Popup<CampaignTimerSkipPopup>(MenuPopups.CampaignTimerSkipPopup);
             Assert.Equal("5", skip.transform.Find("coinsCost").GetComponent<Text>().text);
-            Assert.Matches("^(29m|28m 5.s)$", skip.transform.Find("timeRemaining").GetComponent<Text>().text);
+            string timeLeft = skip.transform.Find("timeRemaining").GetComponent<Text>().text;
+            Assert.True(ShowsAbout(timeLeft, 29 * 60), timeLeft);
         }
         using (GameRun run = new GameRun(data))
         {
@@ -317,31 +321,6 @@ public class MetaTests
         }
     }
 
-    // A player's first start (sign-up, first-time slides, the story mode's intro): their data folder
-    static string NewPlayer()
-    {
-        using (GameRun run = new GameRun())
-        {
-            run.SignUpAsGuest();
-            return run.Data;
-        }
-    }
-
-    static GameRun Returning(string data)
-    {
-        return Returning(new GameRun(data));
-    }
-
-    // The player's next start: the missions, open since the starter champ has a level, welcome them on the main page
-    // (with the day's missions)
-    static GameRun Returning(GameRun run)
-    {
-        run.UntilPage(MenuPages.MainPage);
-        run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the missions' welcome");
-        run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
-        return run;
-    }
-
     static void OpenMissions(GameRun run)
     {
         run.Do(() => UIManager.Instance.GetActivePage().BottomTabBar.OnObjectivesButton());
@@ -373,15 +352,28 @@ public class MetaTests
             .Where(letter => letter.letterOwned.gameObject.activeSelf).Select(letter => letter.letterOwned.text);
     }
 
+    // A countdown as the game shows it ("59m 58s", "60m"): within a minute under the time given (the real seconds the
+    // run has taken), or a second over it (the backend's clock counts whole seconds)
+    static bool ShowsAbout(string countdown, int seconds)
+    {
+        Match time = Regex.Match(countdown, "^(\\d+)m(?: (\\d+)s)?$");
+        if (!time.Success) return false;
+        int shown = int.Parse(time.Groups[1].Value) * 60 + (time.Groups[2].Success ? int.Parse(time.Groups[2].Value) : 0);
+        return shown > seconds - 60 && shown <= seconds + 1;
+    }
+
     static CampaignLevelNodeUI Node(CampaignPage map, int index)
     {
         return map.GetComponentInChildren<CampaignMap>().nodeLocations[index].GetComponentInChildren<CampaignLevelNodeUI>();
     }
 
     // From the main page: the story mode's map (once its first-time pan is over), the level's node and Play in its
-    // popup; the level's board opens, the campaign AI (who starts) plays, then it is the player's turn
+    // popup; the level's board opens, the campaign AI (who starts) plays, then it is the player's turn. The racks and
+    // the AI's word come from Unity's Random: from this seed the AI scores (it may pass on other racks) and the
+    // player's best word beats it
     static Game StartLevel(GameRun run, int node)
     {
+        UnityEngine.Random.InitState(1);
         run.Do(() => run.Page<MainPage>().OnStoryModeButton(1));
         run.UntilPage(MenuPages.CampaignPage);
         CampaignPage map = run.Page<CampaignPage>();
@@ -399,14 +391,7 @@ public class MetaTests
     // levels, it wins the one-turn level
     static void PlayBestWord(GameRun run, Game game)
     {
-        MoveOption best = run.RackMoves(game).Where(o => o.word == o.word.ToLower()).OrderByDescending(o => o.points).First();
-        List<string> rack = game.LocalPlayer.Rack.Letters.ToList();
-        foreach (int i in best.placedIndexes)
-        {
-            int tile = rack.IndexOf(best.word.Substring(i, 1));
-            rack[tile] = null;
-            run.Drop(tile, best.range.Coordinates[i].Item1, best.range.Coordinates[i].Item2);
-        }
+        run.Lay(game, run.RackMoves(game).Where(o => o.word == o.word.ToLower()).OrderByDescending(o => o.points).First());
         run.Do(() => run.Page<InGamePage>().OnEndTurn());
     }
 

@@ -147,7 +147,6 @@ public class PowersTests
             WaitForTheBot(run, game);
             int score = game.LocalPlayer.Score;
 
-            Rack rack = game.LocalPlayer.Rack;
             List<MoveOption> options = run.RackMoves(game);
             // a row word of the rack's letters with exactly one of them under or over a board letter, making a column word
             string[,] grid = game.GetCurrentGrid();
@@ -164,13 +163,7 @@ public class PowersTests
             int words = WordScore(game, letters, placed, option.range.Coordinates.Select(c => (c.Item1, c.Item2)))
                 + WordScore(game, letters, placed, Enumerable.Range(top, bottom - top + 1).Select(r => (r, cross.Item2)));
 
-            var used = new List<int>();
-            foreach ((int row, int column) in placed)
-            {
-                int tile = Enumerable.Range(0, 7).First(t => rack.Letters[t] == letters[row, column] && !used.Contains(t));
-                used.Add(tile);
-                run.Drop(tile, row, column);
-            }
+            run.Lay(game, option);
             MoveSummary summary = game.LocalPlayer.GetProposedMove().getMoveSummary();
             Assert.Equal(2, summary.words.Count);
 

@@ -129,7 +129,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void AWatchedRewardedVideoGrantsThePlacementsRewardAndSavesIt()
+    public void AWatchedRewardedVideoGrantsThePlacementsRewardOrOneOfTheDropsOfTheGroupItNames()
     {
         using (GameRun run = new GameRun())
         {
@@ -142,17 +142,9 @@ public class ShopTests
             Assert.Equal(IronSource.PlacementRewardAmount, User.QuantityForItemId(IronSource.PlacementRewardName));
             run.Until(() => run.SavedUser()["Inventory"]["Items"][IronSource.PlacementRewardName]["Earned"].AsInt == IronSource.PlacementRewardAmount,
                 "the reward saved");
-        }
-    }
 
-    [Fact]
-    public void AVideoWhoseRewardNamesADropGroupGrantsOneOfItsDrops()
-    {
-        using (GameRun run = new GameRun())
-        {
-            run.SignUpAsGuest();
-            IncentVideoElement video = OpenCoinStore(run).GetComponentInChildren<IncentVideoElement>();
             string placementReward = IronSource.PlacementRewardName;
+            int coins = User.QuantityForItemId(Item.SoftCurrency), gems = User.QuantityForItemId(Item.HardCurrency);
             IronSource.PlacementRewardName = "VideoReward"; // the config's drop group: 25 coins (weight 3) or 2 gems (weight 1)
             try
             {
@@ -163,7 +155,7 @@ public class ShopTests
                 IronSource.PlacementRewardName = placementReward;
             }
 
-            var reward = (User.QuantityForItemId(Item.SoftCurrency), User.QuantityForItemId(Item.HardCurrency));
+            var reward = (User.QuantityForItemId(Item.SoftCurrency) - coins, User.QuantityForItemId(Item.HardCurrency) - gems);
             Assert.True(reward == (25, 0) || reward == (0, 2), reward.ToString());
         }
     }

@@ -40,7 +40,7 @@ public class SocialTests
     [Fact]
     public void EmailSignUpRefusesATakenEmailAShortPasswordAndABadNameAndOffersAFreeName()
     {
-        string data = NewUserWithEmail("bob@example.com", "secret1", "Bob");
+        string data = NewUserWithEmail("bob@example.com", "secret1", "Bob", out _);
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
             run.UntilPage(MenuPages.InitialLoginPage);
@@ -79,23 +79,9 @@ public class SocialTests
     }
 
     [Fact]
-    public void EmailSignInOnAFirstStartWithAnExistingAccount()
+    public void EmailSignInOnAFirstStartRefusesAnUnknownEmailAndAWrongPasswordThenSignsInWithTheRightOne()
     {
         string data = NewUserWithEmail("bob@example.com", "secret1", "Bob", out string bobId);
-        using (GameRun run = StartWithoutSavedSignIn(data))
-        {
-            SignInWithEmail(run, "bob@example.com", "secret1");
-
-            Assert.Equal(bobId, GameRun.User.UserId);
-            Assert.Equal("bob", GameRun.User.UserName);
-            Assert.Equal("bob@example.com", PlayerPrefs.GetString(LocalSaveHandler.USER_ACCOUNT_KEY));
-        }
-    }
-
-    [Fact]
-    public void EmailSignInRefusesAnUnknownEmailAndAWrongPassword()
-    {
-        string data = NewUserWithEmail("bob@example.com", "secret1", "Bob");
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
             run.UntilPage(MenuPages.InitialLoginPage);
@@ -113,16 +99,34 @@ public class SocialTests
             Assert.Equal("Incorrect Password", Label(page, "statusLabel"));
             Assert.True(page.transform.Find("statusContainer").gameObject.activeSelf);
             Assert.Equal(MenuPages.LoginPage, UIManager.Instance.ActivePageType);
+
+            run.Do(() => { Type(page, "userPassField", "secret1"); page.OnUserPassInputEnded(); page.OnSubmit(); });
+            run.UntilPage(MenuPages.MainPage);
+            Assert.Equal(bobId, GameRun.User.UserId);
+            Assert.Equal("bob", GameRun.User.UserName);
+            Assert.Equal("bob@example.com", PlayerPrefs.GetString(LocalSaveHandler.USER_ACCOUNT_KEY));
         }
     }
 
     [Fact]
-    public void SearchAUserByNameAndPlayAWordWithThemToMakeThemAFriend()
+    public void UsernameSearchRefusesAnUnknownNameAndYourOwnFindsAUserAndAWordPlayedWithThemMakesThemAFriend()
     {
         string data = NewUserWithEmail("bob@example.com", "secret1", "Bob", out string bobId);
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
             SignUpAsGuest(run, "Alice");
+            MainPage main = run.Page<MainPage>();
+            UsernameSearchElement search = main.GetComponentInChildren<UsernameSearchElement>(true);
+            foreach (var nameAndTitle in new[] { ("nobody", "Not found!"), ("ALICE", "That's you!") })
+            {
+                run.Do(() => { main.OnSearchUsernameButton(); Type(search, "usernameField", nameAndTitle.Item1); search.OnSearchButton(); });
+                run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the search's answer");
+                InformationPopup popup = UIManager.Instance.GetActivePopup(MenuPopups.InformationPopup).GetComponent<InformationPopup>();
+                Assert.Equal(nameAndTitle.Item2, Label(popup, "nonHelpBg/Title"));
+                Assert.Equal(MenuPages.MainPage, UIManager.Instance.ActivePageType);
+                run.Do(() => popup.Close());
+            }
+
             LobbyPage lobby = SearchUser(run, "Bob");
             Assert.Equal("Bob", Label(lobby, "p2NameText"));
             StartGameAndPlayAWord(run, lobby);
@@ -145,26 +149,6 @@ public class SocialTests
         {
             run.UntilPage(MenuPages.MainPage);
             Assert.Equal(new[] { bobId }, GameRun.User.friendList);
-        }
-    }
-
-    [Fact]
-    public void UsernameSearchRefusesAnUnknownNameAndYourOwnName()
-    {
-        using (GameRun run = new GameRun())
-        {
-            SignUpAsGuest(run, "Alice");
-            MainPage main = run.Page<MainPage>();
-            UsernameSearchElement search = main.GetComponentInChildren<UsernameSearchElement>(true);
-            foreach (var nameAndTitle in new[] { ("nobody", "Not found!"), ("ALICE", "That's you!") })
-            {
-                run.Do(() => { main.OnSearchUsernameButton(); Type(search, "usernameField", nameAndTitle.Item1); search.OnSearchButton(); });
-                run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.InformationPopup), "the search's answer");
-                InformationPopup popup = UIManager.Instance.GetActivePopup(MenuPopups.InformationPopup).GetComponent<InformationPopup>();
-                Assert.Equal(nameAndTitle.Item2, Label(popup, "nonHelpBg/Title"));
-                Assert.Equal(MenuPages.MainPage, UIManager.Instance.ActivePageType);
-                run.Do(() => popup.Close());
-            }
         }
     }
 
@@ -341,10 +325,7 @@ public class SocialTests
 
     static void SignUpAsGuest(GameRun run, string name)
     {
-        run.UntilPage(MenuPages.InitialLoginPage);
-        InitialLoginPage login = run.Page<InitialLoginPage>();
-        run.Do(() => { Type(login, "usernameField", name); login.OnUserNameInputChanged(); login.OnPlayAsGuest(); });
-        run.UntilPage(MenuPages.MainPage);
+        run.PlayAsGuest(name);
         UntilStarterChampSaved(run);
     }
 
@@ -381,11 +362,6 @@ public class SocialTests
             userId = GameRun.User.UserId;
             return run.Data;
         }
-    }
-
-    static string NewUserWithEmail(string email, string password, string name)
-    {
-        return NewUserWithEmail(email, password, name, out string userId);
     }
 
     /// <summary>A new player gets the starter champ, and is saved: from then on others find them by name (their
@@ -428,21 +404,7 @@ public class SocialTests
     {
         run.Do(() => lobby.OnStart());
         run.UntilPage(MenuPages.InGamePage);
-        Game game = GameRun.Game.userData.currentPlayingGame;
-        string[] words = File.ReadAllLines(Path.Combine(Resources.Folder, "Prefixes-3.txt")).Where(w => w.Length == 3).ToArray();
-        string word = words.First(w => w.GroupBy(c => c).All(g => game.LocalPlayer.Rack.Letters.Count(l => l == g.Key.ToString()) >= g.Count()));
-        run.Do(() =>
-        {
-            var rack = game.LocalPlayer.Rack.Letters.ToList();
-            for (int i = 0; i < word.Length; i++)
-            {
-                int index = rack.IndexOf(word[i].ToString());
-                rack[index] = null;
-                BoardMechanic.Instance.boardController.MoveLetterToBoard(word[i].ToString(), index, 7, 6 + i);
-            }
-            run.Page<InGamePage>().OnEndTurn();
-        });
-        run.Until(() => !GameRun.Game.saveStateManager.IsSumbittingMove() && game.LocalPlayer.Score > 0, "the word played");
+        run.PlayAWord(GameRun.Game.userData.currentPlayingGame);
     }
 
     static ClubPage OpenClubs(GameRun run)

@@ -56,12 +56,7 @@ public class StartTests
     [Fact]
     public void ANewerVersionInTheConfigIsOfferedAndTheStartGoesOnARequiredOneStopsIt()
     {
-        string data;
-        using (GameRun run = new GameRun())
-        {
-            run.SignUpAsGuest();
-            data = run.Data;
-        }
+        string data = GameRun.NewPlayer();
         SetConfig(data, "AppInfo", "LatestVersion", "1.0.12");
         using (GameRun run = new GameRun(data))
         {
@@ -244,23 +239,16 @@ public class StartTests
     [Fact]
     public void AnInterstitialAdIsShownAfterAMoveOnceTheConfigAllowsAdsFromTheFirstMove()
     {
-        string data;
-        using (GameRun run = new GameRun())
-        {
-            run.SignUpAsGuest();
-            data = run.Data;
-        }
+        string data = GameRun.NewPlayer();
         SetConfig(data, "DesignInformation", "AdMoveThreshold", 1);
         SetConfig(data, "DesignInformation", "AdMoveInterval", 1);
         using (GameRun run = new GameRun(data))
         {
             // A returning player: the missions' welcome, then a game whose start counts for a mission (its toast)
-            run.UntilPage(MenuPages.MainPage);
-            run.Until(() => PopupOpen(MenuPopups.InformationPopup), "the missions' welcome");
-            run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+            run.WelcomedBack();
             Game game = run.StartSmartMatch();
             int shown = Events("interstitialAdWatched");
-            PlayAWord(run, game);
+            run.PlayAWord(game);
             run.Until(() => Events("interstitialAdWatched") == shown + 1, "the interstitial ad");
             Assert.False(AdsManager.Instance.IsPlayingAd);
             Assert.False(AdsManager.Instance.ShouldShowInterstitial());
@@ -322,25 +310,5 @@ public class StartTests
     {
         return main.GetComponentsInChildren<LobbyBannerCell>()
             .SingleOrDefault(cell => cell.name.EndsWith("(Clone)") && Mathf.Abs(cell.transform.localPosition.x) < 1f);
-    }
-
-    /// <summary>On the player's turn, lays a three-letter word of the rack through the centre and plays it.</summary>
-    static void PlayAWord(GameRun run, Game game)
-    {
-        run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the player's turn");
-        List<string> rack = game.LocalPlayer.Rack.Letters.ToList();
-        string word = File.ReadAllLines(Path.Combine(Resources.Folder, "Prefixes-3.txt")).First(w => w.Length == 3
-            && w.GroupBy(c => c).All(g => rack.Count(l => l == g.Key.ToString()) >= g.Count()));
-        run.Do(() =>
-        {
-            for (int i = 0; i < word.Length; i++)
-            {
-                int index = rack.IndexOf(word[i].ToString());
-                rack[index] = null;
-                BoardMechanic.Instance.boardController.MoveLetterToBoard(word[i].ToString(), index, 7, 6 + i);
-            }
-            run.Page<InGamePage>().OnEndTurn();
-        });
-        run.Until(() => !GameRun.Game.saveStateManager.IsSumbittingMove() && game.LocalPlayer.Score > 0, "the word played");
     }
 }
