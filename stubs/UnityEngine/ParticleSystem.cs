@@ -13,10 +13,9 @@ namespace UnityEngine
         [NonSerialized] MainModule mainModule;
 
         public MainModule main { get { return mainModule; } }
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Simulate(float t) { }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         [SerializeField] Vector3 m_LocalScale = Vector3.one;
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
-        public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
