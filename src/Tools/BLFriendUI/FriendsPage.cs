@@ -359,6 +359,13 @@ public class FriendsPage : MenuPage {
 
     public void RefreshFriendUI(UserFriend friend)
     {
+        // A friend new to the page (found by the Facebook friends search after the page was made) has no cell yet
+        if (!allContainer.Exists(elem => elem.friendRef.userId == friend.userId))
+        {
+            CreateUI();
+            return;
+        }
+
         UIFriendElement friendElemToMove = null;
         bool exsitIsOnlineGroup = false;
         bool isOnline = friend.onlineStatus;

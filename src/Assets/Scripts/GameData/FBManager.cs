@@ -135,6 +135,8 @@ public class FBManager
         GameManager.Instance.userData.UpdateFBID();
         GameManager.Instance.userData.UpdateProfileURL();
         GameManager.Instance.userData.UpdateFBName();
+        // The user's summary now holds the Facebook id, by which the user's Facebook friends find them
+        GameManager.Instance.saveStateManager.UpdateUser(GameManager.Instance.userData.User, () => { });
         TryAnnounceFBConnect();
         onComplete();
     }
