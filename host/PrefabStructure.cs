@@ -24,7 +24,9 @@ public static class PrefabStructure
         new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
         new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
         new[] { "LobbyPage", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" }, new[] { "SwapPopup", "letterTilePrefab" },
-        new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" } };
+        new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" }, new[] { "MyClubsPage", "memberCellPrefab" } };
+    // The club page's parts, loaded from the root of Resources (ClubPage.SetupPage), not from Prefabs/UIPrefabs/
+    static readonly string[] clubParts = { "MyClubsPage" };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
 
@@ -174,7 +176,7 @@ public static class PrefabStructure
     // The page or popup path[0], then the value of each field of path[1..length)
     static object Field(string[] path, int length)
     {
-        object value = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + path[0]).GetComponents<MonoBehaviour>().First(c => c.GetType().Name == path[0]);
+        object value = Resources.Load<GameObject>((clubParts.Contains(path[0]) ? "" : "Prefabs/UIPrefabs/") + path[0]).GetComponents<MonoBehaviour>().First(c => c.GetType().Name == path[0]);
         for (int i = 1; i < length; i++)
             value = value.GetType().GetField(path[i], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(value);
         return value;
