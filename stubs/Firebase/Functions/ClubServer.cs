@@ -190,9 +190,21 @@ namespace Firebase.Functions
             return null;
         }
 
+        /// <summary>A leader who leaves hands the lead on (the club page finds the leader among the members' roles): to
+        /// an officer, else to the member longest in the club.</summary>
         public static object LeaveClub(ServerRequest r)
         {
-            RemoveMember(r, r.Text("ClubId"), r.Caller);
+            string clubId = r.Text("ClubId");
+            Dictionary<string, object> club = Club(r, clubId);
+            RemoveMember(r, clubId, r.Caller);
+            string successor = Members(club).Where(m => m.Key != r.Caller).Select(m => new { Id = m.Key, Member = (Dictionary<string, object>)m.Value })
+                .OrderBy(m => ServerRequest.Field(m.Member, "Role") as string == "Officer" ? 0 : 1)
+                .ThenBy(m => Convert.ToDouble(ServerRequest.Field(m.Member, "TimestampJoined"))).Select(m => m.Id).FirstOrDefault();
+            if (successor != null && ServerRequest.Field(club, "Leader") as string == r.Caller)
+            {
+                r.Write("Leader", r.Prefix, "Clubs", clubId, "Members", successor, "Role");
+                r.Write(successor, r.Prefix, "Clubs", clubId, "Leader");
+            }
             return null;
         }
 
