@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Facebook.Unity;
 using Firebase.Auth;
 using SimpleJSON;
 using TMPro;
@@ -153,6 +154,30 @@ public class SocialTests
     }
 
     [Fact]
+    public void AFacebookFriendWhoConnectedBeforeShowsOnTheFriendsPageOnceThePlayerConnects()
+    {
+        string data;
+        string fayId;
+        using (GameRun run = new GameRun())
+        {
+            data = run.Data;
+            SignUpAsGuest(run, "Fay");
+            fayId = GameRun.User.UserId;
+            ConnectFacebook(run, "1001", "Fay Book", "1002");
+            // Her summary, where Facebook friends look her up, holds her Facebook id from now on
+            run.Until(() => Database(data)["local"]["UserStates"]["UserSummary"][fayId]["FBID"].Value == "1001", "Fay's Facebook id saved");
+        }
+        using (GameRun run = StartWithoutSavedSignIn(data))
+        {
+            SignUpAsGuest(run, "Gus");
+            FriendsPage friends = ConnectFacebook(run, "1002", "Gus Book", "1001");
+            run.Until(() => FriendNames(friends, "allFriendsContainerGo").Length > 0, "Fay on the friends page");
+            Assert.Equal(new[] { "FAY BOOK" }, FriendNames(friends, "allFriendsContainerGo"));
+            Assert.True(GameRun.User.IsFbFriend(fayId));
+        }
+    }
+
+    [Fact]
     public void ChatWithAUserLandsInTheRoomAndGivesTheOtherAnUnreadBadge()
     {
         string data = NewUserWithEmail("bob@example.com", "secret1", "Bob", out string bobId);
@@ -202,15 +227,16 @@ public class SocialTests
     }
 
     [Fact]
-    public void CreateAClubAnotherUserJoinsItAndChatsInTheClubRoom()
+    public void CreateAClubAnotherUserJoinsItAndChatsInTheClubRoomAndTheLeaderWhoLeavesHandsTheClubOn()
     {
         string data;
         string carolId;
+        string daveId;
         string clubId;
         using (GameRun run = new GameRun())
         {
             data = run.Data;
-            SignUpAsGuest(run, "Carol");
+            SignUpWithEmail(run, "carol@example.com", "secret1", "Carol");
             carolId = GameRun.User.UserId;
             ClubPage clubs = OpenClubs(run);
             CreateClub(run, clubs, "Wordies", ClubType.Open);
@@ -219,13 +245,14 @@ public class SocialTests
             clubId = club.ClubId;
             Assert.Equal("Wordies", club.DisplayName);
             Assert.Equal(ClubMembershipLevel.Leader, club.GetMemberRoleById(carolId));
-            Assert.Equal("Wordies", Label(clubs.GetComponentInChildren<MyClubsPage>(), "clubInfo/clubName"));
+            MyClubsPage myClub = clubs.GetComponentInChildren<MyClubsPage>();
+            Assert.Equal("Wordies", Label(myClub, "clubInfo/clubName"));
+            Assert.Equal(new[] { "carol" }, MemberNames(myClub));
         }
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
-            NewAccountInsteadOfTheFoundOne(run);
-            SignUpAsGuest(run, "Dave");
-            string daveId = GameRun.User.UserId;
+            SignUpWithEmail(run, "dave@example.com", "secret1", "Dave");
+            daveId = GameRun.User.UserId;
             GuestClubPage guest = FindClub(run, OpenClubs(run), "word", "Wordies");
             run.Do(() => guest.OnJoinTapped());
 
@@ -245,6 +272,26 @@ public class SocialTests
             foreach (string userId in new[] { carolId, daveId })
                 Assert.Equal("Hello club", Children(chats[userId]["Messages"]["Room"][room]).Single()["Message"].Value);
             Assert.Single(Children(chats[carolId]["UnreadCounts"]["Room"][room]));
+        }
+        // The leader leaves through her own cell's options; the club stays with Dave as its leader
+        using (GameRun run = StartWithoutSavedSignIn(data))
+        {
+            SignInWithEmail(run, "carol@example.com", "secret1");
+            MyClubsPage myClub = OpenMyClub(run);
+            Assert.Equal(new[] { "carol", "dave" }, MemberNames(myClub));
+            run.Do(() => myClub.GetComponentsInChildren<ClubMemberCell>().Single(cell => Label(cell, "memberName") == "carol").OnAdminTapped());
+            run.Do(() => run.Popup<MemberDetailsPopup>(MenuPopups.ClubMemberPopup).OnLeave());
+            run.Until(() => GameRun.User.ClubManager.GetUserAffiliatedClubs().Count == 0, "the club left");
+            JSONNode left = Database(run.Data)["local"]["Clubs"][clubId];
+            Assert.Equal(daveId, left["Leader"].Value);
+            Assert.Equal(new[] { "Leader" }, Children(left["Members"]).Select(member => member["Role"].Value));
+        }
+        using (GameRun run = StartWithoutSavedSignIn(data))
+        {
+            SignInWithEmail(run, "dave@example.com", "secret1");
+            MyClubsPage myClub = OpenMyClub(run);
+            Assert.Equal(new[] { "dave" }, MemberNames(myClub));
+            Assert.Equal(ClubMembershipLevel.Leader, GameRun.User.ClubManager.GetUserAffiliatedClubs().Single().GetMemberRoleById(daveId));
         }
     }
 
@@ -304,6 +351,11 @@ public class SocialTests
     {
         return page.transform.Find(container).GetComponentsInChildren<ChatMessageBox>()
             .Select(box => box.GetComponentInChildren<TextMeshProUGUI>().text).ToArray();
+    }
+
+    static string[] MemberNames(MyClubsPage page)
+    {
+        return page.GetComponentsInChildren<ClubMemberCell>().Select(cell => Label(cell, "memberName")).OrderBy(name => name).ToArray();
     }
 
     static string[] FriendNames(FriendsPage page, string container)
@@ -407,11 +459,38 @@ public class SocialTests
         run.PlayAWord(GameRun.Game.userData.currentPlayingGame);
     }
 
+    /// <summary>The friends page's Facebook button, with a Facebook account of the given id, name and friends on the
+    /// device; gives the friends page.</summary>
+    static FriendsPage ConnectFacebook(GameRun run, string fbId, string name, params string[] friendFbIds)
+    {
+        run.Do(() => run.Page<MainPage>().GetComponentInChildren<UIBottomTabBar>().OnFriendsButton());
+        run.UntilPage(MenuPages.FriendsPage);
+        FB.SetStandInAccount(fbId, name, friendFbIds.ToList());
+        try
+        {
+            run.Do(() => run.Page<FriendsPage>().OnConnectFacebookButton());
+        }
+        finally
+        {
+            FB.SetStandInAccount(null, null, null);
+        }
+        return run.Page<FriendsPage>();
+    }
+
     static ClubPage OpenClubs(GameRun run)
     {
         run.Do(() => run.Page<MainPage>().GetComponentInChildren<UIBottomTabBar>().OnClubButton());
         run.UntilPage(MenuPages.ClubPage);
         return run.Page<ClubPage>();
+    }
+
+    /// <summary>A member's club page opens on the club's chat once their clubs are read; they tap the club's tab.</summary>
+    static MyClubsPage OpenMyClub(GameRun run)
+    {
+        ClubPage clubs = OpenClubs(run);
+        run.Until(() => clubs.GetComponentInChildren<ClubChatPage>() != null, "the club's chat");
+        run.Do(() => clubs.OnTapMyClub());
+        return clubs.GetComponentInChildren<MyClubsPage>();
     }
 
     static void CreateClub(GameRun run, ClubPage clubs, string name, ClubType type)
