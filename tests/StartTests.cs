@@ -13,7 +13,7 @@ using UnityStandIn;
 using Xunit;
 
 // The start and the app's life beyond the first sign-in: the recovery after starts that never finished loading, the
-// upgrade prompts of the config, Facebook sign-in, push notifications, the games list's refresh, presence and the
+// upgrade and rate-us prompts of the config, Facebook sign-in, push notifications, the games list's refresh, presence and the
 // offline bar, the home banners and interstitial ads.
 public class StartTests
 {
@@ -60,10 +60,12 @@ public class StartTests
         SetConfig(data, "AppInfo", "LatestVersion", "1.0.12");
         using (GameRun run = new GameRun(data))
         {
-            run.Until(() => PopupOpen(MenuPopups.InformationPopup), "the upgrade prompt");
-            InformationPopup popup = run.Popup<InformationPopup>(MenuPopups.InformationPopup);
-            Assert.Equal(new[] { "Upgrade available!", "You are running 1.0.11.0\n but 1.0.12 is available" }, Texts(popup.transform.Find("nonHelpBg")));
-            run.Do(() => popup.Close());
+            List<string> opened = OpenedUrls();
+            run.Until(() => PopupOpen(MenuPopups.ConfirmationPopup), "the upgrade prompt");
+            ConfirmationPopup popup = run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup);
+            Assert.Equal(new[] { "Upgrade available!", "You are running 1.0.11.0\n but 1.0.12 is available, would you like to update now?" }, Texts(popup));
+            run.Do(() => popup.Confirm());
+            Assert.Equal(new[] { StorePage }, opened);
             run.UntilPage(MenuPages.MainPage);
         }
         SetConfig(data, "AppInfo", "ForceVersion", "1.0.12");
@@ -76,6 +78,22 @@ public class StartTests
             Assert.Empty(run.Exceptions);
             Assert.Null(GameRun.User);
             Assert.Equal(MenuPages.None, UIManager.Instance.ActivePageType);
+        }
+    }
+
+    [Fact]
+    public void TheRateUsPromptOfTheConfigOpensTheGamesStorePage()
+    {
+        string data = GameRun.NewPlayer();
+        SetConfig(data, "DesignInformation", "RateUsFilter", JSON.Parse("{\"ChampLevel\":{\"Min\":1}}"));
+        using (GameRun run = new GameRun(data))
+        {
+            List<string> opened = OpenedUrls();
+            run.Until(() => PopupOpen(MenuPopups.RateUsPopup), "the rate-us prompt");
+            run.Do(() => run.Popup<RateUsPopup>(MenuPopups.RateUsPopup).OnRate());
+            Assert.Equal(new[] { StorePage }, opened);
+            Assert.False(PopupOpen(MenuPopups.RateUsPopup));
+            run.Until(() => run.SavedUser()["HasBeenRatingPrompted"].AsBool, "the prompt saved");
         }
     }
 
@@ -256,6 +274,17 @@ public class StartTests
     }
 
     // ---- the player's steps and what they see ----
+
+    // The game's store page in the config (AppInfo.SoftUpdateLink, this platform's)
+    const string StorePage = "http://localhost/store/ios/com.example.wordgame";
+
+    // The addresses the game opens from now on (the engine stand-in logs them)
+    static List<string> OpenedUrls()
+    {
+        var opened = new List<string>();
+        Engine.LogHandler += (type, message) => { if (message.StartsWith("Application.OpenURL: ")) opened.Add(message.Substring(21)); };
+        return opened;
+    }
 
     static bool PopupOpen(MenuPopups popup) { return UIManager.Instance.IsPopupActive(popup); }
 
