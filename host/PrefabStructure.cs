@@ -154,6 +154,14 @@ public static class PrefabStructure
             place.localPosition = new Vector3(0f, -1800f + 400f * i, 0f);
             map.nodeLocations.Add(place.gameObject);
         }
+        // The how-to-play popup's slides, the first one shown, and its arrows: no way back from the first
+        HowToPlayPopup howToPlay = Resources.Load<HowToPlayPopup>("Prefabs/UIPrefabs/HowToPlayPopup");
+        for (int i = 0; i < 3; i++)
+        {
+            howToPlay.slides.Add(Child(howToPlay.transform, "Slide" + i).gameObject);
+            howToPlay.slides[i].SetActive(i == 0);
+        }
+        howToPlay.leftArrow.SetActive(false);
         // The chest's popup shows two rewards, each as a currency or a champ
         CampaignChestRevealPopup chest = Resources.Load<CampaignChestRevealPopup>("Prefabs/UIPrefabs/CampaignChestRevealPopup");
         for (int i = 0; i < 2; i++)

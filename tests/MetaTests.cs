@@ -160,6 +160,16 @@ public class MetaTests
             CampaignProgress progress = User.campaignProgress.ActiveProgress;
             Assert.Equal(game.GameId, progress.InProgressGameId);
 
+            // The first level's game page teaches the game: the how-to-play slides, forward to the last and back
+            run.Do(() => run.Page<InGamePage>().OnHowToPlayButton());
+            HowToPlayPopup howToPlay = run.Popup<HowToPlayPopup>(MenuPopups.HowToPlayPopup);
+            Assert.Equal(new[] { true, false, false, false, true }, Shows(howToPlay));
+            run.Do(() => { howToPlay.NextSlide(); howToPlay.NextSlide(); howToPlay.NextSlide(); });
+            Assert.Equal(new[] { false, false, true, true, false }, Shows(howToPlay));
+            run.Do(() => howToPlay.PreviousSlide());
+            Assert.Equal(new[] { false, true, false, true, true }, Shows(howToPlay));
+            run.Do(() => howToPlay.Close());
+
             PlayBestWord(run, game);
             run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
             Assert.Equal(game.LocalPlayer.UserId, game.WinLossStatus);
@@ -360,6 +370,12 @@ public class MetaTests
         if (!time.Success) return false;
         int shown = int.Parse(time.Groups[1].Value) * 60 + (time.Groups[2].Success ? int.Parse(time.Groups[2].Value) : 0);
         return shown > seconds - 60 && shown <= seconds + 1;
+    }
+
+    // The how-to-play popup's slides, then its back and next arrows: which are shown
+    static bool[] Shows(HowToPlayPopup howToPlay)
+    {
+        return howToPlay.slides.Concat(new[] { howToPlay.leftArrow, howToPlay.rightArrow }).Select(o => o.activeSelf).ToArray();
     }
 
     static CampaignLevelNodeUI Node(CampaignPage map, int index)
