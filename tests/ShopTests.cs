@@ -116,6 +116,9 @@ public class ShopTests
         {
             run.SignUpAsGuest();
             IapsPage store = OpenCoinStore(run);
+            // The offer as the config describes it (the store has no catalogue of its own)
+            Assert.Equal("500 Coins", CoinOffer(store).transform.Find("iapDesc").GetComponent<Text>().text);
+            Assert.Equal("$0.99", CoinOffer(store).transform.Find("price").GetComponent<Text>().text);
 
             int failures = Events("buyIAPFailed");
             run.Do(() => CoinOffer(store).OnTap());

@@ -1,5 +1,5 @@
 // Stand-in for Unity IAP's UnityEngine.Purchasing.ProductMetadata: a product as the store shows it (the stand-in
-// store's are blank: no title, description or price; currency "USD").
+// store has none to give: its products carry no metadata).
 namespace UnityEngine.Purchasing
 {
     public sealed class ProductMetadata
@@ -8,10 +8,9 @@ namespace UnityEngine.Purchasing
         {
         }
 
-        public string localizedPriceString { get; private set; } = string.Empty;
-        public string localizedTitle { get; private set; } = string.Empty;
-        public string localizedDescription { get; private set; } = string.Empty;
-        public string isoCurrencyCode { get; private set; } = "USD";
+        public string localizedPriceString { get; private set; }
+        public string localizedDescription { get; private set; }
+        public string isoCurrencyCode { get; private set; }
         public decimal localizedPrice { get; private set; }
     }
 }

@@ -24,7 +24,8 @@ public class Purchaser : MonoBehaviour, IStoreListener
         }
     }
 
-    // Throws while the store is not set up (the caller then shows the offer's config texts)
+    // Throws while the store is not set up, null when the store has no metadata for it (the caller then shows the
+    // offer's config texts)
     public ProductMetadata GetMetadataForProductId(IapOffer offer)
     {
         return storeController.products.WithID(offer.ProductId).metadata;
