@@ -23,8 +23,8 @@ public static class PrefabStructure
     static readonly string[][] cellPrefabs = { new[] { "MissionToastsPopup", "toastPrefab" }, new[] { "ObjectiveListPage", "uiObjectivesPrefab" },
         new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
         new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
-        new[] { "LobbyPage", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" }, new[] { "SwapPopup", "letterTilePrefab" },
-        new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" } };
+        new[] { "LobbyPage", "uiChampPrefab" }, new[] { "CampaignLobbyPopup", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" },
+        new[] { "SwapPopup", "letterTilePrefab" }, new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" } };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
 
@@ -98,10 +98,13 @@ public static class PrefabStructure
             object holder = Field(path, path.Length - 1);
             holder.GetType().GetField(path[path.Length - 1], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, null);
         }
-        // The lobby's skin carousel clones its base cell, a champ skin cell
-        Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/LobbyPage").GetComponentInChildren<Carousel>(true);
-        carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
-        Placeholders.Fill(carousel.baseCell, true);
+        // The lobbies' skin carousels (a game's, a story level's) clone their base cell, a champ skin cell
+        foreach (string lobby in new[] { "LobbyPage", "CampaignLobbyPopup" })
+        {
+            Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + lobby).GetComponentInChildren<Carousel>(true);
+            carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
+            Placeholders.Fill(carousel.baseCell, true);
+        }
         // A rack tile's, a board tile's and a hint tile's mesh, whose material takes the player's colours; a rack tile's
         // overlay (a selection border) is a mesh too
         Resources.Load<UIRackTile>("Tiles/RackChiclet").tileObject.AddComponent<MeshRenderer>();

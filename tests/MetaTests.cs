@@ -192,6 +192,33 @@ public class MetaTests
     }
 
     [Fact]
+    public void AStoryLevelIsPlayedWithTheChampPickedInItsLobbyAnOwnedOneOnly()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            run.Do(() => User.AddItemGroup(new ItemGroup(new Dictionary<string, int> { { "alice", 1 } }), 1));
+            CampaignLevelPopup level = OpenLevel(run, 0);
+            run.Do(() => level.OnHeroSelect());
+            CampaignLobbyPopup lobby = run.Popup<CampaignLobbyPopup>(MenuPopups.CampaignLobbyPopup);
+            UIChamp Cell(string champId) => lobby.GetComponentsInChildren<UIChamp>().Single(cell => cell.champRef.ChampId == champId);
+
+            // A champ not owned is refused
+            run.Do(() => { Cell("nova").OnTap(); lobby.OnStart(); });
+            Assert.Contains(run.Popup<InformationPopup>(MenuPopups.InformationPopup).GetComponentsInChildren<Text>(), text => text.text == "You don't own the champ!");
+            run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+
+            run.Do(() => { Cell("alice").OnTap(); lobby.OnStart(); });
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.CampaignLobbyPopup));
+            Champ alice = ChampManager.Instance.ChampForId("alice");
+            Assert.Equal(alice.shortName, level.transform.Find("playerName").GetComponent<Text>().text);
+            run.Do(() => level.OnPlayButton());
+            run.UntilPage(MenuPages.InGamePage);
+            Assert.Equal(alice, GameManager.Instance.userData.currentPlayingGame.LocalPlayer.Champ);
+        }
+    }
+
+    [Fact]
     public void AStoryNodeInCooldownIsOpenedAtOnceForItsPriceInCoins()
     {
         using (GameRun run = new GameRun())
@@ -389,18 +416,25 @@ public class MetaTests
     // player's best word beats it
     static Game StartLevel(GameRun run, int node)
     {
+        CampaignLevelPopup level = OpenLevel(run, node);
+        run.Do(() => level.OnPlayButton());
+        run.UntilPage(MenuPages.InGamePage);
+        Game game = GameManager.Instance.userData.currentPlayingGame;
+        run.Until(() => game.CurrentPlayer.IsLocalPlayer && game.DetailJSONObject["TurnStarted"].AsInt == 1
+            && BoardMechanic.Instance.boardVisualCreation.BoardRack.GetCurrentLetters().Count == 7, "the AI's word and the player's turn");
+        return game;
+    }
+
+    // From the main page: the story mode's map (once its first-time pan is over) and the level's popup
+    static CampaignLevelPopup OpenLevel(GameRun run, int node)
+    {
         UnityEngine.Random.InitState(1);
         run.Do(() => run.Page<MainPage>().OnStoryModeButton(1));
         run.UntilPage(MenuPages.CampaignPage);
         CampaignPage map = run.Page<CampaignPage>();
         run.Until(() => !map.transform.Find("inputScrim").gameObject.activeSelf, "the map's intro");
         run.Do(() => Node(map, node).OnTap());
-        run.Do(() => run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup).OnPlayButton());
-        run.UntilPage(MenuPages.InGamePage);
-        Game game = GameManager.Instance.userData.currentPlayingGame;
-        run.Until(() => game.CurrentPlayer.IsLocalPlayer && game.DetailJSONObject["TurnStarted"].AsInt == 1
-            && BoardMechanic.Instance.boardVisualCreation.BoardRack.GetCurrentLetters().Count == 7, "the AI's word and the player's turn");
-        return game;
+        return run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup);
     }
 
     // The rack's best scoring word (blanks aside) laid tile by tile and played: against the easy AI of the first
