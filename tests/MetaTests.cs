@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DeltaDNA;
 using Firebase;
 using SimpleJSON;
 using UnityEngine;
@@ -245,7 +246,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void TheChestOnTheStoryMapOpensWithItsRewardAfterTheLevelBeforeIt()
+    public void TheChestOnTheStoryMapOpensWithItsRewardAfterTheLevelBeforeItAndTheLastLevelsWinEndsTheStoryWithItsReward()
     {
         using (GameRun run = new GameRun())
         {
@@ -281,6 +282,23 @@ public class MetaTests
             Assert.True(Node(run.Page<CampaignPage>(), 3).transform.Find("timerWidget").gameObject.activeSelf);
             run.Until(() => run.SavedUser()["CampaignProgress"]["Campaigns"]["Story1"]["ProgressNodeIndex"].AsInt == 3, "the progress saved");
             Assert.Equal(5, run.SavedUser()["Inventory"]["Items"][Item.HardCurrency]["Earned"].AsInt);
+
+            // The last level, opened at once for its price: its win gives the level's reward, is recorded, and ends the story
+            run.Do(() => Node(run.Page<CampaignPage>(), 3).OnTap());
+            run.Do(() => run.Popup<CampaignTimerSkipPopup>(MenuPopups.CampaignTimerSkipPopup).OnPlayNowTapped());
+            run.Do(() => run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            run.Do(() => run.Page<CampaignPage>().OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            Game last = StartLevel(run, 3);
+            PlayBestWord(run, last);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignEndedPopup), "the story's end");
+            Assert.Equal(last.LocalPlayer.UserId, last.WinLossStatus);
+            Assert.Equal(5 + 10, User.QuantityForItemId(Item.HardCurrency));
+            run.Until(() => run.SavedUser()["Inventory"]["Items"][Item.HardCurrency]["Earned"].AsInt == 15, "the reward saved");
+            Assert.Equal("3", Singleton<DDNA>.Instance.RecordedEvents.Last(e => e.Name == "soloMapNodeWins").parameters.AsDictionary()["buttonID"]);
+            Assert.Equal(CampaignProgress.CampaignState.Completed, progress.State);
+            Assert.Null(User.campaignProgress.ActiveProgress);
+            Assert.Equal("You defeated every challenger!", run.Popup<CampaignEndedPopup>(MenuPopups.CampaignEndedPopup).transform.Find("info").GetComponent<Text>().text);
         }
     }
 

@@ -2031,7 +2031,6 @@ public class Game
         {
             bool wonGame = this.WinLossStatus == LocalPlayer.UserId;
             CampaignProgressManager progress = GameManager.Instance.userData.User.campaignProgress;
-            progress.OnCompleteCampaignLevel(wonGame);
 
             if(progress.ActiveCampaign != null && progress.CampaignLevelBeingPlayed != null)
             {
@@ -2046,6 +2045,7 @@ public class Game
                     AnalyticsManager.Instance.TrackSoloMapNodeFailed(progress.ActiveCampaign, progress.CampaignLevelBeingPlayed, this);
                 }
             }
+            progress.OnCompleteCampaignLevel(wonGame);
         }
         else 
         {
