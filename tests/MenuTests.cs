@@ -1,8 +1,12 @@
 using System;
+using System.IO;
+using System.Linq;
+using SimpleJSON;
 using UnityEngine.UI;
 using Xunit;
 
-// The menus: the bottom tab bar's pages (and the missions' lock), the profile page's sound setting.
+// The menus: the bottom tab bar's pages (and the missions' lock), the profile page's sound setting, the in-game
+// options' feedback.
 public class MenuTests
 {
     static UIBottomTabBar TabBar { get { return UIManager.Instance.GetActivePage().BottomTabBar; } }
@@ -60,6 +64,31 @@ public class MenuTests
             run.Until(() => run.SavedUser()["Preferences"]["SoundEffects"].Value == "false", "the setting saved");
             run.Do(() => run.Page<ProfilePage>().Close());
             run.UntilPage(MenuPages.MainPage);
+        }
+    }
+
+    [Fact]
+    public void FeedbackFromTheGamesOptionsIsSentWithThePlayerAndTheGame()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            Game game = run.StartSmartMatch();
+            run.Do(() => run.Page<InGamePage>().OnOptionsButton());
+            run.Do(() => run.Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnFeedbackButton());
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.OptionsPopup));
+            FeedbackPopup feedback = run.Popup<FeedbackPopup>(MenuPopups.FeedbackPopup);
+            run.Do(() =>
+            {
+                feedback.transform.Find("feedbackField").GetComponent<InputField>().text = "More bonus squares, please";
+                feedback.transform.Find("emailField").GetComponent<InputField>().text = "ws@example.com";
+                feedback.OnSend();
+            });
+
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.FeedbackPopup));
+            JSONNode sent = SocialTests.Children(JSON.Parse(File.ReadAllText(Path.Combine(run.Data, "firebase-database.json")))["local"]["Feedback"]).Single();
+            Assert.Equal(new[] { GameRun.User.UserId, "wordsmith", "ws@example.com", "More bonus squares, please", game.GameId },
+                new[] { "UserId", "UserName", "Email", "Feedback", "GameId" }.Select(field => sent[field].Value));
         }
     }
 }

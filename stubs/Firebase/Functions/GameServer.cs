@@ -186,9 +186,13 @@ namespace Firebase.Functions
             return new Dictionary<object, object> { { "TS", r.Now } };
         }
 
+        /// <summary>Keeps the feedback under <p>/Feedback/<new key>: the sender's id and the fields sent.</summary>
         static object SubmitFeedback(ServerRequest r)
         {
-            Debug.Log("Feedback from " + r.Text("UserName") + " <" + r.Text("Email") + ">: " + r.Text("Feedback"));
+            var feedback = new Dictionary<string, object> { { "UserId", r.Caller } };
+            foreach (string field in new[] { "UserName", "Email", "Feedback", "GameId" })
+                if (r.Text(field) != null) feedback[field] = r.Text(field);
+            r.Write(feedback, r.Prefix, "Feedback", r.NewKey());
             return null;
         }
     }
