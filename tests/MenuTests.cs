@@ -5,8 +5,8 @@ using SimpleJSON;
 using UnityEngine.UI;
 using Xunit;
 
-// The menus: the bottom tab bar's pages (and the missions' lock), the profile page's sound setting, the in-game
-// options' feedback.
+// The menus: the bottom tab bar's pages (and the missions' lock), the profile page's sound setting and rename, the
+// in-game options' feedback.
 public class MenuTests
 {
     static UIBottomTabBar TabBar { get { return UIManager.Instance.GetActivePage().BottomTabBar; } }
@@ -64,6 +64,45 @@ public class MenuTests
             run.Until(() => run.SavedUser()["Preferences"]["SoundEffects"].Value == "false", "the setting saved");
             run.Do(() => run.Page<ProfilePage>().Close());
             run.UntilPage(MenuPages.MainPage);
+        }
+    }
+
+    [Fact]
+    public void TheProfilePageRenamesThePlayerAndAnswersANameInUseWithAFreeOne()
+    {
+        string data, userName, displayName;
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            data = run.Data;
+            run.Do(() => run.Page<MainPage>().OnSettingsButton());
+            run.UntilPage(MenuPages.ProfilePage);
+            ProfilePage profile = run.Page<ProfilePage>();
+            string Label(string text) => profile.transform.Find(text).GetComponent<Text>().text;
+            void Rename(string name) => run.Do(() => { profile.transform.Find("usernameField").GetComponent<InputField>().text = name; profile.OnChangeUserName(); });
+
+            Rename("Al");
+            Assert.Equal("Username must be between 3 and 16 characters.", Label("statusLabel"));
+            Rename("Scribe");
+            Assert.Equal("Scribe", Label("nameText"));
+            // Now in use (theirs): a free name is offered, and taken
+            Rename("Scribe");
+            string offer = Label("statusLabel");
+            Assert.Matches("^Username already in use, how about scribe[0-9]+\\?$", offer);
+            Assert.True(profile.transform.Find("acceptSuggestionButton").gameObject.activeSelf);
+            userName = offer.Substring("Username already in use, how about ".Length).TrimEnd('?');
+            displayName = "S" + userName.Substring(1);
+            run.Do(() => profile.AcceptSuggestedSuffix());
+
+            Assert.Equal(displayName, Label("nameText"));
+            Assert.Equal((userName, displayName), (GameRun.User.UserName, GameRun.User.DisplayName));
+            JSONNode account = JSON.Parse(File.ReadAllText(Path.Combine(data, "firebase-database.json")))["users"][GameRun.User.UserId];
+            Assert.Equal((userName, displayName), (account["userName"].Value, account["displayName"].Value));
+        }
+        using (GameRun run = new GameRun(data))
+        {
+            run.UntilPage(MenuPages.MainPage);
+            Assert.Equal((userName, displayName), (GameRun.User.UserName, GameRun.User.DisplayName));
         }
     }
 
