@@ -23,8 +23,9 @@ public static class PrefabStructure
     static readonly string[][] cellPrefabs = { new[] { "MissionToastsPopup", "toastPrefab" }, new[] { "ObjectiveListPage", "uiObjectivesPrefab" },
         new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
         new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
-        new[] { "LobbyPage", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" }, new[] { "SwapPopup", "letterTilePrefab" },
-        new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" }, new[] { "MyClubsPage", "memberCellPrefab" } };
+        new[] { "LobbyPage", "uiChampPrefab" }, new[] { "CampaignLobbyPopup", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" },
+        new[] { "SwapPopup", "letterTilePrefab" }, new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" },
+        new[] { "MyClubsPage", "memberCellPrefab" } };
     // The club page's parts, loaded from the root of Resources (ClubPage.SetupPage), not from Prefabs/UIPrefabs/
     static readonly string[] clubParts = { "MyClubsPage" };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
@@ -100,10 +101,13 @@ public static class PrefabStructure
             object holder = Field(path, path.Length - 1);
             holder.GetType().GetField(path[path.Length - 1], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, null);
         }
-        // The lobby's skin carousel clones its base cell, a champ skin cell
-        Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/LobbyPage").GetComponentInChildren<Carousel>(true);
-        carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
-        Placeholders.Fill(carousel.baseCell, true);
+        // The lobbies' skin carousels (a game's, a story level's) clone their base cell, a champ skin cell
+        foreach (string lobby in new[] { "LobbyPage", "CampaignLobbyPopup" })
+        {
+            Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + lobby).GetComponentInChildren<Carousel>(true);
+            carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
+            Placeholders.Fill(carousel.baseCell, true);
+        }
         // A rack tile's, a board tile's and a hint tile's mesh, whose material takes the player's colours; a rack tile's
         // overlay (a selection border) is a mesh too
         Resources.Load<UIRackTile>("Tiles/RackChiclet").tileObject.AddComponent<MeshRenderer>();
@@ -156,6 +160,14 @@ public static class PrefabStructure
             place.localPosition = new Vector3(0f, -1800f + 400f * i, 0f);
             map.nodeLocations.Add(place.gameObject);
         }
+        // The how-to-play popup's slides, the first one shown, and its arrows: no way back from the first
+        HowToPlayPopup howToPlay = Resources.Load<HowToPlayPopup>("Prefabs/UIPrefabs/HowToPlayPopup");
+        for (int i = 0; i < 3; i++)
+        {
+            howToPlay.slides.Add(Child(howToPlay.transform, "Slide" + i).gameObject);
+            howToPlay.slides[i].SetActive(i == 0);
+        }
+        howToPlay.leftArrow.SetActive(false);
         // The chest's popup shows two rewards, each as a currency or a champ
         CampaignChestRevealPopup chest = Resources.Load<CampaignChestRevealPopup>("Prefabs/UIPrefabs/CampaignChestRevealPopup");
         for (int i = 0; i < 2; i++)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DeltaDNA;
 using Firebase;
 using SimpleJSON;
 using UnityEngine;
@@ -160,6 +161,16 @@ public class MetaTests
             CampaignProgress progress = User.campaignProgress.ActiveProgress;
             Assert.Equal(game.GameId, progress.InProgressGameId);
 
+            // The first level's game page teaches the game: the how-to-play slides, forward to the last and back
+            run.Do(() => run.Page<InGamePage>().OnHowToPlayButton());
+            HowToPlayPopup howToPlay = run.Popup<HowToPlayPopup>(MenuPopups.HowToPlayPopup);
+            Assert.Equal(new[] { true, false, false, false, true }, Shows(howToPlay));
+            run.Do(() => { howToPlay.NextSlide(); howToPlay.NextSlide(); howToPlay.NextSlide(); });
+            Assert.Equal(new[] { false, false, true, true, false }, Shows(howToPlay));
+            run.Do(() => howToPlay.PreviousSlide());
+            Assert.Equal(new[] { false, true, false, true, true }, Shows(howToPlay));
+            run.Do(() => howToPlay.Close());
+
             PlayBestWord(run, game);
             run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignGameOverPopup), "the level's end");
             Assert.Equal(game.LocalPlayer.UserId, game.WinLossStatus);
@@ -178,6 +189,33 @@ public class MetaTests
             Assert.True(Node(map, 1).transform.Find("timerWidget").gameObject.activeSelf);
             string timer = Node(map, 1).transform.Find("timerText").GetComponent<Text>().text;
             Assert.True(ShowsAbout(timer, 60 * 60), timer);
+        }
+    }
+
+    [Fact]
+    public void AStoryLevelIsPlayedWithTheChampPickedInItsLobbyAnOwnedOneOnly()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            run.Do(() => User.AddItemGroup(new ItemGroup(new Dictionary<string, int> { { "alice", 1 } }), 1));
+            CampaignLevelPopup level = OpenLevel(run, 0);
+            run.Do(() => level.OnHeroSelect());
+            CampaignLobbyPopup lobby = run.Popup<CampaignLobbyPopup>(MenuPopups.CampaignLobbyPopup);
+            UIChamp Cell(string champId) => lobby.GetComponentsInChildren<UIChamp>().Single(cell => cell.champRef.ChampId == champId);
+
+            // A champ not owned is refused
+            run.Do(() => { Cell("nova").OnTap(); lobby.OnStart(); });
+            Assert.Contains(run.Popup<InformationPopup>(MenuPopups.InformationPopup).GetComponentsInChildren<Text>(), text => text.text == "You don't own the champ!");
+            run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
+
+            run.Do(() => { Cell("alice").OnTap(); lobby.OnStart(); });
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.CampaignLobbyPopup));
+            Champ alice = ChampManager.Instance.ChampForId("alice");
+            Assert.Equal(alice.shortName, level.transform.Find("playerName").GetComponent<Text>().text);
+            run.Do(() => level.OnPlayButton());
+            run.UntilPage(MenuPages.InGamePage);
+            Assert.Equal(alice, GameManager.Instance.userData.currentPlayingGame.LocalPlayer.Champ);
         }
     }
 
@@ -208,7 +246,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void TheChestOnTheStoryMapOpensWithItsRewardAfterTheLevelBeforeIt()
+    public void TheChestOnTheStoryMapOpensWithItsRewardAfterTheLevelBeforeItAndTheLastLevelsWinEndsTheStoryWithItsReward()
     {
         using (GameRun run = new GameRun())
         {
@@ -244,6 +282,23 @@ public class MetaTests
             Assert.True(Node(run.Page<CampaignPage>(), 3).transform.Find("timerWidget").gameObject.activeSelf);
             run.Until(() => run.SavedUser()["CampaignProgress"]["Campaigns"]["Story1"]["ProgressNodeIndex"].AsInt == 3, "the progress saved");
             Assert.Equal(5, run.SavedUser()["Inventory"]["Items"][Item.HardCurrency]["Earned"].AsInt);
+
+            // The last level, opened at once for its price: its win gives the level's reward, is recorded, and ends the story
+            run.Do(() => Node(run.Page<CampaignPage>(), 3).OnTap());
+            run.Do(() => run.Popup<CampaignTimerSkipPopup>(MenuPopups.CampaignTimerSkipPopup).OnPlayNowTapped());
+            run.Do(() => run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
+            run.Do(() => run.Page<CampaignPage>().OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            Game last = StartLevel(run, 3);
+            PlayBestWord(run, last);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.CampaignEndedPopup), "the story's end");
+            Assert.Equal(last.LocalPlayer.UserId, last.WinLossStatus);
+            Assert.Equal(5 + 10, User.QuantityForItemId(Item.HardCurrency));
+            run.Until(() => run.SavedUser()["Inventory"]["Items"][Item.HardCurrency]["Earned"].AsInt == 15, "the reward saved");
+            Assert.Equal("3", Singleton<DDNA>.Instance.RecordedEvents.Last(e => e.Name == "soloMapNodeWins").parameters.AsDictionary()["buttonID"]);
+            Assert.Equal(CampaignProgress.CampaignState.Completed, progress.State);
+            Assert.Null(User.campaignProgress.ActiveProgress);
+            Assert.Equal("You defeated every challenger!", run.Popup<CampaignEndedPopup>(MenuPopups.CampaignEndedPopup).transform.Find("info").GetComponent<Text>().text);
         }
     }
 
@@ -362,6 +417,12 @@ public class MetaTests
         return shown > seconds - 60 && shown <= seconds + 1;
     }
 
+    // The how-to-play popup's slides, then its back and next arrows: which are shown
+    static bool[] Shows(HowToPlayPopup howToPlay)
+    {
+        return howToPlay.slides.Concat(new[] { howToPlay.leftArrow, howToPlay.rightArrow }).Select(o => o.activeSelf).ToArray();
+    }
+
     static CampaignLevelNodeUI Node(CampaignPage map, int index)
     {
         return map.GetComponentInChildren<CampaignMap>().nodeLocations[index].GetComponentInChildren<CampaignLevelNodeUI>();
@@ -373,18 +434,25 @@ public class MetaTests
     // player's best word beats it
     static Game StartLevel(GameRun run, int node)
     {
+        CampaignLevelPopup level = OpenLevel(run, node);
+        run.Do(() => level.OnPlayButton());
+        run.UntilPage(MenuPages.InGamePage);
+        Game game = GameManager.Instance.userData.currentPlayingGame;
+        run.Until(() => game.CurrentPlayer.IsLocalPlayer && game.DetailJSONObject["TurnStarted"].AsInt == 1
+            && BoardMechanic.Instance.boardVisualCreation.BoardRack.GetCurrentLetters().Count == 7, "the AI's word and the player's turn");
+        return game;
+    }
+
+    // From the main page: the story mode's map (once its first-time pan is over) and the level's popup
+    static CampaignLevelPopup OpenLevel(GameRun run, int node)
+    {
         UnityEngine.Random.InitState(1);
         run.Do(() => run.Page<MainPage>().OnStoryModeButton(1));
         run.UntilPage(MenuPages.CampaignPage);
         CampaignPage map = run.Page<CampaignPage>();
         run.Until(() => !map.transform.Find("inputScrim").gameObject.activeSelf, "the map's intro");
         run.Do(() => Node(map, node).OnTap());
-        run.Do(() => run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup).OnPlayButton());
-        run.UntilPage(MenuPages.InGamePage);
-        Game game = GameManager.Instance.userData.currentPlayingGame;
-        run.Until(() => game.CurrentPlayer.IsLocalPlayer && game.DetailJSONObject["TurnStarted"].AsInt == 1
-            && BoardMechanic.Instance.boardVisualCreation.BoardRack.GetCurrentLetters().Count == 7, "the AI's word and the player's turn");
-        return game;
+        return run.Popup<CampaignLevelPopup>(MenuPopups.CampaignLevelSelectPopup);
     }
 
     // The rack's best scoring word (blanks aside) laid tile by tile and played: against the easy AI of the first
