@@ -1,6 +1,5 @@
 // Stand-in for Unity IAP's UnityEngine.Purchasing.Product: a product of the store, and the transaction of its
-// purchase. The stand-in store has no catalogue of its own: its products carry no metadata (the game then shows the
-// config's texts and prices).
+// purchase. The stand-in store has no price list: its metadata is blank (no price, "USD").
 namespace UnityEngine.Purchasing
 {
     public sealed class Product
@@ -8,6 +7,7 @@ namespace UnityEngine.Purchasing
         internal Product(ProductDefinition definition)
         {
             this.definition = definition;
+            metadata = new ProductMetadata();
         }
 
         public ProductDefinition definition { get; private set; }

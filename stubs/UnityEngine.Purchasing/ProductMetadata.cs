@@ -1,5 +1,5 @@
 // Stand-in for Unity IAP's UnityEngine.Purchasing.ProductMetadata: a product as the store shows it (the stand-in
-// store has none to give: its products carry no metadata).
+// store has no catalogue of its own: no description or price; currency "USD").
 namespace UnityEngine.Purchasing
 {
     public sealed class ProductMetadata
@@ -8,9 +8,9 @@ namespace UnityEngine.Purchasing
         {
         }
 
-        public string localizedPriceString { get; private set; }
-        public string localizedDescription { get; private set; }
-        public string isoCurrencyCode { get; private set; }
+        public string localizedPriceString { get; private set; } = string.Empty;
+        public string localizedDescription { get; private set; } = string.Empty;
+        public string isoCurrencyCode { get; private set; } = "USD";
         public decimal localizedPrice { get; private set; }
     }
 }

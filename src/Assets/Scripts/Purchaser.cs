@@ -24,11 +24,12 @@ public class Purchaser : MonoBehaviour, IStoreListener
         }
     }
 
-    // Throws while the store is not set up, null when the store has no metadata for it (the caller then shows the
+    // Throws while the store is not set up, null when the store has no price for it (the caller then shows the
     // offer's config texts)
     public ProductMetadata GetMetadataForProductId(IapOffer offer)
     {
-        return storeController.products.WithID(offer.ProductId).metadata;
+        ProductMetadata metadata = storeController.products.WithID(offer.ProductId).metadata;
+        return string.IsNullOrEmpty(metadata.localizedPriceString) ? null : metadata;
     }
 
     public void BuyProductID(IapOffer offer)

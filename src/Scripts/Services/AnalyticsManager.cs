@@ -185,7 +185,6 @@ public class AnalyticsManager {
 
 	Product GetProduct( PurchaseEventArgs args ) {
 		var product = new Product();
-		if( args.purchasedProduct.metadata == null ) return product; // a store with no catalogue gives no price
 		product.SetRealCurrency( args.purchasedProduct.metadata.isoCurrencyCode,
 			Product.ConvertCurrency( args.purchasedProduct.metadata.isoCurrencyCode,
 				args.purchasedProduct.metadata.localizedPrice ) );
