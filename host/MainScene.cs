@@ -28,6 +28,7 @@ public static class MainScene
     public static void Build()
     {
         PrefabStructure.Add();
+        TutorialPrefabs.Add();
         Engine.LoadScene(() =>
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -66,6 +67,8 @@ public static class MainScene
             Set(uiManager, "menuPopupsNames", Enum.GetValues(typeof(MenuPopups)).Cast<MenuPopups>()
                 .Select(p => popupPrefabs.TryGetValue(p, out string name) ? name : p.ToString()).ToList());
 
+            // A champ's tutorial is played on a game page of its own
+            Set(uiManager, "tutorialPage", Resources.Load<TutorialPage>("Prefabs/UIPrefabs/TutorialPage"));
             Set(uiManager, "uiObjectiveToastsPrefab", Resources.Load<UIObjectivesProgressToast>("UIObjectivesProgressToast"));
             foreach (Component c in new Component[] { uiManager, boardMechanic, boardVisualCreation, gameManager.designInformation })
                 Placeholders.Fill(c);

@@ -108,20 +108,23 @@ public static class PrefabStructure
         Resources.Load<UIRackTile>("Tiles/RackChiclet").transform.Find("tileOverlayPrefab").gameObject.AddComponent<MeshRenderer>();
         Resources.Load<LetterTile>("Tiles/Chiclet").tileObject.AddComponent<MeshRenderer>();
         Resources.Load<LetterTile>("Prefabs/LetterHintTile").tileObject.AddComponent<MeshRenderer>();
-        // The game page's layout (a 1080x1920 canvas, the page at its centre): the board's viewport lies between the game
-        // id line above the rack and the activity log under the header
-        Transform inGamePage = Resources.Load<GameObject>("Prefabs/UIPrefabs/InGamePage").transform;
-        inGamePage.Find("gameIdText").localPosition = new Vector3(0f, -576f, 0f);
-        inGamePage.Find("playerActivityBgSmall").localPosition = new Vector3(0f, 576f, 0f);
-        inGamePage.Find("rackStartGroove").localPosition = new Vector3(-525f, -710f, 0f);
-        Placeholders.Fill(inGamePage.Find("optionsButton").gameObject.AddComponent<PressedObjectController>(), true);
-        // Hidden until used: the input scrim over the board (while an animation plays), the emote dialog, the emote
-        // bubbles and the move toast
-        foreach (string hidden in new[] { "emoteScrim", "emoteDialog", "leftBubbleBackground", "rightBubbleBackground", "toastIconBackground" })
-            inGamePage.Find(hidden).gameObject.SetActive(false);
-        // The emote bubbles and the move toast show the message in a text of their own (InGamePage.ShowAnimAction)
-        typeof(InGamePage).GetField("toastMessages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(inGamePage.GetComponent<InGamePage>(),
-            new[] { "leftBubbleBackground", "rightBubbleBackground", "toastIconBackground" }.Select(n => Child(inGamePage.Find(n), "message", typeof(Text)).GetComponent<Text>()).ToList());
+        // The game page's and the tutorial's game page's layout (a 1080x1920 canvas, the page at its centre): the board's
+        // viewport lies between the game id line above the rack and the activity log under the header
+        foreach (string page in new[] { "InGamePage", "TutorialPage" })
+        {
+            Transform inGamePage = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).transform;
+            inGamePage.Find("gameIdText").localPosition = new Vector3(0f, -576f, 0f);
+            inGamePage.Find("playerActivityBgSmall").localPosition = new Vector3(0f, 576f, 0f);
+            inGamePage.Find("rackStartGroove").localPosition = new Vector3(-525f, -710f, 0f);
+            Placeholders.Fill(inGamePage.Find("optionsButton").gameObject.AddComponent<PressedObjectController>(), true);
+            // Hidden until used: the input scrim over the board (while an animation plays), the emote dialog, the emote
+            // bubbles and the move toast
+            foreach (string hidden in new[] { "emoteScrim", "emoteDialog", "leftBubbleBackground", "rightBubbleBackground", "toastIconBackground" })
+                inGamePage.Find(hidden).gameObject.SetActive(false);
+            // The emote bubbles and the move toast show the message in a text of their own (InGamePage.ShowAnimAction)
+            typeof(InGamePage).GetField("toastMessages", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(inGamePage.GetComponent<InGamePage>(),
+                new[] { "leftBubbleBackground", "rightBubbleBackground", "toastIconBackground" }.Select(n => Child(inGamePage.Find(n), "message", typeof(Text)).GetComponent<Text>()).ToList());
+        }
         // The club page's create tab loads the club create/edit page under another name
         Resources.Load<CreateEditClubPage>("CreateOrEditClubPage");
         // The main page's games list scrolls in a view that downloads the games again when pulled down
