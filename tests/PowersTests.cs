@@ -233,7 +233,7 @@ public class PowersTests
     static int Uses(GameRun run, Game game, string moveType) { return SavedMoves(run, game).Count(m => m["Type"].Value == moveType); }
 
     // Drags the power's button from the game screen and lets it go over the board, as a finger does
-    static void UsePower(GameRun run, int power)
+    internal static void UsePower(GameRun run, int power)
     {
         UIPowerButtonDragDrop button = run.Page<InGamePage>().transform.Find("mySideSelectedpower" + (power + 1)).GetComponent<UIPowerButtonDragDrop>();
         BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;

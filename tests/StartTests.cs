@@ -306,7 +306,7 @@ public class StartTests
     }
 
     // The banner at the carousel's centre (none while it slides), one of the copies of the carousel's prefab cell
-    static LobbyBannerCell ShownBanner(MainPage main)
+    internal static LobbyBannerCell ShownBanner(MainPage main)
     {
         return main.GetComponentsInChildren<LobbyBannerCell>()
             .SingleOrDefault(cell => cell.name.EndsWith("(Clone)") && Mathf.Abs(cell.transform.localPosition.x) < 1f);
