@@ -251,6 +251,17 @@ public class IngameTests
             UntilPlayable(run);
             Assert.Null(game.LocalPlayer.AnimQueue.GetNextUnseenAction());
             run.Until(() => Emotes(run, game, bobId).All(e => !e["New"].AsBool), "the emotes saved as seen");
+
+            // Bob answers with an emote on his turn; after its bubble his pass turns the page to Alice's turn
+            InGamePage page = run.Page<InGamePage>();
+            run.Do(() => page.ShowEmoteDialog());
+            run.Do(() => page.GetComponentsInChildren<UIEmoteButton>()[2].OnClick());
+            run.Until(() => !page.IsEmoteScrim, "the bubble gone");
+            run.Do(() => page.OnOptionsButton());
+            run.Do(() => Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnPassTurnButton());
+            run.Until(() => !GameRun.Game.saveStateManager.IsSumbittingMove() && !game.CurrentPlayer.IsLocalPlayer, "the pass saved");
+            Assert.True(page.transform.Find("rightPlayerTurnInd").gameObject.activeSelf);
+            Assert.False(page.transform.Find("leftPlayerTurnInd").gameObject.activeSelf);
         }
     }
 

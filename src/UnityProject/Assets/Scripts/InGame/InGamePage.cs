@@ -2253,7 +2253,15 @@ public class InGamePage : MenuPage
 		BoardMechanic.Instance.boardVisualCreation.BoardRack.RackCam().gameObject.SetActive(true);
 
 		AnalyticsManager.Instance.TrackEmoteSent(game, emoteId);
-		StartCoroutine(ShowAnimAction(anim, 1, false));
+		StartCoroutine(ShowEmote(anim));
+	}
+
+	// The bubble, then the page is out of its dialogue state and refreshes what changed meanwhile
+	private IEnumerator ShowEmote(AnimAction anim)
+	{
+		yield return StartCoroutine(ShowAnimAction(anim, 1, false));
+		currentAnimationState = AnimationState.NoAnimation;
+		RefreshUI();
 	}
 	#endregion
 
