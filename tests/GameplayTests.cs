@@ -89,6 +89,12 @@ public class GameplayTests
             run.UntilPage(MenuPages.MainPage);
             Transform ended = run.Page<MainPage>().transform.Find("endedGamesContainer");
             Assert.True(ended.gameObject.activeSelf);
+            UIMainPageGames cell = Assert.Single(ended.GetComponentsInChildren<UIMainPageGames>());
+            Assert.Equal(game.GameId, cell.GetGameId());
+            // the game left, a pull of the list downloads the games again and rebuilds it
+            run.Until(() => run.Page<MainPage>().IsTransitionInFinished, "the main page shown");
+            StartTests.Pull(run, run.Page<MainPage>().GetComponentInChildren<UIGamesRefreshPull>(), 250f);
+            run.Until(() => GameRun.Game.stateMachine.GetCurrentState(GameStates.Menu) != null && !ended.GetComponentsInChildren<UIMainPageGames>().Contains(cell), "the list rebuilt");
             Assert.Equal(game.GameId, Assert.Single(ended.GetComponentsInChildren<UIMainPageGames>()).GetGameId());
         }
     }

@@ -289,6 +289,13 @@ public class IngameTests
             Assert.Equal("The game with Bob was declined.", rejected.transform.Find("description").GetComponent<Text>().text);
             run.Do(() => rejected.OnMainMenu());
             run.UntilPage(MenuPages.MainPage);
+            // the game left, a pull of the list downloads the games again and rebuilds it
+            MainPage main = run.Page<MainPage>();
+            run.Until(() => main.IsTransitionInFinished, "the main page shown");
+            UIMainPageGames cell = StartTests.GameCells(main).Single(c => c.GetGameId() == gameId);
+            StartTests.Pull(run, main.GetComponentInChildren<UIGamesRefreshPull>(), 250f);
+            run.Until(() => GameRun.Game.stateMachine.GetCurrentState(GameStates.Menu) != null && !StartTests.GameCells(main).Contains(cell), "the list rebuilt");
+            Assert.Contains(StartTests.GameCells(main), c => c.GetGameId() == gameId);
         }
     }
 

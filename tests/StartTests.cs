@@ -293,13 +293,13 @@ public class StartTests
     }
 
     // The main page's game cells (not the cell prefabs on the page)
-    static UIMainPageGames[] GameCells(MainPage main)
+    internal static UIMainPageGames[] GameCells(MainPage main)
     {
         return main.GetComponentsInChildren<UIMainPageGames>().Where(cell => cell.transform.parent != main.transform).ToArray();
     }
 
     /// <summary>The player drags the games list down by that far and lets go.</summary>
-    static void Pull(GameRun run, UIGamesRefreshPull pull, float distance)
+    internal static void Pull(GameRun run, UIGamesRefreshPull pull, float distance)
     {
         pull.GetComponent<ScrollRect>().content.offsetMax = new Vector2(0f, -distance);
         run.Do(() => pull.OnEndDrag(new PointerEventData(EventSystem.current)));

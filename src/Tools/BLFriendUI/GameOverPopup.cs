@@ -278,7 +278,7 @@ public class GameOverPopup : MonoBehaviour
     {
         GameManager.Instance.eventManager.OnExitGame("OnExitGame");
         Close();
-        UIManager.Instance.ShowPage(MenuPages.MainPage);
+        GameManager.Instance.stateMachine.ChangeState(GameStates.Menu);
     }
 
     public virtual void OnRematchMenu()

@@ -24,6 +24,6 @@ public class RejectedGamePopup : MenuPopup
     {
         GameManager.Instance.eventManager.OnExitGame("OnExitGame");
         UIManager.Instance.Close(this);
-        UIManager.Instance.ShowPage(MenuPages.MainPage);
+        GameManager.Instance.stateMachine.ChangeState(GameStates.Menu);
     }
 }
