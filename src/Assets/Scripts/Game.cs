@@ -801,7 +801,7 @@ public class Game
 
             if(QueuedMove != null) {
                 JSONObject jqm = new JSONObject();
-                jqm["TS"] = (float)QueuedMove.Item1;
+                jqm["TS"] = QueuedMove.Item1.ToString();
                 jqm["M"] = QueuedMove.Item2.AsJSONObject;
 
                 game["QueuedMove"] = jqm;
