@@ -50,6 +50,32 @@ public static class BotGame
         return Enumerable.Range(0, array.AsArray.Count).Select(i => array.AsArray[i]);
     }
 
+    // Taps the game's cell on the main page (a new challenge is accepted and started from the lobby first)
+    public static Game OpenGame(GameRun run, string gameId)
+    {
+        run.Until(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().Any(cell => cell.GetGameId() == gameId), "the game's cell");
+        run.Do(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().First(cell => cell.GetGameId() == gameId).OnTap());
+        run.Until(() => UIManager.Instance.ActivePageType == MenuPages.InGamePage || UIManager.Instance.IsPopupActive(MenuPopups.AcceptRejectGamePopup), "the game");
+        if (UIManager.Instance.IsPopupActive(MenuPopups.AcceptRejectGamePopup))
+        {
+            run.Do(() => Popup<AcceptRejectGamePopup>(MenuPopups.AcceptRejectGamePopup).OnAccept());
+            run.UntilPage(MenuPages.LobbyPage);
+            run.Do(() => run.Page<LobbyPage>().OnStart());
+            run.UntilPage(MenuPages.InGamePage);
+        }
+        return GameRun.Game.userData.currentPlayingGame;
+    }
+
+    // Late in a game, as the server keeps it: only the bag's first tiles are left in it
+    public static void CutTheBag(string data, string gameId, int tiles)
+    {
+        string file = Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(File.ReadAllText(file));
+        foreach (JSONNode games in SocialTests.Children(database["local"]["UserGameStates"]))
+            if (games["GameDetail"][gameId] != null) games["GameDetail"][gameId]["LetterBag"]["q"] = games["GameDetail"][gameId]["LetterBag"]["q"].Value.Substring(0, tiles);
+        File.WriteAllText(file, database.ToString());
+    }
+
     public static BoardRack RackView() { return BoardMechanic.Instance.boardVisualCreation.BoardRack; }
 
     public static T Popup<T>(MenuPopups popup) where T : Component { return UIManager.Instance.GetActivePopup(popup).GetComponent<T>(); }

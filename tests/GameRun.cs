@@ -155,13 +155,14 @@ public sealed class GameRun : IDisposable
         });
     }
 
-    /// <summary>The moves the local player's rack makes on the board, as the game's own move finder lists them (as the
-    /// hint power does).</summary>
-    public List<MoveOption> RackMoves(Game game)
+    /// <summary>The moves the local player's rack (or another player's) makes on the board, as the game's own move
+    /// finder lists them (as the hint power does).</summary>
+    public List<MoveOption> RackMoves(Game game, Player player = null)
     {
+        player = player ?? game.LocalPlayer;
         List<MoveOption> options = null;
-        Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(game.LocalPlayer.Champ, game.GetCurrentGrid(),
-            game.GetBonusTiles(), game.GetScoreGrid(game.LocalPlayer.Champ), game.LocalPlayer.Rack.AvailableLetters, found => options = found)));
+        Do(() => WordFinder.Instance.StartCoroutine(WordFinder.FindAllMoveOptions(player.Champ, game.GetCurrentGrid(),
+            game.GetBonusTiles(), game.GetScoreGrid(player.Champ), player.Rack.AvailableLetters, found => options = found)));
         Until(() => options != null, "the rack's moves");
         return options;
     }

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Firebase;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,7 +12,7 @@ using static BotGame;
 
 // The core game: a new guest starts a SmartMatch from the main page (the first one is against a bot), lays a word
 // from the rack on the board and plays it, the bot answers, the game ends and is listed on the main page; and the
-// rules under them: refused moves, bonus squares.
+// rules under them: refused moves, bonus squares, the bot's answer late in a game.
 public class GameplayTests
 {
     [Fact]
@@ -175,5 +177,60 @@ public class GameplayTests
             Assert.Equal(game.LocalPlayer.Score, move["S"].AsInt);
             Assert.Equal(option.word, string.Concat(Items(move["Data"]).OrderBy(l => l[option.range.isRow ? "c" : "r"].AsInt).Select(l => l["l"].Value)));
         }
+    }
+
+    [Fact]
+    public void LateInTheGameTheBotsQueuedAnswerKeepsItsTimeOverARestartAndItsWordFromARackWithGapsScoresByTheRules()
+    {
+        string data, gameId;
+        long answerTime;
+        using (GameRun run = new GameRun())
+        {
+            // this seed deals the bot (Max) h, t, a, e, y, o, g
+            Game game = StartBotGame(run, seed: 5);
+            Pass(run);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TutorialHelpPopup), "the offer of another game");
+            run.Do(() => Popup<TutorialHelpPopup>(MenuPopups.TutorialHelpPopup).OnCancel());
+            run.Until(() => game.QueuedMove != null && SavedGame(run, game, GameRun.User.UserId)["QueuedMove"] != null, "the bot's answer queued and saved");
+            (data, gameId, answerTime) = (run.Data, game.GameId, game.QueuedMove.Item1);
+        }
+        // Late in the game, as the server keeps it: the bag is empty
+        CutTheBag(data, gameId, 0);
+        using (GameRun run = new GameRun(data))
+        {
+            // The game opened again while the bot still thinks (the server's clock two minutes back): its answer keeps its time
+            FirebaseApp.ClockAhead = TimeSpan.FromMinutes(-2);
+            run.WelcomedBack();
+            Game game = OpenGame(run, gameId);
+            Assert.Equal(answerTime, game.QueuedMove.Item1);
+            Assert.False(game.CurrentPlayer.IsLocalPlayer);
+        }
+        using (GameRun run = new GameRun(data))
+        {
+            run.UntilPage(MenuPages.MainPage);
+            Game game = OpenGame(run, gameId);
+            // Its time past, the answer ("they") is played; with the bag empty, the bot's rack keeps gaps
+            run.Until(() => { Thread.Sleep(5); return game.CurrentPlayer.IsLocalPlayer && !GameRun.Game.saveStateManager.IsSumbittingMove()
+                && !run.Page<InGamePage>().IsEmoteScrim; }, "the bot's answer", 1000);
+            Assert.Equal(new[] { null, null, "a", null, null, "o", "g" }, game.RemotePlayer.Rack.Letters);
+            List<MoveOption> options = run.RackMoves(game, game.RemotePlayer);
+
+            // The player passes again; the bot's word from a, o, g scores as the game's move finder reckons it by the
+            // rules; its rack emptied, the game ends
+            Pass(run);
+            run.Until(() => { Thread.Sleep(5); return game.IsGameOver && !GameRun.Game.saveStateManager.IsSumbittingMove(); }, "the bot's word", 1000);
+            JSONNode move = Items(SavedGame(run, game, GameRun.User.UserId)["TurnLog"]["Turns"].AsArray[3]["Moves"]).Last();
+            var placed = Items(move["Data"]).Select(l => (l["r"].AsInt, l["c"].AsInt, l["l"].Value)).OrderBy(l => l);
+            MoveOption played = options.First(o => o.placedIndexes.Select(i => (o.range.Coordinates[i].Item1, o.range.Coordinates[i].Item2,
+                o.word.Substring(i, 1))).OrderBy(l => l).SequenceEqual(placed));
+            Assert.Equal(played.points, move["S"].AsInt);
+        }
+    }
+
+    // The options popup's pass (the first of a row, asked without a confirmation)
+    static void Pass(GameRun run)
+    {
+        run.Do(() => run.Page<InGamePage>().OnOptionsButton());
+        run.Do(() => Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnPassTurnButton());
     }
 }

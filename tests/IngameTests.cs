@@ -191,11 +191,7 @@ public class IngameTests
             data = run.Data;
         }
         // Late in the game (as the server keeps it) six tiles are left in the bag
-        string file = System.IO.Path.Combine(data, "firebase-database.json");
-        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
-        foreach (JSONNode games in Children(database["local"]["UserGameStates"]))
-            if (games["GameDetail"][gameId] != null) games["GameDetail"][gameId]["LetterBag"]["q"] = games["GameDetail"][gameId]["LetterBag"]["q"].Value.Substring(0, 6);
-        System.IO.File.WriteAllText(file, database.ToString());
+        CutTheBag(data, gameId, 6);
 
         using (GameRun run = new GameRun(data))
         {
@@ -347,22 +343,6 @@ public class IngameTests
         GameRun run = StartWithoutSavedSignIn(data);
         SignInWithEmail(run, email, "secret1");
         return run;
-    }
-
-    // Taps the game's cell on the main page (a new challenge is accepted and started from the lobby first)
-    static Game OpenGame(GameRun run, string gameId)
-    {
-        run.Until(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().Any(cell => cell.GetGameId() == gameId), "the game's cell");
-        run.Do(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().First(cell => cell.GetGameId() == gameId).OnTap());
-        run.Until(() => UIManager.Instance.ActivePageType == MenuPages.InGamePage || UIManager.Instance.IsPopupActive(MenuPopups.AcceptRejectGamePopup), "the game");
-        if (UIManager.Instance.IsPopupActive(MenuPopups.AcceptRejectGamePopup))
-        {
-            run.Do(() => Popup<AcceptRejectGamePopup>(MenuPopups.AcceptRejectGamePopup).OnAccept());
-            run.UntilPage(MenuPages.LobbyPage);
-            run.Do(() => run.Page<LobbyPage>().OnStart());
-            run.UntilPage(MenuPages.InGamePage);
-        }
-        return GameRun.Game.userData.currentPlayingGame;
     }
 
     // The board and the rack are up, and what happened while away has played

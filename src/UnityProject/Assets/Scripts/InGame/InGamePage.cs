@@ -2502,7 +2502,7 @@ public class InGamePage : MenuPage
 			WordRange wr = best.range;
 			string word = best.word;
 			lettersToIndexes = new Dictionary<string, List<int>>();
-			List<string> availableLetters = game.CurrentPlayer.Rack.AvailableLetters;
+			List<string> availableLetters = game.CurrentPlayer.Rack.Letters.ConvertAll(l => l ?? "");
 			// Map of available letters to indexes.
 			for (int i = 0; i < availableLetters.Count; i++) {
 				string letter = availableLetters[i];

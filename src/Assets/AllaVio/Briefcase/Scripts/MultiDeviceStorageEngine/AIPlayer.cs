@@ -205,7 +205,7 @@ public class AIPlayer
                         string word = best.word;
 
                         Dictionary<string, List<int>> lettersToUse = new Dictionary<string, List<int>>();
-                        List<string> rackLetters = player.Rack.AvailableLetters;
+                        List<string> rackLetters = player.Rack.Letters.ConvertAll(l => l ?? "");
                         for (int letter = 0; letter < rackLetters.Count; ++letter)
                         {
                             string theLetter = rackLetters[letter];
@@ -271,7 +271,7 @@ public class AIPlayer
                         string word = bestOption.Item1.Item2;
 
                         Dictionary<string, List<int>> lettersToUse = new Dictionary<string, List<int>>();
-                        List<string> rackLetters = game.CurrentPlayer.Rack.AvailableLetters;
+                        List<string> rackLetters = game.CurrentPlayer.Rack.Letters.ConvertAll(l => l ?? "");
                         for (int letter = 0; letter < rackLetters.Count; ++letter)
                         {
                             string theLetter = rackLetters[letter];

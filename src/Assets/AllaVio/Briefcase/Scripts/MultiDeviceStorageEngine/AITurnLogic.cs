@@ -163,7 +163,7 @@ public class AITurnLogic
             string word = toUse.word;
 
             Dictionary<string, List<int>> lettersToUse = new Dictionary<string, List<int>>();
-            List<string> rackLetters = game.CurrentPlayer.Rack.AvailableLetters;
+            List<string> rackLetters = game.CurrentPlayer.Rack.Letters.ConvertAll(l => l ?? "");
             for (int letter = 0; letter < rackLetters.Count; ++letter)
             {
                 string theLetter = rackLetters[letter];
