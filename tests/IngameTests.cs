@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;
@@ -9,7 +10,7 @@ using static SocialTests;
 
 // The game screen's other actions, from a new guest's game against a bot: recall and shuffle, the blank tile's letter
 // choice, swap and pass through the options popup, emotes and their replay, the game over popup with its rewards, champ
-// level-up and rematch, a rejected challenge, and the big-word celebration.
+// level-up and rematch, a rejected challenge, the player's level-up, and the big-word celebration.
 public class IngameTests
 {
     [Fact]
@@ -313,6 +314,39 @@ public class IngameTests
             InformationPopup popup = Popup<InformationPopup>(MenuPopups.InformationPopup);
             Assert.Equal("Congrats!", popup.transform.Find("nonHelpBg/Title").GetComponent<Text>().text);
             Assert.Equal("Great word!", popup.transform.Find("nonHelpBg/Information").GetComponent<Text>().text);
+        }
+    }
+
+    [Fact]
+    public void XpPastTheLevelsNeedRaisesThePlayersLevelShownOnTheMainPageAndTheProfile()
+    {
+        string data, userId;
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            (data, userId) = (run.Data, GameRun.User.UserId);
+        }
+        // Two XP short of level 2 (100 XP), as the server keeps the player
+        string file = System.IO.Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
+        database["local"]["UserStates"]["UserDetail"][userId]["Level"]["XpBeyondLevel"] = 98;
+        System.IO.File.WriteAllText(file, database.ToString());
+
+        using (GameRun run = new GameRun(data))
+        {
+            run.WelcomedBack();
+            Func<string> level = () => run.Page<MainPage>().transform.Find("levelWidget/levelText").GetComponent<Text>().text;
+            Assert.Equal("1", level());
+            // a new game's 5 XP (the config's StartGame reward) reach level 2
+            run.StartSmartMatch();
+            Assert.Equal((2, 3), (GameRun.User.PlayerLevel.CurrentLevel, GameRun.User.XpEarnedSinceLastLevelUp));
+            run.Do(() => run.Page<InGamePage>().OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            Assert.Equal("2", level());
+            run.Do(() => run.Page<MainPage>().OnSettingsButton());
+            run.UntilPage(MenuPages.ProfilePage);
+            Assert.Equal("2", run.Page<ProfilePage>().transform.Find("levelText").GetComponent<Text>().text);
+            run.Until(() => run.SavedUser()["Level"]["Level"].AsInt == 2, "the level saved");
         }
     }
 

@@ -581,6 +581,7 @@ public class UIManager : MonoBehaviour
     }
     void DidLevelUpCallback(int _level)
     {
+        GameManager.Instance.userData.User.PlayerDidLevelUp(_level);
     }
     void DidLevelUpChampCallback(Champ champ, int _level)
     {
