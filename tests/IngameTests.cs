@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;
@@ -9,7 +10,7 @@ using static SocialTests;
 
 // The game screen's other actions, from a new guest's game against a bot: recall and shuffle, the blank tile's letter
 // choice, swap and pass through the options popup, emotes and their replay, the game over popup with its rewards, champ
-// level-up and rematch, a rejected challenge, and the big-word celebration.
+// level-up and rematch, a rejected challenge, the player's level-up, and the big-word celebration.
 public class IngameTests
 {
     [Fact]
@@ -191,11 +192,7 @@ public class IngameTests
             data = run.Data;
         }
         // Late in the game (as the server keeps it) six tiles are left in the bag
-        string file = System.IO.Path.Combine(data, "firebase-database.json");
-        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
-        foreach (JSONNode games in Children(database["local"]["UserGameStates"]))
-            if (games["GameDetail"][gameId] != null) games["GameDetail"][gameId]["LetterBag"]["q"] = games["GameDetail"][gameId]["LetterBag"]["q"].Value.Substring(0, 6);
-        System.IO.File.WriteAllText(file, database.ToString());
+        CutTheBag(data, gameId, 6);
 
         using (GameRun run = new GameRun(data))
         {
@@ -251,6 +248,17 @@ public class IngameTests
             UntilPlayable(run);
             Assert.Null(game.LocalPlayer.AnimQueue.GetNextUnseenAction());
             run.Until(() => Emotes(run, game, bobId).All(e => !e["New"].AsBool), "the emotes saved as seen");
+
+            // Bob answers with an emote on his turn; after its bubble his pass turns the page to Alice's turn
+            InGamePage page = run.Page<InGamePage>();
+            run.Do(() => page.ShowEmoteDialog());
+            run.Do(() => page.GetComponentsInChildren<UIEmoteButton>()[2].OnClick());
+            run.Until(() => !page.IsEmoteScrim, "the bubble gone");
+            run.Do(() => page.OnOptionsButton());
+            run.Do(() => Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnPassTurnButton());
+            run.Until(() => !GameRun.Game.saveStateManager.IsSumbittingMove() && !game.CurrentPlayer.IsLocalPlayer, "the pass saved");
+            Assert.True(page.transform.Find("rightPlayerTurnInd").gameObject.activeSelf);
+            Assert.False(page.transform.Find("leftPlayerTurnInd").gameObject.activeSelf);
         }
     }
 
@@ -278,6 +286,13 @@ public class IngameTests
             Assert.Equal("The game with Bob was declined.", rejected.transform.Find("description").GetComponent<Text>().text);
             run.Do(() => rejected.OnMainMenu());
             run.UntilPage(MenuPages.MainPage);
+            // the game left, a pull of the list downloads the games again and rebuilds it
+            MainPage main = run.Page<MainPage>();
+            run.Until(() => main.IsTransitionInFinished, "the main page shown");
+            UIMainPageGames cell = StartTests.GameCells(main).Single(c => c.GetGameId() == gameId);
+            StartTests.Pull(run, main.GetComponentInChildren<UIGamesRefreshPull>(), 250f);
+            run.Until(() => GameRun.Game.stateMachine.GetCurrentState(GameStates.Menu) != null && !StartTests.GameCells(main).Contains(cell), "the list rebuilt");
+            Assert.Contains(StartTests.GameCells(main), c => c.GetGameId() == gameId);
         }
     }
 
@@ -299,6 +314,39 @@ public class IngameTests
             InformationPopup popup = Popup<InformationPopup>(MenuPopups.InformationPopup);
             Assert.Equal("Congrats!", popup.transform.Find("nonHelpBg/Title").GetComponent<Text>().text);
             Assert.Equal("Great word!", popup.transform.Find("nonHelpBg/Information").GetComponent<Text>().text);
+        }
+    }
+
+    [Fact]
+    public void XpPastTheLevelsNeedRaisesThePlayersLevelShownOnTheMainPageAndTheProfile()
+    {
+        string data, userId;
+        using (GameRun run = new GameRun())
+        {
+            run.SignUpAsGuest();
+            (data, userId) = (run.Data, GameRun.User.UserId);
+        }
+        // Two XP short of level 2 (100 XP), as the server keeps the player
+        string file = System.IO.Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
+        database["local"]["UserStates"]["UserDetail"][userId]["Level"]["XpBeyondLevel"] = 98;
+        System.IO.File.WriteAllText(file, database.ToString());
+
+        using (GameRun run = new GameRun(data))
+        {
+            run.WelcomedBack();
+            Func<string> level = () => run.Page<MainPage>().transform.Find("levelWidget/levelText").GetComponent<Text>().text;
+            Assert.Equal("1", level());
+            // a new game's 5 XP (the config's StartGame reward) reach level 2
+            run.StartSmartMatch();
+            Assert.Equal((2, 3), (GameRun.User.PlayerLevel.CurrentLevel, GameRun.User.XpEarnedSinceLastLevelUp));
+            run.Do(() => run.Page<InGamePage>().OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            Assert.Equal("2", level());
+            run.Do(() => run.Page<MainPage>().OnSettingsButton());
+            run.UntilPage(MenuPages.ProfilePage);
+            Assert.Equal("2", run.Page<ProfilePage>().transform.Find("levelText").GetComponent<Text>().text);
+            run.Until(() => run.SavedUser()["Level"]["Level"].AsInt == 2, "the level saved");
         }
     }
 
@@ -329,22 +377,6 @@ public class IngameTests
         GameRun run = StartWithoutSavedSignIn(data);
         SignInWithEmail(run, email, "secret1");
         return run;
-    }
-
-    // Taps the game's cell on the main page (a new challenge is accepted and started from the lobby first)
-    static Game OpenGame(GameRun run, string gameId)
-    {
-        run.Until(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().Any(cell => cell.GetGameId() == gameId), "the game's cell");
-        run.Do(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().First(cell => cell.GetGameId() == gameId).OnTap());
-        run.Until(() => UIManager.Instance.ActivePageType == MenuPages.InGamePage || UIManager.Instance.IsPopupActive(MenuPopups.AcceptRejectGamePopup), "the game");
-        if (UIManager.Instance.IsPopupActive(MenuPopups.AcceptRejectGamePopup))
-        {
-            run.Do(() => Popup<AcceptRejectGamePopup>(MenuPopups.AcceptRejectGamePopup).OnAccept());
-            run.UntilPage(MenuPages.LobbyPage);
-            run.Do(() => run.Page<LobbyPage>().OnStart());
-            run.UntilPage(MenuPages.InGamePage);
-        }
-        return GameRun.Game.userData.currentPlayingGame;
     }
 
     // The board and the rack are up, and what happened while away has played

@@ -2253,7 +2253,15 @@ public class InGamePage : MenuPage
 		BoardMechanic.Instance.boardVisualCreation.BoardRack.RackCam().gameObject.SetActive(true);
 
 		AnalyticsManager.Instance.TrackEmoteSent(game, emoteId);
-		StartCoroutine(ShowAnimAction(anim, 1, false));
+		StartCoroutine(ShowEmote(anim));
+	}
+
+	// The bubble, then the page is out of its dialogue state and refreshes what changed meanwhile
+	private IEnumerator ShowEmote(AnimAction anim)
+	{
+		yield return StartCoroutine(ShowAnimAction(anim, 1, false));
+		currentAnimationState = AnimationState.NoAnimation;
+		RefreshUI();
 	}
 	#endregion
 
@@ -2494,7 +2502,7 @@ public class InGamePage : MenuPage
 			WordRange wr = best.range;
 			string word = best.word;
 			lettersToIndexes = new Dictionary<string, List<int>>();
-			List<string> availableLetters = game.CurrentPlayer.Rack.AvailableLetters;
+			List<string> availableLetters = game.CurrentPlayer.Rack.Letters.ConvertAll(l => l ?? "");
 			// Map of available letters to indexes.
 			for (int i = 0; i < availableLetters.Count; i++) {
 				string letter = availableLetters[i];
