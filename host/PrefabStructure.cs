@@ -24,7 +24,8 @@ public static class PrefabStructure
         new[] { "ObjectiveListPage", "uiObjectivesPrefabLast" }, new[] { "IapsPage", "iapElemPrefab" }, new[] { "IapsPage", "videoElemPrefab" },
         new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
         new[] { "LobbyPage", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" }, new[] { "SwapPopup", "letterTilePrefab" },
-        new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" } };
+        new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" },
+        new[] { "TrueSwapPowerPopup", "trueSwapTileContainer", "letterTilePrefab" }, new[] { "TrueSwapPowerPopup", "trueSwapSelectLetterContainer", "uiLetterPrefab" } };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
 
@@ -52,6 +53,7 @@ public static class PrefabStructure
         { typeof(SwapFree), new[] { typeof(SwapFreeStart), typeof(SwapFreeTileSelect) } },
         { typeof(ThreeLetterDetector), new[] { typeof(ThreeLetterDetectorStart), typeof(ThreeLetterHighlightStep) } },
         { typeof(ThreePointSprinklePower), new[] { typeof(ThreePointSprinkleStep) } },
+        { typeof(TrueSwapPower), new[] { typeof(TrueSwapStart), typeof(TrueSwapTileSelect), typeof(TrueSwapLetterSelect) } },
     };
 
     /// <summary>Adds the named children to the blank placeholders of the pages and popups.</summary>
@@ -66,6 +68,7 @@ public static class PrefabStructure
         // A letter to pick in the power popups is a button
         Placeholders.Companions[typeof(SwapFreeUILetter)] = new[] { typeof(Button) };
         Placeholders.Companions[typeof(SwapUITile)] = new[] { typeof(Button) };
+        Placeholders.Companions[typeof(TrueSwapUITile)] = new[] { typeof(Button) };
         // The pages that show the player's currencies carry the top bar (MenuPage.Show)
         foreach (MenuPages page in new[] { MenuPages.MainPage, MenuPages.ShopPage })
             Placeholders.Fill(Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).AddComponent<UITopBar>(), true);

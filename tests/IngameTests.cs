@@ -332,7 +332,7 @@ public class IngameTests
     }
 
     // Taps the game's cell on the main page (a new challenge is accepted and started from the lobby first)
-    static Game OpenGame(GameRun run, string gameId)
+    internal static Game OpenGame(GameRun run, string gameId)
     {
         run.Until(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().Any(cell => cell.GetGameId() == gameId), "the game's cell");
         run.Do(() => run.Page<MainPage>().GetComponentsInChildren<UIMainPageGames>().First(cell => cell.GetGameId() == gameId).OnTap());

@@ -88,6 +88,63 @@ public class PowersTests
         }
     }
 
+    // Alice's True Swap: the rack tile picked in its popup goes into the bag for the bag's letter picked (not the tile's
+    // own); the turn goes on. The next start reads the rack, the bag and the move back
+    [Fact]
+    public void TrueSwapTradesTheRackTilePickedForTheBagLetterPickedAlsoOnTheNextStart()
+    {
+        string data, gameId, bag;
+        List<string> rack;
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "alice");
+            (data, gameId) = (run.Data, game.GameId);
+            string old = game.LocalPlayer.Rack.Letters[2];
+            string wanted = game.LetterBag.LetterQueue.Select(c => c.ToString()).First(l => l != old);
+            bag = string.Concat((game.LetterBag.LetterQueue.Remove(game.LetterBag.LetterQueue.IndexOf(wanted), 1) + old).OrderBy(c => c));
+            rack = game.LocalPlayer.Rack.Letters.Select((l, i) => i == 2 ? wanted : l).ToList();
+
+            UsePower(run, 1);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TrueSwapPowerPopup), "the power's popup");
+            TrueSwapPowerPopup popup = Popup<TrueSwapPowerPopup>(MenuPopups.TrueSwapPowerPopup);
+            run.Do(() => popup.UseIt());
+            run.Until(() => popup.GetComponentsInChildren<TrueSwapUITile>().Length == 7, "the rack's tiles in the popup");
+            TrueSwapUITile tile = popup.GetComponentsInChildren<TrueSwapUITile>()[2];
+            Assert.Equal(old, tile.GetComponentInChildren<Text>().text);
+            run.Do(() => tile.GetComponent<Button>().onClick.Invoke());
+            run.Do(() => popup.GetComponentInChildren<TrueSwapTileContainer>().OnSwap());
+            run.Until(() => popup.GetComponentsInChildren<SwapFreeUILetter>().Length == 26, "the letters to pick");
+            TrueSwapSelectLetterContainer letters = popup.GetComponentInChildren<TrueSwapSelectLetterContainer>();
+            // the tile's own letter is not offered: picked first, it is not the one taken
+            foreach (string pick in new[] { old, wanted })
+            {
+                run.Do(() => letters.GetComponentsInChildren<SwapFreeUILetter>().Single(l => l.letter.text == pick).GetComponent<Button>().onClick.Invoke());
+                run.Do(() => letters.OnMorph());
+                Frames(run, 2);
+            }
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "TS"), "the power's move saved");
+
+            Assert.Equal(rack, game.LocalPlayer.Rack.Letters);
+            Assert.Equal(bag, string.Concat(game.LetterBag.LetterQueue.OrderBy(c => c)));
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+            Assert.Equal(1, game.TurnNumber);
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "TS");
+            Assert.Equal((2, old, wanted), (move["Data"]["RackIndex"].AsInt, move["Data"]["OldLetter"].Value, move["Data"]["NewLetter"].Value));
+            Assert.Equal(rack, Items(SavedPlayer(run, game)["Rack"]["Letters"]).Select(l => l.Value));
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[1].AsInt);
+            Assert.Equal(bag, string.Concat(SavedGame(run, game, GameRun.User.UserId)["LetterBag"]["q"].Value.OrderBy(c => c)));
+            run.Until(() => RackView().GetRackTileForRackIndex(2).Letter == wanted, "the new letter on the rack");
+        }
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            Assert.Equal(rack, game.LocalPlayer.Rack.Letters);
+            Assert.Equal(bag, string.Concat(game.LetterBag.LetterQueue.OrderBy(c => c)));
+            var move = (TrueSwapMove)game.GetMoveForIndices(new System.Tuple<int, int>(0, 0));
+            Assert.Equal((2, rack[2], false), (move.LetterIndex, move.LetterToSwapFor, move.IsEndTurnMove));
+            Assert.Equal(0, game.LocalPlayer.GetChargesRemaining(1));
+        }
+    }
+
     [Fact]
     public void BestPlayHintShowsTheBestWordsSquaresWithTwoOfItsLetters()
     {
@@ -325,6 +382,14 @@ public class PowersTests
     static IEnumerable<LetterTile> HintTiles()
     {
         return BoardMechanic.Instance.boardVisualCreation.GetComponentsInChildren<LetterTile>().Where(tile => tile.boardTile == null);
+    }
+
+    // The player's next start on the same data: the main page, then the game opened from its list
+    static GameRun Reopen(string data, string gameId, out Game game)
+    {
+        GameRun run = new GameRun(data).WelcomedBack();
+        game = IngameTests.OpenGame(run, gameId);
+        return run;
     }
 
     static string ScoreText(GameRun run, string name) { return run.Page<InGamePage>().transform.Find(name).GetComponent<Text>().text; }

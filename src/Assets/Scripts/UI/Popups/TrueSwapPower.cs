@@ -11,6 +11,9 @@ public class TrueSwapPower : ChampPower
     [HideInInspector]
     public string letterToSwapWith = null;
 
+    [HideInInspector]
+    public int letterIndex = -1;
+
     // Inherited methods
     public override void ActivatePower(int powerNumber)
     {
