@@ -25,7 +25,8 @@ public static class PrefabStructure
         new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
         new[] { "LobbyPage", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" }, new[] { "SwapPopup", "letterTilePrefab" },
         new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" },
-        new[] { "TrueSwapPowerPopup", "trueSwapTileContainer", "letterTilePrefab" }, new[] { "TrueSwapPowerPopup", "trueSwapSelectLetterContainer", "uiLetterPrefab" } };
+        new[] { "TrueSwapPowerPopup", "trueSwapTileContainer", "letterTilePrefab" }, new[] { "TrueSwapPowerPopup", "trueSwapSelectLetterContainer", "uiLetterPrefab" },
+        new[] { "MorphLetterPopup", "letterSelectContainer", "uiLetterPrefab" } };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
 

@@ -145,6 +145,64 @@ public class PowersTests
         }
     }
 
+    // Alice's Morph Letter: a letter on the board, tapped, becomes the letter picked in its popup (one in the bag keeping
+    // the square's words words), and the turn ends. The next start reads the board and the move back
+    [Fact]
+    public void MorphLetterTurnsTheBoardLetterTappedIntoTheLetterPickedAndEndsTheTurnAlsoOnTheNextStart()
+    {
+        string data, gameId, wanted;
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "alice");
+            (data, gameId) = (run.Data, game.GameId);
+            PlayWord(run, game);
+            WaitForTheBot(run, game);
+            string old = game.GetCurrentGrid()[7, 7];
+            BoardWord row = game.getRowWordAt(7, 7), column = game.getColWordAt(7, 7);
+            System.Func<BoardWord, string, bool> keeps = (word, letter) => word.word.Length < 2
+                || DictionaryWordCheck.Instance.IsValidWord(word.word.Remove(7 - word.range.min, 1).Insert(7 - word.range.min, letter));
+            wanted = Enumerable.Range('a', 26).Select(c => ((char)c).ToString())
+                .First(l => l != old && game.LetterBag.IsLetterInBag(l) && keeps(row, l) && keeps(column, l));
+
+            UsePower(run, 2);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.MorphLetterPopup), "the power's popup");
+            MorphLetterPopup popup = Popup<MorphLetterPopup>(MenuPopups.MorphLetterPopup);
+            run.Do(() => popup.UseIt());
+            Frames(run, 2);
+            TapSquare(run, 7, 7, true);
+            MorphSelectLetterContainer letters = popup.GetComponentInChildren<MorphSelectLetterContainer>();
+            run.Until(() => letters.GetComponentsInChildren<SwapFreeUILetter>().Length > 0, "the letters to pick");
+            // the square's own letter is not offered: picked first, it is not the one taken
+            foreach (string pick in new[] { old, wanted })
+            {
+                run.Do(() => letters.GetComponentsInChildren<SwapFreeUILetter>().Single(l => l.letter.text == pick).GetComponent<Button>().onClick.Invoke());
+                run.Do(() => letters.OnMorph());
+                Frames(run, 2);
+            }
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "ML"), "the power's move saved");
+
+            Assert.Equal(wanted, game.GetCurrentGrid()[7, 7]);
+            Assert.False(game.CurrentPlayer.IsLocalPlayer);
+            Assert.Equal(4, game.TurnNumber);
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "ML");
+            Assert.Equal((7, 7, old, wanted, true), (move["Data"]["Row"].AsInt, move["Data"]["Column"].AsInt, move["Data"]["Old"].Value,
+                move["Data"]["New"].Value, move["E"].AsBool));
+            Assert.Equal(wanted, SavedGame(run, game, GameRun.User.UserId)["PlayedTiles"]["r7"]["c7"]["L"].Value);
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[2].AsInt);
+            run.Until(() => BoardMechanic.Instance.boardVisualCreation.gameBoard[7][7].letterTileRef.Letter == wanted, "the new letter on the board");
+        }
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            Assert.Equal(wanted, game.GetCurrentGrid()[7, 7]);
+            var move = (MorphLetterMove)game.GetMoveForIndices(new System.Tuple<int, int>(2, 0));
+            Assert.Equal(wanted, move.NewLetter);
+            Assert.True(move.IsEndTurnMove);
+            // the bot's turn, or the player's next one once the bot has played
+            Assert.Equal(game.CurrentPlayer.IsLocalPlayer ? 5 : 4, game.TurnNumber);
+            Assert.Equal(0, game.LocalPlayer.GetChargesRemaining(2));
+        }
+    }
+
     [Fact]
     public void BestPlayHintShowsTheBestWordsSquaresWithTwoOfItsLetters()
     {
@@ -309,12 +367,14 @@ public class PowersTests
         Tap(run, tile.transform.position);
     }
 
-    // A finger's tap on a board square: the touch begins over it (the board camera's ray hits it) for a frame
-    static void TapSquare(GameRun run, int row, int column)
+    // A finger's tap on a board square, or on the letter tile on it: the touch begins over it (the board camera's ray
+    // hits it) for a frame
+    static void TapSquare(GameRun run, int row, int column, bool onItsTile = false)
     {
         BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
         BoardTile square = board.gameBoard[row][column];
-        Physics.Hits = new[] { new RaycastHit { collider = square.GetComponent<Collider>() } };
+        Component hit = onItsTile ? square.letterTileRef : square;
+        Physics.Hits = new[] { new RaycastHit { collider = hit.GetComponent<Collider>() } };
         Tap(run, board.BoardCamera.boardCam.WorldToScreenPoint(square.transform.position));
     }
 

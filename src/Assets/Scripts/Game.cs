@@ -1272,7 +1272,10 @@ public class Game
     
     public IEnumerator ApplyMove(MorphLetterMove move)
     {
-        yield return null;
+        PreAddMove(move);
+        playedTiles[move.Row, move.Column] = new PlayedTile(playedTiles[move.Row, move.Column].Player, move.NewLetter);
+        AddMove(move);
+        yield break;
     }
 
     public IEnumerator ApplyMove(HighlightABonusMove move)

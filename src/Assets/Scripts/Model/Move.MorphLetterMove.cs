@@ -19,7 +19,6 @@ public class MorphLetterMove : Move {
   }
   
   public MorphLetterMove(JSONObject obj, Game _game) : base(obj, _game) {
-    IsEndTurnMove = false;
     JSONObject data = obj["Data"].AsObject;
     row = (int)data["Row"];
     column = (int)data["Column"];
