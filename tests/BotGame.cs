@@ -16,6 +16,9 @@ public static class BotGame
     {
         Random.InitState(seed);
         run.SignUpAsGuest();
+        // a champ outside the free rotation is the guest's own
+        if (champId != null && GameRun.User.GetOwnedStatus(ChampManager.Instance.ChampForId(champId)) == OwnedStatus.UnOwned)
+            run.Do(() => GameRun.User.AddItemGroup(new ItemGroup(new Dictionary<string, int> { { champId, 1 } }), 1));
         Game game = run.StartSmartMatch(champId);
         run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7
             && game.DetailJSONObject["TurnStarted"].AsInt == 1, "the board, the rack and the player's turn");

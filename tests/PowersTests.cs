@@ -203,6 +203,39 @@ public class PowersTests
         }
     }
 
+    // Gus's Free Swap, cancelled in its popup then dragged again at once: it swaps the rack tiles tapped, and the turn
+    // goes on
+    [Fact]
+    public void FreeSwapCancelledThenUsedSwapsTheTilesTapped()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "gus");
+            List<string> before = game.LocalPlayer.Rack.Letters.ToList();
+            UsePower(run, 0);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.SwapFreePowerPopup), "the power's popup");
+            run.Do(() => Popup<SwapFreePowerPopup>(MenuPopups.SwapFreePowerPopup).Cancel());
+            Frames(run, 1);
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.SwapFreePowerPopup));
+
+            UsePower(run, 0);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.SwapFreePowerPopup), "the power's popup again");
+            SwapFreePowerPopup popup = Popup<SwapFreePowerPopup>(MenuPopups.SwapFreePowerPopup);
+            run.Do(() => popup.UseIt());
+            Frames(run, 2);
+            TapRackTile(run, 1);
+            TapRackTile(run, 4);
+            run.Do(() => popup.UseIt());
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "ST"), "the power's move saved");
+
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "ST");
+            Assert.Equal(new[] { 1, 4 }, Items(move["Data"]["RackIndexes"]).Select(i => i.AsInt));
+            Assert.Equal(before.Where((l, i) => i != 1 && i != 4), game.LocalPlayer.Rack.Letters.Where((l, i) => i != 1 && i != 4));
+            Assert.Equal(1, SavedPlayer(run, game)["Charges"].AsArray[0].AsInt);
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+        }
+    }
+
     [Fact]
     public void BestPlayHintShowsTheBestWordsSquaresWithTwoOfItsLetters()
     {

@@ -26,6 +26,7 @@ public class SwapFreePowerPopup : MonoBehaviour
     public void ClosePopup()
     {
         background.SetActive(false);
+        champPower = null;
     }
 
     public void GoToSwapView()
