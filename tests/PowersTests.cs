@@ -264,11 +264,13 @@ public class PowersTests
     }
 
     [Fact]
-    public void PassForPointsAddsItsPointsAndPassesTheTurnToTheBot()
+    public void PassForPointsAddsItsPointsAndPassesTheTurnToTheBotAlsoOnTheNextStart()
     {
+        string data, gameId;
         using (GameRun run = new GameRun())
         {
             Game game = StartBotGame(run);
+            (data, gameId) = (run.Data, game.GameId);
 
             UsePower(run, 1);
             run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "PTP"), "the power's move saved");
@@ -281,6 +283,16 @@ public class PowersTests
             Assert.Equal(15, SavedPlayer(run, game)["Score"].AsInt);
             Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[1].AsInt);
             run.Until(() => ScoreText(run, "leftPlayerScoreNotSelected") == "15", "the points shown");
+        }
+        // the next start reads the move back with its points, as the turn's end
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            var move = (PassTurnForPointsMove)game.GetMoveForIndices(new System.Tuple<int, int>(0, 0));
+            Assert.Equal(15, move.Points);
+            Assert.True(move.IsEndTurnMove);
+            // the bot's turn, or the player's next one once the bot has played
+            Assert.Equal(game.CurrentPlayer.IsLocalPlayer ? 3 : 2, game.TurnNumber);
+            Assert.Equal(15, game.LocalPlayer.Score);
         }
     }
 

@@ -13,15 +13,14 @@ public class PassTurnForPointsMove : Move
 
     public PassTurnForPointsMove(JSONObject obj, Game _game) : base(obj, _game)
     {
-        IsEndTurnMove = false;
 
-        if (obj["P"] == null)
+        if (obj["Data"]["P"] == null)
         {
             points = 0;
         }
         else
         {
-            points = obj["P"];
+            points = obj["Data"]["P"];
         }
     }
 
@@ -51,6 +50,7 @@ public class PassTurnForPointsMove : Move
             JSONObject obj = getBaseJson();
             JSONObject dataObject = new JSONObject();
             dataObject["P"] = points;
+            obj["Data"] = dataObject;
             return obj;
         }
     }
