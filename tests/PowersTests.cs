@@ -334,6 +334,35 @@ public class PowersTests
         }
     }
 
+    // Robin's passive (Bonus Bonus): each tile placed on a bonus square scores one more point, before the square's
+    // multiplier; the tile on the centre square does not
+    [Fact]
+    public void ATilePlacedOnABonusSquareScoresOneMoreWithRobinsPassive()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "robin");
+            SpecialBoardTileType[,] bonus = game.GetBonusTiles();
+            System.Func<System.Tuple<int, int>, bool> onBonus = c => bonus[c.Item1, c.Item2] != SpecialBoardTileType.CN && bonus[c.Item1, c.Item2] != SpecialBoardTileType.None;
+            MoveOption option = run.RackMoves(game).First(o => o.word == o.word.ToLower() && o.placedIndexes.Count < 7 && o.range.Coordinates.Any(onBonus));
+            // the first word (a tile on each of its squares): each letter's value, one more on a bonus square, x 2 or 3 on
+            // DL/TL; the word x 2 or 3 on DW/TW
+            int letters = 0, wordMultiplier = 1;
+            for (int i = 0; i < option.word.Length; i++)
+            {
+                SpecialBoardTileType square = bonus[option.range.Coordinates[i].Item1, option.range.Coordinates[i].Item2];
+                letters += (GameManager.Instance.designInformation.GetLetterScore(option.word.Substring(i, 1)) + (onBonus(option.range.Coordinates[i]) ? 1 : 0))
+                    * (square == SpecialBoardTileType.DL ? 2 : square == SpecialBoardTileType.TL ? 3 : 1);
+                wordMultiplier *= square == SpecialBoardTileType.DW ? 2 : square == SpecialBoardTileType.TW ? 3 : 1;
+            }
+
+            run.Lay(game, option);
+            PlayAndWaitForSave(run, game);
+            Assert.Equal(letters * wordMultiplier, game.LocalPlayer.Score);
+            Assert.Equal(game.LocalPlayer.Score, SavedPlayer(run, game)["Score"].AsInt);
+        }
+    }
+
     // Merlin's power at his turn start shows words to play: it applies before the player's first move, and is saved
     [Fact]
     public void AChampsPowerAtTheTurnStartAppliesAndIsSaved()

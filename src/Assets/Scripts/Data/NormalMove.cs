@@ -413,7 +413,7 @@ public class NormalMove : Move
 				if (letter.rackIndex < 0 || letter.rackIndex >= 7) {
 					return GameManager.Instance.designInformation.GetLetterScore (letter.letter) + squarePoints;
 				}
-				return Player.Rack.GetPointsForRackIndex (letter.rackIndex) + squarePoints;
+				return Player.Rack.GetPointsForRackIndex (letter.rackIndex, game.GetBoardSquareAt (row, col)) + squarePoints;
 			}
 		}
 		return squarePoints;

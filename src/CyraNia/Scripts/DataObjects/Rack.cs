@@ -392,7 +392,7 @@ public class Rack
         return true;
     }
 
-    public int GetPointsForRackIndex(int i)
+    public int GetPointsForRackIndex(int i, SpecialBoardTileType tileType = SpecialBoardTileType.None)
     {
 		String letter = letters[i];
 		int letterPoints = GameManager.Instance.designInformation.GetLetterScore(letter);
@@ -401,7 +401,7 @@ public class Rack
 
         var passive = this.Player.Champ.passivePower;
         if(passive != null) {
-            letterPoints = passive.GetPointsForLetter(letter, letterPoints, true, SpecialBoardTileType.None);
+            letterPoints = passive.GetPointsForLetter(letter, letterPoints, true, tileType);
         }
 
         letterPoints += rackBoost;
