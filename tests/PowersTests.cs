@@ -363,6 +363,45 @@ public class PowersTests
         }
     }
 
+    // Alice's passive (Blank Value): a blank scores as the letter it stands for; and once the bag is empty the rack
+    // keeps its gaps, shown with the tiles left after the bot's answer
+    [Fact]
+    public void ABlankScoresItsLettersValueWithAlicesPassiveAndTheRackKeepsItsGapsOnceTheBagIsEmpty()
+    {
+        string data, gameId;
+        using (GameRun run = new GameRun())
+        {
+            // this seed deals c, s, g, e, a blank, d, i
+            Game game = StartBotGame(run, "alice", 7);
+            (data, gameId) = (run.Data, game.GameId);
+        }
+        // Late in the game (as the server keeps it) the bag is empty
+        string file = System.IO.Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
+        foreach (JSONNode games in SocialTests.Children(database["local"]["UserGameStates"]))
+            if (games["GameDetail"][gameId] != null) games["GameDetail"][gameId]["LetterBag"]["q"] = "";
+        System.IO.File.WriteAllText(file, database.ToString());
+
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7, "the board and the rack");
+            Rack rack = game.LocalPlayer.Rack;
+            Assert.Equal(" ", rack.Letters[4]);
+            run.Drop(5, 7, 7);
+            run.Drop(4, 7, 8);
+            run.Do(() => Popup<BlankLettersPopup>(MenuPopups.BlankLettersPopup).GetComponentsInChildren<UILetter>().Single(l => l.tileLetter.text == "O").OnLetterPressed());
+            run.Drop(2, 7, 9);
+            run.Drop(1, 7, 10);
+            PlayAndWaitForSave(run, game);
+
+            DesignInformation design = GameManager.Instance.designInformation;
+            Assert.Equal(new[] { "d", "o", "g", "s" }.Sum(l => design.GetLetterScore(l)), game.LocalPlayer.Score);
+            Assert.Equal(new[] { "c", "e", "i", null, null, null, null }, rack.Letters);
+            run.Until(() => { Thread.Sleep(5); return game.CurrentPlayer.IsLocalPlayer; }, "the bot's move", 1000);
+            run.Until(() => RackView().GetCurrentLetters().Count(t => t.gameObject.activeSelf) == 3, "the rack's three tiles");
+        }
+    }
+
     // Merlin's power at his turn start shows words to play: it applies before the player's first move, and is saved
     [Fact]
     public void AChampsPowerAtTheTurnStartAppliesAndIsSaved()

@@ -5,7 +5,7 @@ public class PassiveBlankValue : PassivePower
     public override int GetPointsForLetter(string letter, int basePoints,
         bool isBeingPlaced, SpecialBoardTileType tileType)
     {
-        if (letter.ToUpper() == letter)
+        if (letter != null && letter.ToUpper() == letter)
             return GameManager.Instance.designInformation.GetLetterScore(letter.ToLower());
         return basePoints;
     }
