@@ -25,7 +25,9 @@ public static class PrefabStructure
         new[] { "ShopPage", "champsTab", "uiChampPrefab" }, new[] { "ShopPage", "skinsTab", "uiSkinPrefab" },
         new[] { "LobbyPage", "uiChampPrefab" }, new[] { "CampaignLobbyPopup", "uiChampPrefab" }, new[] { "BlankLettersPopup", "letterPrefab" },
         new[] { "SwapPopup", "letterTilePrefab" }, new[] { "MainPage", "uiGamesPrefab" }, new[] { "MainPage", "uiGamesPrefabLastCell" },
-        new[] { "MyClubsPage", "memberCellPrefab" } };
+        new[] { "MyClubsPage", "memberCellPrefab" },
+        new[] { "TrueSwapPowerPopup", "trueSwapTileContainer", "letterTilePrefab" }, new[] { "TrueSwapPowerPopup", "trueSwapSelectLetterContainer", "uiLetterPrefab" },
+        new[] { "MorphLetterPopup", "letterSelectContainer", "uiLetterPrefab" } };
     // The club page's parts, loaded from the root of Resources (ClubPage.SetupPage), not from Prefabs/UIPrefabs/
     static readonly string[] clubParts = { "MyClubsPage" };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
@@ -55,6 +57,7 @@ public static class PrefabStructure
         { typeof(SwapFree), new[] { typeof(SwapFreeStart), typeof(SwapFreeTileSelect) } },
         { typeof(ThreeLetterDetector), new[] { typeof(ThreeLetterDetectorStart), typeof(ThreeLetterHighlightStep) } },
         { typeof(ThreePointSprinklePower), new[] { typeof(ThreePointSprinkleStep) } },
+        { typeof(TrueSwapPower), new[] { typeof(TrueSwapStart), typeof(TrueSwapTileSelect), typeof(TrueSwapLetterSelect) } },
     };
 
     /// <summary>Adds the named children to the blank placeholders of the pages and popups.</summary>
@@ -69,6 +72,7 @@ public static class PrefabStructure
         // A letter to pick in the power popups is a button
         Placeholders.Companions[typeof(SwapFreeUILetter)] = new[] { typeof(Button) };
         Placeholders.Companions[typeof(SwapUITile)] = new[] { typeof(Button) };
+        Placeholders.Companions[typeof(TrueSwapUITile)] = new[] { typeof(Button) };
         // The pages that show the player's currencies carry the top bar (MenuPage.Show)
         foreach (MenuPages page in new[] { MenuPages.MainPage, MenuPages.ShopPage })
             Placeholders.Fill(Resources.Load<GameObject>("Prefabs/UIPrefabs/" + page).AddComponent<UITopBar>(), true);

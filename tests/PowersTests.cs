@@ -88,6 +88,154 @@ public class PowersTests
         }
     }
 
+    // Alice's True Swap: the rack tile picked in its popup goes into the bag for the bag's letter picked (not the tile's
+    // own); the turn goes on. The next start reads the rack, the bag and the move back
+    [Fact]
+    public void TrueSwapTradesTheRackTilePickedForTheBagLetterPickedAlsoOnTheNextStart()
+    {
+        string data, gameId, bag;
+        List<string> rack;
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "alice");
+            (data, gameId) = (run.Data, game.GameId);
+            string old = game.LocalPlayer.Rack.Letters[2];
+            string wanted = game.LetterBag.LetterQueue.Select(c => c.ToString()).First(l => l != old);
+            bag = string.Concat((game.LetterBag.LetterQueue.Remove(game.LetterBag.LetterQueue.IndexOf(wanted), 1) + old).OrderBy(c => c));
+            rack = game.LocalPlayer.Rack.Letters.Select((l, i) => i == 2 ? wanted : l).ToList();
+
+            UsePower(run, 1);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.TrueSwapPowerPopup), "the power's popup");
+            TrueSwapPowerPopup popup = Popup<TrueSwapPowerPopup>(MenuPopups.TrueSwapPowerPopup);
+            run.Do(() => popup.UseIt());
+            run.Until(() => popup.GetComponentsInChildren<TrueSwapUITile>().Length == 7, "the rack's tiles in the popup");
+            TrueSwapUITile tile = popup.GetComponentsInChildren<TrueSwapUITile>()[2];
+            Assert.Equal(old, tile.GetComponentInChildren<Text>().text);
+            run.Do(() => tile.GetComponent<Button>().onClick.Invoke());
+            run.Do(() => popup.GetComponentInChildren<TrueSwapTileContainer>().OnSwap());
+            run.Until(() => popup.GetComponentsInChildren<SwapFreeUILetter>().Length == 26, "the letters to pick");
+            TrueSwapSelectLetterContainer letters = popup.GetComponentInChildren<TrueSwapSelectLetterContainer>();
+            // the tile's own letter is not offered: picked first, it is not the one taken
+            foreach (string pick in new[] { old, wanted })
+            {
+                run.Do(() => letters.GetComponentsInChildren<SwapFreeUILetter>().Single(l => l.letter.text == pick).GetComponent<Button>().onClick.Invoke());
+                run.Do(() => letters.OnMorph());
+                Frames(run, 2);
+            }
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "TS"), "the power's move saved");
+
+            Assert.Equal(rack, game.LocalPlayer.Rack.Letters);
+            Assert.Equal(bag, string.Concat(game.LetterBag.LetterQueue.OrderBy(c => c)));
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+            Assert.Equal(1, game.TurnNumber);
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "TS");
+            Assert.Equal((2, old, wanted), (move["Data"]["RackIndex"].AsInt, move["Data"]["OldLetter"].Value, move["Data"]["NewLetter"].Value));
+            Assert.Equal(rack, Items(SavedPlayer(run, game)["Rack"]["Letters"]).Select(l => l.Value));
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[1].AsInt);
+            Assert.Equal(bag, string.Concat(SavedGame(run, game, GameRun.User.UserId)["LetterBag"]["q"].Value.OrderBy(c => c)));
+            run.Until(() => RackView().GetRackTileForRackIndex(2).Letter == wanted, "the new letter on the rack");
+        }
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            Assert.Equal(rack, game.LocalPlayer.Rack.Letters);
+            Assert.Equal(bag, string.Concat(game.LetterBag.LetterQueue.OrderBy(c => c)));
+            var move = (TrueSwapMove)game.GetMoveForIndices(new System.Tuple<int, int>(0, 0));
+            Assert.Equal((2, rack[2], false), (move.LetterIndex, move.LetterToSwapFor, move.IsEndTurnMove));
+            Assert.Equal(0, game.LocalPlayer.GetChargesRemaining(1));
+        }
+    }
+
+    // Alice's Morph Letter: a letter on the board, tapped, becomes the letter picked in its popup (one in the bag keeping
+    // the square's words words), and the turn ends. The next start reads the board and the move back
+    [Fact]
+    public void MorphLetterTurnsTheBoardLetterTappedIntoTheLetterPickedAndEndsTheTurnAlsoOnTheNextStart()
+    {
+        string data, gameId, wanted;
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "alice");
+            (data, gameId) = (run.Data, game.GameId);
+            PlayWord(run, game);
+            WaitForTheBot(run, game);
+            string old = game.GetCurrentGrid()[7, 7];
+            BoardWord row = game.getRowWordAt(7, 7), column = game.getColWordAt(7, 7);
+            System.Func<BoardWord, string, bool> keeps = (word, letter) => word.word.Length < 2
+                || DictionaryWordCheck.Instance.IsValidWord(word.word.Remove(7 - word.range.min, 1).Insert(7 - word.range.min, letter));
+            wanted = Enumerable.Range('a', 26).Select(c => ((char)c).ToString())
+                .First(l => l != old && game.LetterBag.IsLetterInBag(l) && keeps(row, l) && keeps(column, l));
+
+            UsePower(run, 2);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.MorphLetterPopup), "the power's popup");
+            MorphLetterPopup popup = Popup<MorphLetterPopup>(MenuPopups.MorphLetterPopup);
+            run.Do(() => popup.UseIt());
+            Frames(run, 2);
+            TapSquare(run, 7, 7, true);
+            MorphSelectLetterContainer letters = popup.GetComponentInChildren<MorphSelectLetterContainer>();
+            run.Until(() => letters.GetComponentsInChildren<SwapFreeUILetter>().Length > 0, "the letters to pick");
+            // the square's own letter is not offered: picked first, it is not the one taken
+            foreach (string pick in new[] { old, wanted })
+            {
+                run.Do(() => letters.GetComponentsInChildren<SwapFreeUILetter>().Single(l => l.letter.text == pick).GetComponent<Button>().onClick.Invoke());
+                run.Do(() => letters.OnMorph());
+                Frames(run, 2);
+            }
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "ML"), "the power's move saved");
+
+            Assert.Equal(wanted, game.GetCurrentGrid()[7, 7]);
+            Assert.False(game.CurrentPlayer.IsLocalPlayer);
+            Assert.Equal(4, game.TurnNumber);
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "ML");
+            Assert.Equal((7, 7, old, wanted, true), (move["Data"]["Row"].AsInt, move["Data"]["Column"].AsInt, move["Data"]["Old"].Value,
+                move["Data"]["New"].Value, move["E"].AsBool));
+            Assert.Equal(wanted, SavedGame(run, game, GameRun.User.UserId)["PlayedTiles"]["r7"]["c7"]["L"].Value);
+            Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[2].AsInt);
+            run.Until(() => BoardMechanic.Instance.boardVisualCreation.gameBoard[7][7].letterTileRef.Letter == wanted, "the new letter on the board");
+        }
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            Assert.Equal(wanted, game.GetCurrentGrid()[7, 7]);
+            var move = (MorphLetterMove)game.GetMoveForIndices(new System.Tuple<int, int>(2, 0));
+            Assert.Equal(wanted, move.NewLetter);
+            Assert.True(move.IsEndTurnMove);
+            // the bot's turn, or the player's next one once the bot has played
+            Assert.Equal(game.CurrentPlayer.IsLocalPlayer ? 5 : 4, game.TurnNumber);
+            Assert.Equal(0, game.LocalPlayer.GetChargesRemaining(2));
+        }
+    }
+
+    // Gus's Free Swap, cancelled in its popup then dragged again at once: it swaps the rack tiles tapped, and the turn
+    // goes on
+    [Fact]
+    public void FreeSwapCancelledThenUsedSwapsTheTilesTapped()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "gus");
+            List<string> before = game.LocalPlayer.Rack.Letters.ToList();
+            UsePower(run, 0);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.SwapFreePowerPopup), "the power's popup");
+            run.Do(() => Popup<SwapFreePowerPopup>(MenuPopups.SwapFreePowerPopup).Cancel());
+            Frames(run, 1);
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.SwapFreePowerPopup));
+
+            UsePower(run, 0);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.SwapFreePowerPopup), "the power's popup again");
+            SwapFreePowerPopup popup = Popup<SwapFreePowerPopup>(MenuPopups.SwapFreePowerPopup);
+            run.Do(() => popup.UseIt());
+            Frames(run, 2);
+            TapRackTile(run, 1);
+            TapRackTile(run, 4);
+            run.Do(() => popup.UseIt());
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "ST"), "the power's move saved");
+
+            JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "ST");
+            Assert.Equal(new[] { 1, 4 }, Items(move["Data"]["RackIndexes"]).Select(i => i.AsInt));
+            Assert.Equal(before.Where((l, i) => i != 1 && i != 4), game.LocalPlayer.Rack.Letters.Where((l, i) => i != 1 && i != 4));
+            Assert.Equal(1, SavedPlayer(run, game)["Charges"].AsArray[0].AsInt);
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
+        }
+    }
+
     [Fact]
     public void BestPlayHintShowsTheBestWordsSquaresWithTwoOfItsLetters()
     {
@@ -116,11 +264,13 @@ public class PowersTests
     }
 
     [Fact]
-    public void PassForPointsAddsItsPointsAndPassesTheTurnToTheBot()
+    public void PassForPointsAddsItsPointsAndPassesTheTurnToTheBotAlsoOnTheNextStart()
     {
+        string data, gameId;
         using (GameRun run = new GameRun())
         {
             Game game = StartBotGame(run);
+            (data, gameId) = (run.Data, game.GameId);
 
             UsePower(run, 1);
             run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "PTP"), "the power's move saved");
@@ -133,6 +283,16 @@ public class PowersTests
             Assert.Equal(15, SavedPlayer(run, game)["Score"].AsInt);
             Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[1].AsInt);
             run.Until(() => ScoreText(run, "leftPlayerScoreNotSelected") == "15", "the points shown");
+        }
+        // the next start reads the move back with its points, as the turn's end
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            var move = (PassTurnForPointsMove)game.GetMoveForIndices(new System.Tuple<int, int>(0, 0));
+            Assert.Equal(15, move.Points);
+            Assert.True(move.IsEndTurnMove);
+            // the bot's turn, or the player's next one once the bot has played
+            Assert.Equal(game.CurrentPlayer.IsLocalPlayer ? 3 : 2, game.TurnNumber);
+            Assert.Equal(15, game.LocalPlayer.Score);
         }
     }
 
@@ -171,6 +331,74 @@ public class PowersTests
             run.Until(() => !game.CurrentPlayer.IsLocalPlayer, "the word played");
             Assert.Equal(words + 1, summary.points);
             Assert.Equal(score + words + 1, game.LocalPlayer.Score);
+        }
+    }
+
+    // Robin's passive (Bonus Bonus): each tile placed on a bonus square scores one more point, before the square's
+    // multiplier; the tile on the centre square does not
+    [Fact]
+    public void ATilePlacedOnABonusSquareScoresOneMoreWithRobinsPassive()
+    {
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "robin");
+            SpecialBoardTileType[,] bonus = game.GetBonusTiles();
+            System.Func<System.Tuple<int, int>, bool> onBonus = c => bonus[c.Item1, c.Item2] != SpecialBoardTileType.CN && bonus[c.Item1, c.Item2] != SpecialBoardTileType.None;
+            MoveOption option = run.RackMoves(game).First(o => o.word == o.word.ToLower() && o.placedIndexes.Count < 7 && o.range.Coordinates.Any(onBonus));
+            // the first word (a tile on each of its squares): each letter's value, one more on a bonus square, x 2 or 3 on
+            // DL/TL; the word x 2 or 3 on DW/TW
+            int letters = 0, wordMultiplier = 1;
+            for (int i = 0; i < option.word.Length; i++)
+            {
+                SpecialBoardTileType square = bonus[option.range.Coordinates[i].Item1, option.range.Coordinates[i].Item2];
+                letters += (GameManager.Instance.designInformation.GetLetterScore(option.word.Substring(i, 1)) + (onBonus(option.range.Coordinates[i]) ? 1 : 0))
+                    * (square == SpecialBoardTileType.DL ? 2 : square == SpecialBoardTileType.TL ? 3 : 1);
+                wordMultiplier *= square == SpecialBoardTileType.DW ? 2 : square == SpecialBoardTileType.TW ? 3 : 1;
+            }
+
+            run.Lay(game, option);
+            PlayAndWaitForSave(run, game);
+            Assert.Equal(letters * wordMultiplier, game.LocalPlayer.Score);
+            Assert.Equal(game.LocalPlayer.Score, SavedPlayer(run, game)["Score"].AsInt);
+        }
+    }
+
+    // Alice's passive (Blank Value): a blank scores as the letter it stands for; and once the bag is empty the rack
+    // keeps its gaps, shown with the tiles left after the bot's answer
+    [Fact]
+    public void ABlankScoresItsLettersValueWithAlicesPassiveAndTheRackKeepsItsGapsOnceTheBagIsEmpty()
+    {
+        string data, gameId;
+        using (GameRun run = new GameRun())
+        {
+            // this seed deals c, s, g, e, a blank, d, i
+            Game game = StartBotGame(run, "alice", 7);
+            (data, gameId) = (run.Data, game.GameId);
+        }
+        // Late in the game (as the server keeps it) the bag is empty
+        string file = System.IO.Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
+        foreach (JSONNode games in SocialTests.Children(database["local"]["UserGameStates"]))
+            if (games["GameDetail"][gameId] != null) games["GameDetail"][gameId]["LetterBag"]["q"] = "";
+        System.IO.File.WriteAllText(file, database.ToString());
+
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7, "the board and the rack");
+            Rack rack = game.LocalPlayer.Rack;
+            Assert.Equal(" ", rack.Letters[4]);
+            run.Drop(5, 7, 7);
+            run.Drop(4, 7, 8);
+            run.Do(() => Popup<BlankLettersPopup>(MenuPopups.BlankLettersPopup).GetComponentsInChildren<UILetter>().Single(l => l.tileLetter.text == "O").OnLetterPressed());
+            run.Drop(2, 7, 9);
+            run.Drop(1, 7, 10);
+            PlayAndWaitForSave(run, game);
+
+            DesignInformation design = GameManager.Instance.designInformation;
+            Assert.Equal(new[] { "d", "o", "g", "s" }.Sum(l => design.GetLetterScore(l)), game.LocalPlayer.Score);
+            Assert.Equal(new[] { "c", "e", "i", null, null, null, null }, rack.Letters);
+            run.Until(() => { Thread.Sleep(5); return game.CurrentPlayer.IsLocalPlayer; }, "the bot's move", 1000);
+            run.Until(() => RackView().GetCurrentLetters().Count(t => t.gameObject.activeSelf) == 3, "the rack's three tiles");
         }
     }
 
@@ -252,12 +480,14 @@ public class PowersTests
         Tap(run, tile.transform.position);
     }
 
-    // A finger's tap on a board square: the touch begins over it (the board camera's ray hits it) for a frame
-    static void TapSquare(GameRun run, int row, int column)
+    // A finger's tap on a board square, or on the letter tile on it: the touch begins over it (the board camera's ray
+    // hits it) for a frame
+    static void TapSquare(GameRun run, int row, int column, bool onItsTile = false)
     {
         BoardVisualCreation board = BoardMechanic.Instance.boardVisualCreation;
         BoardTile square = board.gameBoard[row][column];
-        Physics.Hits = new[] { new RaycastHit { collider = square.GetComponent<Collider>() } };
+        Component hit = onItsTile ? square.letterTileRef : square;
+        Physics.Hits = new[] { new RaycastHit { collider = hit.GetComponent<Collider>() } };
         Tap(run, board.BoardCamera.boardCam.WorldToScreenPoint(square.transform.position));
     }
 
@@ -325,6 +555,14 @@ public class PowersTests
     static IEnumerable<LetterTile> HintTiles()
     {
         return BoardMechanic.Instance.boardVisualCreation.GetComponentsInChildren<LetterTile>().Where(tile => tile.boardTile == null);
+    }
+
+    // The player's next start on the same data: the main page, then the game opened from its list
+    static GameRun Reopen(string data, string gameId, out Game game)
+    {
+        GameRun run = new GameRun(data).WelcomedBack();
+        game = OpenGame(run, gameId);
+        return run;
     }
 
     static string ScoreText(GameRun run, string name) { return run.Page<InGamePage>().transform.Find(name).GetComponent<Text>().text; }
