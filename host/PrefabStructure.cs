@@ -29,7 +29,11 @@ public static class PrefabStructure
         new[] { "TrueSwapPowerPopup", "trueSwapTileContainer", "letterTilePrefab" }, new[] { "TrueSwapPowerPopup", "trueSwapSelectLetterContainer", "uiLetterPrefab" },
         new[] { "MorphLetterPopup", "letterSelectContainer", "uiLetterPrefab" } };
     // The club page's parts, loaded from the root of Resources (ClubPage.SetupPage), not from Prefabs/UIPrefabs/
-    static readonly string[] clubParts = { "MyClubsPage" };
+    static readonly string[] clubParts = { "MyClubsPage", "ClubSearchPage" };
+    // The club pages' lists (a club's page, its guest page): the page, then its section headers in the list's content,
+    // in the order the page's sibling arithmetic places the member cells between them (SetupPage)
+    static readonly string[][] clubLists = { new[] { "MyClubsPage", "leaderHeader", "officerHeader", "memberHeader", "requestsHeader", "inviteHeader" },
+        new[] { "ClubSearchPage/detailsPagePrefab", "leaderHeader", "officerHeader", "memberHeader", "joinHeader" } };
     // Optional parts a prefab does not have: an outfit's cell shows no champ XP (UIChamp.UpdateUI)
     static readonly string[][] emptyFields = { new[] { "ShopPage", "skinsTab", "uiSkinPrefab", "ChampXpMeter" } };
 
@@ -105,12 +109,21 @@ public static class PrefabStructure
             object holder = Field(path, path.Length - 1);
             holder.GetType().GetField(path[path.Length - 1], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(holder, null);
         }
-        // The lobbies' skin carousels (a game's, a story level's) clone their base cell, a champ skin cell
+        // The lobbies' skin carousels (a game's, a story level's) clone their base cell, a champ skin cell, and show three
+        // cells, the selected one in the middle
         foreach (string lobby in new[] { "LobbyPage", "CampaignLobbyPopup" })
         {
             Carousel carousel = Resources.Load<GameObject>("Prefabs/UIPrefabs/" + lobby).GetComponentInChildren<Carousel>(true);
+            carousel.numberOfVisualElements = 3;
             carousel.baseCell = Child(carousel.transform, "ChampCarouselCell", typeof(ChampCarouselCell)).GetComponent<ChampCarouselCell>();
             Placeholders.Fill(carousel.baseCell, true);
+        }
+        foreach (string[] list in clubLists)
+        {
+            string[] page = list[0].Split('/');
+            Transform content = ((GameObject)Field(page.Append("scrollContentLayer").ToArray(), page.Length + 1)).transform;
+            for (int i = 1; i < list.Length; i++)
+                ((GameObject)Field(page.Append(list[i]).ToArray(), page.Length + 1)).transform.SetParent(content, false);
         }
         // A rack tile's, a board tile's and a hint tile's mesh, whose material takes the player's colours; a rack tile's
         // overlay (a selection border) is a mesh too

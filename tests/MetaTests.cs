@@ -7,6 +7,7 @@ using DeltaDNA;
 using Firebase;
 using SimpleJSON;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -193,12 +194,12 @@ public class MetaTests
     }
 
     [Fact]
-    public void AStoryLevelIsPlayedWithTheChampPickedInItsLobbyAnOwnedOneOnly()
+    public void AStoryLevelIsPlayedWithTheChampAndOutfitPickedInItsLobbyAnOwnedOneOnly()
     {
         using (GameRun run = new GameRun())
         {
             run.SignUpAsGuest();
-            run.Do(() => User.AddItemGroup(new ItemGroup(new Dictionary<string, int> { { "alice", 1 } }), 1));
+            run.Do(() => User.AddItemGroup(new ItemGroup(new Dictionary<string, int> { { "alice", 1 }, { "alice_gold", 1 } }), 1));
             CampaignLevelPopup level = OpenLevel(run, 0);
             run.Do(() => level.OnHeroSelect());
             CampaignLobbyPopup lobby = run.Popup<CampaignLobbyPopup>(MenuPopups.CampaignLobbyPopup);
@@ -209,13 +210,25 @@ public class MetaTests
             Assert.Contains(run.Popup<InformationPopup>(MenuPopups.InformationPopup).GetComponentsInChildren<Text>(), text => text.text == "You don't own the champ!");
             run.Do(() => run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close());
 
-            run.Do(() => { Cell("alice").OnTap(); lobby.OnStart(); });
+            // Alice's outfits show in the carousel, her equipped one selected in the middle; a tap on the other picks it
+            Skin gold = SkinManager.Instance.SkinForId("alice_gold");
+            Carousel outfits = lobby.GetComponentInChildren<Carousel>();
+            Sprite Selected() => outfits.GetComponentsInChildren<ChampCarouselCell>().OrderBy(cell => Math.Abs(cell.transform.localPosition.x)).First().GetComponentInChildren<ChampSprite>().Image.sprite;
+            run.Do(() => Cell("alice").OnTap());
+            run.Until(() => outfits.GetComponentsInChildren<ChampCarouselCell>().Length == 2, "alice's two outfits shown");
+            Assert.Equal(SkinManager.Instance.SkinForId("alice_default").Image, Selected());
+            ChampCarouselCell goldCell = outfits.GetComponentsInChildren<ChampCarouselCell>().Single(cell => cell.GetComponentInChildren<ChampSprite>().Image.sprite == gold.Image);
+            run.Do(() => outfits.OnPointerClick(new PointerEventData(EventSystem.current) { hovered = { goldCell.gameObject } }));
+            run.Until(() => Selected() == gold.Image && Math.Abs(goldCell.transform.localPosition.x) < 1f, "the gold outfit in the middle");
+            run.Do(() => lobby.OnStart());
+            run.Do(() => run.Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
             Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.CampaignLobbyPopup));
+            Assert.Equal(gold, User.GetEquippedSkin(gold.Champ));
             Champ alice = ChampManager.Instance.ChampForId("alice");
             Assert.Equal(alice.shortName, level.transform.Find("playerName").GetComponent<Text>().text);
             run.Do(() => level.OnPlayButton());
             run.UntilPage(MenuPages.InGamePage);
-            Assert.Equal(alice, GameManager.Instance.userData.currentPlayingGame.LocalPlayer.Champ);
+            Assert.Equal(gold, GameManager.Instance.userData.currentPlayingGame.LocalPlayer.Skin);
         }
     }
 

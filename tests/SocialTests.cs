@@ -254,6 +254,7 @@ public class SocialTests
             SignUpWithEmail(run, "dave@example.com", "secret1", "Dave");
             daveId = GameRun.User.UserId;
             GuestClubPage guest = FindClub(run, OpenClubs(run), "word", "Wordies");
+            Assert.Equal(new[] { "leaderHeader", "carol", "officerHeader", "memberHeader", "joinHeader" }, ListRows(guest));
             run.Do(() => guest.OnJoinTapped());
 
             ClubDetails club = GameRun.User.ClubManager.GetUserAffiliatedClubs().Single();
@@ -273,12 +274,16 @@ public class SocialTests
                 Assert.Equal("Hello club", Children(chats[userId]["Messages"]["Room"][room]).Single()["Message"].Value);
             Assert.Single(Children(chats[carolId]["UnreadCounts"]["Room"][room]));
         }
-        // The leader leaves through her own cell's options; the club stays with Dave as its leader
+        // The leader makes Dave an officer, then leaves through her own cell's options; the club stays with Dave as its leader
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
             SignInWithEmail(run, "carol@example.com", "secret1");
             MyClubsPage myClub = OpenMyClub(run);
-            Assert.Equal(new[] { "carol", "dave" }, MemberNames(myClub));
+            Assert.Equal(new[] { "leaderHeader", "carol", "officerHeader", "memberHeader", "dave", "requestsHeader", "inviteHeader" }, ListRows(myClub));
+            run.Do(() => myClub.GetComponentsInChildren<ClubMemberCell>().Single(cell => Label(cell, "memberName") == "dave").OnAdminTapped());
+            run.Do(() => run.Popup<MemberDetailsPopup>(MenuPopups.ClubMemberPopup).OnPromote());
+            myClub = run.Page<ClubPage>().GetComponentsInChildren<MyClubsPage>().Last();
+            Assert.Equal(new[] { "leaderHeader", "carol", "officerHeader", "dave", "memberHeader", "requestsHeader", "inviteHeader" }, ListRows(myClub));
             run.Do(() => myClub.GetComponentsInChildren<ClubMemberCell>().Single(cell => Label(cell, "memberName") == "carol").OnAdminTapped());
             run.Do(() => run.Popup<MemberDetailsPopup>(MenuPopups.ClubMemberPopup).OnLeave());
             run.Until(() => GameRun.User.ClubManager.GetUserAffiliatedClubs().Count == 0, "the club left");
@@ -356,6 +361,13 @@ public class SocialTests
     static string[] MemberNames(MyClubsPage page)
     {
         return page.GetComponentsInChildren<ClubMemberCell>().Select(cell => Label(cell, "memberName")).OrderBy(name => name).ToArray();
+    }
+
+    /// <summary>A club page's list as shown, top down: each section's header, each member's name.</summary>
+    static string[] ListRows(Component page)
+    {
+        return page.transform.Find("scrollContentLayer").Cast<Transform>().Where(row => row.gameObject.activeSelf)
+            .Select(row => row.GetComponent<ClubMemberCell>() != null ? Label(row, "memberName") : row.name).ToArray();
     }
 
     static string[] FriendNames(FriendsPage page, string container)
