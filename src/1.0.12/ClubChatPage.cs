@@ -224,8 +224,15 @@ public class ClubChatPage : MonoBehaviour
 
             pendingChatMessages.Remove(box);
             box.showSpinner(false);
-            currentChatMessages.Add(_messageData.Id, box);
-            chatMessages.Add(new Tuple<long, ChatMessageBox>(_messageData.timestamp, box));
+            if (currentChatMessages.ContainsKey(_messageData.Id))
+            {
+                Destroy(box.gameObject);
+            }
+            else
+            {
+                currentChatMessages.Add(_messageData.Id, box);
+                chatMessages.Add(new Tuple<long, ChatMessageBox>(_messageData.timestamp, box));
+            }
 
             CreateUIMessages(new List<BLChatMessage>());
         }
