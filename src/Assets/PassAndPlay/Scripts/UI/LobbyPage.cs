@@ -72,6 +72,10 @@ public class LobbyPage : MenuPage
     public override void Show()
     {
         UIManager.CloseSpinner();
+        LocalGame game = gameRef;
+        base.Show(); // hides the page shown before, this one too when it shows again
+        gameRef = game;
+        currentChamp = null;
         if (GameManager.Instance.userData.User.LastBoughtChamp != null)
         {
             ChangeChamp(GameManager.Instance.userData.User.LastBoughtChamp);
@@ -84,7 +88,6 @@ public class LobbyPage : MenuPage
         }
         CreateAllUI();
         CloseDialog();
-        base.Show();
     }
 
     public void Show(LocalGame _game)
