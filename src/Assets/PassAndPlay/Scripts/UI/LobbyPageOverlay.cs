@@ -210,7 +210,7 @@ public class LobbyPageOverlay : MonoBehaviour
 
             UserSummary remoteUserDetail = GameManager.Instance.userData.GetUserSummary(game.RemotePlayer.UserId);
             Champ remoteContestant = game.RemotePlayer.Champ;
-            Skin remoteSkin = remoteUserDetail.GetSkin(game.RemotePlayer.Champ.ChampId);
+            Skin remoteSkin = remoteUserDetail != null ? remoteUserDetail.GetSkin(game.RemotePlayer.Champ.ChampId) : game.RemotePlayer.Skin;
 
             remoteProfileHeroIcon.sprite = remoteSkin.Icon;
             remoteProfileHeroName.text = game.RemotePlayer.Champ.champName;
