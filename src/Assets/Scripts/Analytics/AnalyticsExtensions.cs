@@ -136,8 +136,8 @@ public static class AnalyticsExtensions
         gameEvent
             .AddBLParam(BLParam.outfitId, localSkin.SkinId)
             .AddBLParam(BLParam.champID,  localChamp.ChampId)
-            .AddBLParam(BLParam.champLevel, user.ChampLevels.GetChampLevel(localChamp).CurrentLevel)
-            .AddBLParam(BLParam.champXp, user.ChampLevels.GetChampLevel(localChamp).LifetimeXpEarned)
+            .AddBLParam(BLParam.champLevel, user?.ChampLevels.GetChampLevel(localChamp).CurrentLevel)
+            .AddBLParam(BLParam.champXp, user?.ChampLevels.GetChampLevel(localChamp).LifetimeXpEarned)
             .AddBLParam(BLParam.gameId, game.GameId)
             .AddBLParam(BLParam.matchType, game.GameStartMode.ToString());
         return gameEvent;
