@@ -50,6 +50,7 @@ public class BoardGrowthStep : PowerStepBase {
 
         List<BoardGrowthInfo> info = new List<BoardGrowthInfo>();
         List<System.Tuple<int, int>> locationUsed = new List<System.Tuple<int, int>>();
+        int repeatedPicks = 0;
 
         while(info.Count < numberOfTiles)
         {
@@ -57,12 +58,18 @@ public class BoardGrowthStep : PowerStepBase {
             SpecialBoardTileType newTile = tileTypes[Random.RandomRange(0, tileTypes.Count)];
             if (locationUsed.Contains(location))
             {
+                // Stop once random picks keep landing on used tiles; the board has no room left
+                if (++repeatedPicks > 100 * numberOfTiles)
+                {
+                    break;
+                }
                 continue;
             }
             else
             {
                 info.Add(new BoardGrowthInfo(location.Item1, location.Item2, newTile));
                 locationUsed.Add(location);
+                repeatedPicks = 0;
             }
         }
 
