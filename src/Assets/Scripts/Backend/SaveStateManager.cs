@@ -414,6 +414,7 @@ public class SaveStateManager : MonoBehaviour
                         },
                         (_reponse) =>
                         {
+                            failed(_reponse);
                         });
 
 
@@ -448,6 +449,7 @@ public class SaveStateManager : MonoBehaviour
                         },
                         (_reponse) =>
                         {
+                            failed(_reponse);
                         });
 
 
