@@ -78,6 +78,9 @@ public class DowsingRodHighlightTiles : PowerStepBase
 
 	public override void ExitToPreviousStep() 
 	{
+        GameManager.Instance.eventManager.OnExitGame -= OnExitGame;
+        GameManager.Instance.eventManager.OnTurnEnded -= ExitToNextStep;
+
 		UIManager.Instance.Close(popup);
 
 		base.ExitToPreviousStep();
