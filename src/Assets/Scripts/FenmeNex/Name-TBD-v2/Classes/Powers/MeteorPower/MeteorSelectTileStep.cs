@@ -68,7 +68,7 @@ public class MeteorSelectTileStep : PowerStepBase
             // Check if the raycast hit Board Tile
             BoardTile tile = hit.collider.gameObject.GetComponent<BoardTile>();
 
-            if (tile != null && tile.boardType != SpecialBoardTileType.MR)
+            if (selectedTile == null && tile != null && tile.boardType != SpecialBoardTileType.MR)
             {
                 selectedTile = tile;
                 Game currPlaying = GameManager.Instance.userData.currentPlayingGame;
