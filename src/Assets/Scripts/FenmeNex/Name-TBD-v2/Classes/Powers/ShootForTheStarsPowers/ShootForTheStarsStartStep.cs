@@ -223,6 +223,8 @@ public class ShootForTheStarsStartStep : PowerStepBase
 
     public override void ExitToPreviousStep()
     {
+        GameManager.Instance.eventManager.OnExitGame -= OnExitGame;
+        GameManager.Instance.eventManager.OnTurnEnded -= ExitToNextStep;
         base.ExitToPreviousStep();
         Clear();
     }
