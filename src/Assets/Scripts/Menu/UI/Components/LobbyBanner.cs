@@ -166,7 +166,8 @@ public class LobbyBanner : HorizontalScroller {
     float delta = desiredIndex - visualIndex;
     float duration = Math.Abs(delta);
 
-    yield return StartCoroutine(this.scrollToIndex(desiredIndex, duration));
+    runningAnim = this.scrollToIndex(desiredIndex, duration);
+    yield return StartCoroutine(runningAnim);
   }
 
   IEnumerator scrollToIndex(int desiredIndex, float duration) {
@@ -191,7 +192,8 @@ public class LobbyBanner : HorizontalScroller {
     yield return new WaitForSeconds(bannerShowDuration);
 
     int nextIndex = (int)(visualIndex + 1);
-    yield return UIUtils.StartCoroutineHF(this, scrollToIndex(nextIndex, bannerSlideDuration));
+    runningAnim = scrollToIndex(nextIndex, bannerSlideDuration);
+    yield return UIUtils.StartCoroutineHF(this, runningAnim);
   }
 
   private void OnAnimationComplete() {
