@@ -25,8 +25,15 @@ public class AddValueToReachableTileAction : PassiveAction
     }
 
     public override IEnumerator DoesApply (Game game, Action<bool> callback) {
-        callback.Invoke(true);
-        yield break;
+        bool[,] tilesToHighlight = null;
+        yield return BoardMechanic.Instance.StartCoroutine (WordFinder.FindLegalTilePlacements (game.GetCurrentGrid(), GameManager.Instance.userData.currentPlayingGame.GetBonusTiles (), game.GetScoreGrid (game.CurrentPlayer.Champ), game.CurrentPlayer.Rack.Letters, (ret) => { tilesToHighlight = ret; }, 0));
+        bool any = false;
+        for (int i = 0; i < game.BoardHeight && !any; i++) {
+            for (int j = 0; j < game.BoardWidth && !any; j++) {
+                any = tilesToHighlight [i, j];
+            }
+        }
+        callback.Invoke(any);
     }
 
     public override IEnumerator PerformAction (Champ champ, Game game, Action<List<ActionTaken>> callback) {
