@@ -10,7 +10,7 @@ public class BoostRackLetterAction : PassiveAction
     private int value;
 
 	public BoostRackLetterAction(JSONObject obj) : base (obj) {
-		this.preferBestOption = obj["PreferBestOption"].AsInt > 1;
+		this.preferBestOption = obj["PreferBestOption"].AsInt > 0;
         this.value = obj["Value"] != null ? obj["Value"].AsInt : 1;
 	}
 
@@ -48,7 +48,7 @@ public class BoostRackLetterAction : PassiveAction
 						goodLetters.Add (l);
 				}
 			}
-			letter = goodLetters [UnityEngine.Random.Range (0, goodLetters.Count)];
+			letter = goodLetters.Count > 0 ? goodLetters [UnityEngine.Random.Range (0, goodLetters.Count)] : letters [UnityEngine.Random.Range (0, letters.Count)];
 			rackIndex = letters.IndexOf (letter);
 		} else {
 			List<string> letters = game.CurrentPlayer.Rack.AvailableLetters;
