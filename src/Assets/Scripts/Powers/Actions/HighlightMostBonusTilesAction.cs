@@ -40,6 +40,10 @@ public class HighlightMostBonusTilesAction : PassiveAction {
 
 		List<MoveOption> theOptions = null;
 		yield return BoardMechanic.Instance.StartCoroutine (WordFinder.FindAllMoveOptions (champ, grid, bonusTiles, scoreGrid, game.CurrentPlayer.Rack.AvailableLetters, (ret) => { theOptions = ret; }));
+		if (theOptions.Count == 0) {
+			callback.Invoke (retval);
+			yield break;
+		}
 		MoveOption bestOption = theOptions [0];
 		int bestSoFar = -1;
 		foreach (var opt in theOptions) {
