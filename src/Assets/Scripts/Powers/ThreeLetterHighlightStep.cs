@@ -57,6 +57,8 @@ public class ThreeLetterHighlightStep : PowerStepBase {
 	}
 
 	public override void ExitToPreviousStep () {
+		GameManager.Instance.eventManager.OnExitGame -= OnExitGame;
+		GameManager.Instance.eventManager.OnTurnEnded -= ExitToNextStep;
 		base.ExitToPreviousStep ();
 		Clear ();
 		isStateActive = false;
