@@ -192,6 +192,8 @@ public class ThreePointSprinkleStep : PowerStepBase {
 	}
 
 	public override void ExitToPreviousStep () {
+		GameManager.Instance.eventManager.OnExitGame -= OnExitGame;
+		GameManager.Instance.eventManager.OnTurnEnded -= ExitToNextStep;
 		base.ExitToPreviousStep ();
 		Clear ();
 		isStateActive = false;
