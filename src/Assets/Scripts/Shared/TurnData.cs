@@ -146,7 +146,7 @@ public class TurnData
 
     public static bool IsEmptyTurn(JSONArray _turn)
     {
-        if (_turn[LETTER] == null)
+        if (_turn.Count == 0 || _turn[0][LETTER] == null || _turn[0][LETTER].Value == "null")
         {
             return true;
         }
