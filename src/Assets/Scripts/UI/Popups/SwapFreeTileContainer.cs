@@ -57,6 +57,7 @@ public class SwapFreeTileContainer : MonoBehaviour
             Destroy(letterList[i].gameObject);
         }
         letterList.Clear();
+        currentSelectedLetters.Clear();
     }
 
     public void OnCancel()
