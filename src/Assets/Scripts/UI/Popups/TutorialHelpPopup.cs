@@ -46,6 +46,10 @@ public class TutorialHelpPopup : MonoBehaviour
             champSprite.SetSkin(starterChamp.DefaultSkin);
             StartCoroutine(AnimateInAndStart());
         }
+        else
+        {
+            ShowNext();
+        }
     }
 
     IEnumerator AnimateInAndStart()
@@ -164,6 +168,10 @@ public class TutorialHelpPopup : MonoBehaviour
             var starterChamp = GameManager.Instance.userData.User.GetAnyOwnedStarterChamp();
             champSprite.SetSkin(starterChamp.DefaultSkin);
             StartCoroutine(AnimateInAndStart());
+        }
+        else
+        {
+            ShowNext();
         }
     }
 }
