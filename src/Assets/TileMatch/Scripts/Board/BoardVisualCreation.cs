@@ -211,6 +211,7 @@ public class BoardVisualCreation : MonoBehaviour {
         continue;
       }
       i++;
+      if (!IsInBounds(tile)) continue; // Destroyed tile
 
       if (gameBoard[tile.Item1][tile.Item2].letterTileRef) {
         gameBoard[tile.Item1][tile.Item2].letterTileRef.SetNormalLetterColor();
@@ -274,6 +275,9 @@ public class BoardVisualCreation : MonoBehaviour {
     }
 
     Tuple<int, int> lastCoord = coords[coords.Count - 1];
+    if (!IsInBounds(lastCoord)) {
+      return;
+    }
     var vizTile = gameBoard[lastCoord.Item1][lastCoord.Item2].letterTileRef;
     if (vizTile == tile) {
       vizTile.SetWordScore(highlightedLastPlayedWord.Item1.score, true, true);
@@ -567,6 +571,7 @@ public class BoardVisualCreation : MonoBehaviour {
     for (int i = 0; i < tiles.Count; i++) {
       BoardIndex indices = tiles[i];
       LetterTile tile = gameBoard[indices.Row][indices.Column].letterTileRef;
+      if (tile == null) continue;
       if (i == tiles.Count - 1) {
         yield return StartCoroutine(UIUtils.MoveObjectZ(tile.tileContainer, -1.0f, 0f));
       } else {
@@ -601,6 +606,7 @@ public class BoardVisualCreation : MonoBehaviour {
     for (int i = 0; i < tiles.Count; i++) {
       BoardIndex indices = tiles[i];
       LetterTile tile = gameBoard[indices.Row][indices.Column].letterTileRef;
+      if (tile == null) continue;
       if (i == tiles.Count - 1) {
         yield return StartCoroutine(UIUtils.MoveObjectZEaseIn(tile.tileContainer, 1.0f, downInterval));
       } else {
