@@ -129,7 +129,7 @@ public class CampaignPage : MenuPage {
 			return;
 		}
 
-		if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Available || progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Unavailable) {
+		if(progress.GetStateForNodeIndex(index) == CampaignProgress.NodeState.Available) {
 			if(progress.InProgressGameId != null && progress.ProgressNodeIndex == index) {
 				GameManager.Instance.stateMachine.ChangeState(GameStates.Solo, new Dictionary<string, object> {
 					{ "gameId", progress.InProgressGameId }
