@@ -67,7 +67,7 @@ public class FirebaseDatabaseManager {
 
     public void DownloadServerInformation(Action<string> _onSuccess) {
         rootReference.Child("ServerInformation").GetValueAsync().ContinueWith(task => {
-            if (task.IsCompleted) {
+            if (task.IsCompleted && !task.IsFaulted) {
                 string resultString = GetRawJson(task);
                 _onSuccess(resultString);
             } else if (task.IsFaulted) {
@@ -334,6 +334,11 @@ public class FirebaseDatabaseManager {
             allTasks.Add(task);
         }
 
+        if (allTasks.Count == 0) {
+            onGotIds(retval);
+            return;
+        }
+
         Task.Factory.ContinueWhenAll(allTasks.ToArray(), results => {
             foreach (Task<DataSnapshot> task in results) {
                 try {
@@ -573,6 +578,7 @@ public class FirebaseDatabaseManager {
                     var snapShot = task.Result;
                     if (snapShot == null || snapShot.GetRawJsonValue() == null) {
                         _onFail("Game wasn't found for my user_id");
+                        return;
                     }
 
                     var jsonNode = JSONNode.Parse(GetRawJson(task));
@@ -911,6 +917,10 @@ public class FirebaseDatabaseManager {
                     Task.Factory.ContinueWhenAll(clubDetailFetches.ToArray(), results => {
                         var clubs = new List<ClubDetails>();
                         foreach (Task<DataSnapshot> result in results) {
+                            if (result.IsFaulted) {
+                                onError("Error querying club details");
+                                return;
+                            }
                             var clubJson = GetRawJson(result);
                             if (!string.IsNullOrEmpty(clubJson)) {
                                 var clubDetailNode = JSONNode.Parse(clubJson) as JSONObject;
