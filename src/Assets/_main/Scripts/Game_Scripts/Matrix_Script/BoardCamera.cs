@@ -311,6 +311,7 @@ public class BoardCamera : MonoBehaviour {
         }
         this.isMultitouch = true;
         this.isPanning = false;
+        touchHistory.Clear();
         // Calculate position after finger 0 and finger 1 were moved
         Vector2 t1ApproxPrevPos = t1.position - t1.deltaPosition;
         Vector2 t2ApproxPrevPos = t2.position - t2.deltaPosition;
