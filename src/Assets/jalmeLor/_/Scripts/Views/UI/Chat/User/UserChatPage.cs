@@ -98,9 +98,10 @@ public class UserChatPage : MenuPage
         else
         {
             // Get the latest set
-            GameManager.Instance.userData.User.ChatManager.GetMessagesForUser(otherUserId).GetOlderChatMessages( MessagesPerBatch, (_messages) =>
+            string requestedUserId = otherUserId;
+            GameManager.Instance.userData.User.ChatManager.GetMessagesForUser(requestedUserId).GetOlderChatMessages( MessagesPerBatch, (_messages) =>
             {
-                OnDownloadMoreMessagesSuccess(_messages, otherUserId);
+                OnDownloadMoreMessagesSuccess(_messages, requestedUserId);
             }, OnDownloadMessagesFail);
         }
     }
@@ -108,9 +109,10 @@ public class UserChatPage : MenuPage
     public void GetNewerMessagesForActiveUser()
     {
 
-        GameManager.Instance.userData.User.ChatManager.GetMessagesForUser(otherUserId).GetNewerChatMessages((_messages) =>
+        string requestedUserId = otherUserId;
+        GameManager.Instance.userData.User.ChatManager.GetMessagesForUser(requestedUserId).GetNewerChatMessages((_messages) =>
         {
-            OnDownloadMoreMessagesSuccess(_messages, otherUserId);
+            OnDownloadMoreMessagesSuccess(_messages, requestedUserId);
         }, OnDownloadMessagesFail);
 
     }
@@ -123,9 +125,10 @@ public class UserChatPage : MenuPage
             return;
         }
 
+        string requestedUserId = otherUserId;
         userChatMessages.GetOlderChatMessages(MessagesPerBatch, (_messages) =>
         {
-            OnDownloadMoreMessagesSuccess(_messages, otherUserId);
+            OnDownloadMoreMessagesSuccess(_messages, requestedUserId);
         }, OnDownloadMessagesFail);
 
     }
@@ -317,8 +320,15 @@ public class UserChatPage : MenuPage
 
             pendingChatMessages.Remove(box);
             box.showSpinner(false);
-            currentChatMessages.Add(_messageData.Id, box);
-            chatMessages.Add(new Tuple<long, ChatMessageBox>(_messageData.timestamp, box));
+            if (currentChatMessages.ContainsKey(_messageData.Id))
+            {
+                Destroy(box.gameObject);
+            }
+            else
+            {
+                currentChatMessages.Add(_messageData.Id, box);
+                chatMessages.Add(new Tuple<long, ChatMessageBox>(_messageData.timestamp, box));
+            }
 
             this.CreateUIMessages(new List<BLChatMessage>());
         }
