@@ -236,5 +236,12 @@ public class InGameState : GameState
 
     private void OnDownloadGameDetailFailed(string _response)
     {
+        Debug.LogError("Failed to download game detail: " + _response);
+        UIManager.CloseSpinner();
+        UIManager.Instance.DoIfActive<MainPage>(delegate (MainPage page)
+        {
+            page.setIsGameAlreadyLoading(false);
+        });
+        GameManager.Instance.stateMachine.ChangeState(GameStates.Menu);
     }
 }
