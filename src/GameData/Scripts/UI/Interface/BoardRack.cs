@@ -541,7 +541,7 @@ public class BoardRack : MonoBehaviour {
 
 		for (int i = 0; i < currentLetters.Count; ++i) {
 			UIRackTile letter = currentLetters [i];
-			RackPosition letterDestination = rackPositions [i];
+			RackPosition letterDestination = rackPositions [GetDisplayIndexOfLetter (letter)];
             letter.gameObject.SetActive(true);
             yield return new WaitForEndOfFrame();
             letter.transform.position = letterDestination.position;
@@ -709,7 +709,9 @@ public class BoardRack : MonoBehaviour {
         Game game = GameManager.Instance.userData.currentPlayingGame;
         Rack rack = game.LocalPlayer.Rack;
 
-        rackPositions[rackIndex].isAvailable = true;
+        UIRackTile tileInSlot = GetRackTileForRackIndex(rackIndex);
+        int visualIndex = tileInSlot ? GetVisualIndexForTile(tileInSlot) : -1;
+        rackPositions[visualIndex >= 0 ? visualIndex : rackIndex].isAvailable = true;
 
         if (DesignInformation.debugDisplayPlacement) {
         }
