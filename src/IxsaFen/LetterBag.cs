@@ -122,7 +122,7 @@ public class LetterBag
             return 0;
         } else {
             char[] ch = letter.ToCharArray();
-            return ch[0] - '0';
+            return ch[0] - 'A' + 1;
         }
     }
 
