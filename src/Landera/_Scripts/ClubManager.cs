@@ -94,7 +94,7 @@ public class ClubManager
 
     public void Initialize()
     {
-        if (UserClubState != ClubRetreivalState.NotStarted)
+        if (UserClubState != ClubRetreivalState.NotStarted && UserClubState != ClubRetreivalState.Failed)
         {
             return;
         }
