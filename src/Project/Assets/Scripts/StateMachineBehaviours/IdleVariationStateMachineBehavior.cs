@@ -23,7 +23,7 @@ public class IdleVariationStateMachineBehavior : StateMachineBehaviour
         {
             if (numberOfVariations > 1)
             {
-                randomVariationNumber = Random.Range(1, numberOfVariations);
+                randomVariationNumber = Random.Range(1, numberOfVariations + 1);
             }
             animator.SetInteger(idleParameterName, randomVariationNumber);
             timer = 0;
