@@ -14,7 +14,8 @@ public class SetActivePropStateMachineBehavior : StateMachineBehaviour
     public override void OnStateMachineEnter(Animator animator, int stateMachinePathHash)
     {
         animationEvents = animator.GetComponent<CharacterAnimationEvents>();
-        propPriorActiveState = animationEvents.gameObject.activeSelf;
+        propPriorActiveState = animationEvents.prop != null && animationEvents.prop.activeSelf;
+        prop2PriorActiveState = animationEvents.prop2 != null && animationEvents.prop2.activeSelf;
         if (disableOnEnter)
         {
             if (disableProp1 && animationEvents.prop != null)
