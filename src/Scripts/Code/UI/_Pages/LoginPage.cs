@@ -29,8 +29,8 @@ public class LoginPage : MenuPage {
         base.Show();
         string tosLink = GameManager.Instance.designInformation.tosLink;
         string privacyPolicyLink = GameManager.Instance.designInformation.privacyPolicyLink;
-        privacyPolicy.urls.Add("TOSLINK", tosLink);
-        privacyPolicy.urls.Add("PPLINK", privacyPolicyLink);
+        privacyPolicy.urls["TOSLINK"] = tosLink;
+        privacyPolicy.urls["PPLINK"] = privacyPolicyLink;
     }
     public void OnUserAccountInputChanged() {
         emailCheckmark.SetActive(false);
