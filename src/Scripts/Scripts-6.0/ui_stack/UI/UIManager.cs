@@ -478,7 +478,7 @@ public class UIManager : MonoBehaviour
     public void OpenNoEscapePopup(String title, String info, bool showHelpUrl)
     {
         var popup = ShowPopup(MenuPopups.NoEscapePopup);
-        var noEscapePopup = popup.GetComponent<NoEscapePopup>();
+        var noEscapePopup = popup?.GetComponent<NoEscapePopup>();
         if (noEscapePopup)
             noEscapePopup.Open(title, info, showHelpUrl);
     }
@@ -486,14 +486,14 @@ public class UIManager : MonoBehaviour
     public void OpenNoEscapePopupWithError(String title, String info, String error, bool showHelpUrl)
     {
         var popup = ShowPopup(MenuPopups.NoEscapePopup);
-        var noEscapePopup = popup.GetComponent<NoEscapePopup>();
+        var noEscapePopup = popup?.GetComponent<NoEscapePopup>();
         if (noEscapePopup)
             noEscapePopup.OpenWithError(title, info, error, showHelpUrl);
     }
     public void OpenNoEscapePopupWithLink(string title, string info, string link)
     {
         var popup = ShowPopup(MenuPopups.NoEscapePopup);
-        var noEscapePopup = popup.GetComponent<NoEscapePopup>();
+        var noEscapePopup = popup?.GetComponent<NoEscapePopup>();
         if (noEscapePopup)
             noEscapePopup.OpenWithLink(title, info, link);
     }
@@ -524,14 +524,14 @@ public class UIManager : MonoBehaviour
     public void OpenConfirmationPopup(string title, string info, Action onSuccess, Action onCancel)
     {
         var popup = ShowPopup(MenuPopups.ConfirmationPopup);
-        var confirmationPopup = popup.GetComponent<ConfirmationPopup>();
+        var confirmationPopup = popup?.GetComponent<ConfirmationPopup>();
         if (confirmationPopup)
             confirmationPopup.Open(title, info, onSuccess, onCancel, null, null);
     }
     public void OpenConfirmationPopup(string title, string info, string okButtonText, string cancelButtonText, Action onSuccess, Action onCancel)
     {
         var popup = ShowPopup(MenuPopups.ConfirmationPopup);
-        var confirmationPopup = popup.GetComponent<ConfirmationPopup>();
+        var confirmationPopup = popup?.GetComponent<ConfirmationPopup>();
         if (confirmationPopup)
             confirmationPopup.Open(title, info, onSuccess, onCancel, okButtonText, cancelButtonText);
     }
@@ -613,6 +613,11 @@ public class UIManager : MonoBehaviour
         }
 
         if (activePage != null && !activePage.CanShowLevelupModal())
+        {
+            return;
+        }
+
+        if (IsPopupActive(MenuPopups.ChampLevelUpPopup))
         {
             return;
         }
