@@ -721,7 +721,7 @@ public class AnalyticsManager {
 			.AddFields( user )
 			.AddBLParam( BLParam.mapId, campaign.campaignId )
 			.AddBLParam( BLParam.buttonID, levelNumber.ToString() )
-			.AddBLParam( BLParam.stateID, progression.GetStateForNodeIndex(nodeIndex).ToString() )
+			.AddBLParam( BLParam.stateID, progression != null ? progression.GetStateForNodeIndex(nodeIndex).ToString() : string.Empty )
 		);
 	}
 
