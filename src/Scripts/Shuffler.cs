@@ -141,7 +141,7 @@ public class Shuffler {
 
         }
 
-        player.Rack.HighlightRange = new System.Tuple<int, int>(whereToInsert, whereToInsert + option.word.Length - 1);
+        player.Rack.HighlightRange = new System.Tuple<int, int>(whereToInsert, whereToInsert + option.placedIndexes.Count - 1);
 
 
         return true;
