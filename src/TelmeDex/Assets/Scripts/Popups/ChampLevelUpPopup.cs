@@ -60,8 +60,9 @@ public class ChampLevelUpPopup : MonoBehaviour
     LevelUpLabel.text = champ.champName;
     levelNumberText.text = (newLevel - 1).ToString();
 
-    ItemGroup nextReward = GameManager.Instance.champLevelCurveManager.GetRewardForLevel(newLevel);
-    List<Tuple<Item, int>> itemsDisplay = nextReward.GetItemsDisplay();
+    List<Tuple<Item, int>> itemsDisplay = newLevel < GameManager.Instance.champLevelCurveManager.GetMaxLevel()
+      ? GameManager.Instance.champLevelCurveManager.GetRewardForLevel(newLevel + 1).GetItemsDisplay()
+      : new List<Tuple<Item, int>>();
     if (itemsDisplay.Count > 0)
     {
       ChampMessageRewardItem.sprite = itemsDisplay[0].Item1.Icon;
