@@ -140,7 +140,7 @@ public class FriendsPage : MenuPage {
         }
 
         gamesList.Sort((MatchMakingGame lhs, MatchMakingGame rhs)=>{
-            return lhs.rank(userRef).CompareTo(rhs.rank(userRef));
+            return rhs.rank(userRef).CompareTo(lhs.rank(userRef));
         });
 
         if (gamesList.Count > 15) {
