@@ -120,7 +120,7 @@ public class UIObjectivesProgressToast : MonoBehaviour
             }
         }
 
-        if (endProgress == totalProgress)
+        if (endProgress >= totalProgress)
         {
             CompleteButton.SetActive(true);
             SoundManager.PlaySoundForTrigger(SoundEffectTrigger.MissionComplete);
