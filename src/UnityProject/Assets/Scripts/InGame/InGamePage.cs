@@ -1117,6 +1117,7 @@ public class InGamePage : MenuPage
 			&& lastRefreshedGame.CurrentPlayer != lastRefreshedGame.LocalPlayer) {
 			// Wait for a level up popup to close before prompting for a new game.
 			if (UIManager.Instance.IsPopupActive(MenuPopups.ChampLevelUpPopup)) {
+				GameManager.Instance.eventManager.OnLevelupClosed -= ShowFtuePopupWhenLevelupClosed;
 				GameManager.Instance.eventManager.OnLevelupClosed += ShowFtuePopupWhenLevelupClosed;
 			} else {
 				currentAnimationState = AnimationState.DialogueAnimation;
@@ -2409,6 +2410,8 @@ public class InGamePage : MenuPage
 				UIManager.CloseSpinner();
 				UIManager.Instance.OpenInformationPopup("SmartMatch", GameManager.Instance.designInformation.TooManySmartmatchesMessage);
 			}, (reason) => { // Not able to find a new smart match game.
+				UIManager.CloseSpinner();
+				UIManager.Instance.OpenInformationPopup("SmartMatch", "We couldn't find a game right now. Please try again.");
 			});
 		}, () => {
 			User user = GameManager.Instance.userData.User;
