@@ -16,7 +16,7 @@ public class ResignGameMove : Move
         if (obj["Data"] != null)
         {
             JSONObject jsonObject = obj["Data"] as JSONObject;
-            wasTimeout = jsonObject["WasTimeout"];
+            wasTimeout = jsonObject["WasTimeout"].AsInt != 0;
         }
         
         IsEndTurnMove = true;
