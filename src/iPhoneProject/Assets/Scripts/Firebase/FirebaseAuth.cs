@@ -79,10 +79,12 @@ public class FirebaseAuthManager
         auth.SignInAnonymouslyAsync().ContinueWith(task => {
             if (task.IsCanceled) {
                 BLLogger.LogError("SignInAnonymouslyAsync was canceled.");
+                _onFail("SignInAnonymouslyAsync was canceled.");
                 return;
             }
             if (task.IsFaulted) {
                 BLLogger.LogError("SignInAnonymouslyAsync encountered an error: " + task.Exception);
+                _onFail("SignInAnonymouslyAsync encountered an error: " + task.Exception);
                 return;
             }
             FirebaseUser _user = task.Result;
