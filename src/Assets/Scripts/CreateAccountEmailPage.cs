@@ -37,8 +37,8 @@ public class CreateAccountEmailPage : MenuPage
     public override void Show()
     {
         base.Show();
-        this.privacyPolicy.urls.Add("TOSLINK", GameManager.Instance.designInformation.tosLink);
-        this.privacyPolicy.urls.Add("PPLINK", GameManager.Instance.designInformation.privacyPolicyLink);
+        this.privacyPolicy.urls["TOSLINK"] = GameManager.Instance.designInformation.tosLink;
+        this.privacyPolicy.urls["PPLINK"] = GameManager.Instance.designInformation.privacyPolicyLink;
     }
 
     private void HideStatus()
