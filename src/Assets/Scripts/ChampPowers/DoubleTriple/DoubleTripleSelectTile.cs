@@ -82,7 +82,7 @@ public class DoubleTripleSelectTile : PowerStepBase
 			BoardTile tile = hit.collider.gameObject.GetComponent<BoardTile>();
 			if (tile != null)
 			{
-				if (tileTypes.Contains(tile.boardType))
+				if (selectedTile == null && tileTypes.Contains(tile.boardType))
 				{
 					selectedTile = tile;
 
