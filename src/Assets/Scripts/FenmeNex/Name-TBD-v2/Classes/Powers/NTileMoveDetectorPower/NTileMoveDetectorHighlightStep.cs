@@ -67,6 +67,8 @@ public class NTileMoveDetectorHighlightStep : PowerStepBase
 
     public override void ExitToPreviousStep()
     {
+        GameManager.Instance.eventManager.OnExitGame -= OnExitGame;
+        GameManager.Instance.eventManager.OnTurnEnded -= ExitToNextStep;
         base.ExitToPreviousStep();
         Clear();
         isStateActive = false;
