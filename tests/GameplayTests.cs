@@ -77,7 +77,9 @@ public class GameplayTests
             int xp = GameRun.User.XpEarnedSinceLastLevelUp;
 
             run.Do(() => run.Page<InGamePage>().OnOptionsButton());
-            run.Do(() => Popup<OptionsPopup>(MenuPopups.OptionsPopup).OnResignButton());
+            // Resign tapped twice: the confirmation already open, the second tap opens no other
+            run.Do(() => { OptionsPopup options = Popup<OptionsPopup>(MenuPopups.OptionsPopup); options.OnResignButton(); options.OnResignButton(); });
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<ConfirmationPopup>());
             run.Do(() => Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
             run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.GameOverPopup), "the game over popup");
 

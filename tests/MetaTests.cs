@@ -151,6 +151,15 @@ public class MetaTests
         using (GameRun run = new GameRun())
         {
             run.SignUpAsGuest();
+            // A locked node says so and opens no level
+            run.Do(() => run.Page<MainPage>().OnStoryModeButton(1));
+            run.UntilPage(MenuPages.CampaignPage);
+            run.Until(() => !run.Page<CampaignPage>().transform.Find("inputScrim").gameObject.activeSelf, "the map's intro");
+            run.Do(() => Node(run.Page<CampaignPage>(), 1).OnTap());
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.CampaignLevelSelectPopup));
+            Assert.Contains(run.Popup<InformationPopup>(MenuPopups.InformationPopup).GetComponentsInChildren<Text>(), text => text.text == "Keep playing and winning levels to unlock this level.");
+            run.Do(() => { run.Popup<InformationPopup>(MenuPopups.InformationPopup).Close(); run.Page<CampaignPage>().OnBackButton(); });
+            run.UntilPage(MenuPages.MainPage);
             Game game = StartLevel(run, 0);
 
             // The level's game: its AI (who starts) against the player, with the level's turn limit

@@ -45,7 +45,8 @@ public class SocialTests
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
             run.UntilPage(MenuPages.InitialLoginPage);
-            run.Do(() => run.Page<InitialLoginPage>().OnCreateAccount());
+            // Create Account tapped twice: the page is shown twice
+            run.Do(() => { InitialLoginPage p = run.Page<InitialLoginPage>(); p.OnCreateAccount(); p.OnCreateAccount(); });
             run.UntilPage(MenuPages.CreateAccountEmailPage);
             CreateAccountEmailPage page = run.Page<CreateAccountEmailPage>();
 
@@ -86,7 +87,8 @@ public class SocialTests
         using (GameRun run = StartWithoutSavedSignIn(data))
         {
             run.UntilPage(MenuPages.InitialLoginPage);
-            run.Do(() => run.Page<InitialLoginPage>().OnLogin());
+            // Log In tapped twice: the page is shown twice
+            run.Do(() => { InitialLoginPage p = run.Page<InitialLoginPage>(); p.OnLogin(); p.OnLogin(); });
             run.UntilPage(MenuPages.LoginPage);
             LoginPage page = run.Page<LoginPage>();
 
