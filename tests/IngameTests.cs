@@ -119,6 +119,8 @@ public class IngameTests
                 Assert.True(UIManager.Instance.IsPopupActive(MenuPopups.ChampLevelUpPopup));
                 int gems = GameRun.User.QuantityForItemId(Item.HardCurrency);
                 string champId = game.LocalPlayer.Champ.ChampId;
+                // the teaser is the next level's reward: level 3 gives none
+                Assert.Equal("Congratulations!", Popup<ChampLevelUpPopup>(MenuPopups.ChampLevelUpPopup).ChampMessage.text);
                 run.Do(() => Popup<ChampLevelUpPopup>(MenuPopups.ChampLevelUpPopup).Close());
                 Assert.Equal(2, GameRun.User.ChampLevels.GetChampLevel(game.LocalPlayer.Champ).CurrentLevel);
                 Assert.Equal(gems + 5, GameRun.User.QuantityForItemId(Item.HardCurrency));
@@ -293,6 +295,32 @@ public class IngameTests
             StartTests.Pull(run, main.GetComponentInChildren<UIGamesRefreshPull>(), 250f);
             run.Until(() => GameRun.Game.stateMachine.GetCurrentState(GameStates.Menu) != null && !StartTests.GameCells(main).Contains(cell), "the list rebuilt");
             Assert.Contains(StartTests.GameCells(main), c => c.GetGameId() == gameId);
+        }
+    }
+
+    [Fact]
+    public void AChallengeWhoseDetailIsGoneOnTheServerLeavesTheMainPageUsable()
+    {
+        string gameId = AliceChallengesBob(out string data, out string bobId);
+        // The server has lost Bob's copy of the game (its summary stays in his list)
+        string file = System.IO.Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
+        database["local"]["UserGameStates"][bobId]["GameDetail"][gameId] = null;
+        System.IO.File.WriteAllText(file, database.ToString());
+
+        using (GameRun run = SignIn(data, "bob@example.com"))
+        {
+            MainPage main = run.Page<MainPage>();
+            run.Until(() => StartTests.GameCells(main).Any(c => c.GetGameId() == gameId), "the challenge");
+            run.Do(() => StartTests.GameCells(main).First(c => c.GetGameId() == gameId).OnTap());
+            run.Until(() => !main.isGameAlreadyLoading(), "the failed load given up", 60);
+            Assert.False(UIManager.Instance.IsPopupActive(MenuPopups.SpinnerPopup));
+            Assert.Equal(MenuPages.MainPage, UIManager.Instance.ActivePageType);
+            // back in the menu: a pull of the list downloads the games again and rebuilds it
+            run.Until(() => main.IsTransitionInFinished, "the main page shown");
+            UIMainPageGames cell = StartTests.GameCells(main).First(c => c.GetGameId() == gameId);
+            StartTests.Pull(run, main.GetComponentInChildren<UIGamesRefreshPull>(), 250f);
+            run.Until(() => !StartTests.GameCells(main).Contains(cell), "the list rebuilt");
         }
     }
 
