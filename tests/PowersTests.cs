@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -62,6 +63,8 @@ public class PowersTests
         }
     }
 
+    // Biggie's Meteor blocks the square tapped, then his Double Triple makes the double word square tapped a triple word
+    // square; a second square tapped at once is left alone by either
     [Fact]
     public void MeteorBlocksTheBoardSquareTappedAfterItsConfirmation()
     {
@@ -74,17 +77,74 @@ public class PowersTests
             run.Do(() => Popup<ConfirmationPopup>(MenuPopups.ConfirmationPopup).Confirm());
             run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.MeteorPowerPopup), "the meteor's popup");
             TapSquare(run, 6, 6);
+            // a second square tapped at once, before the save moves the power on, is not blocked too
+            TapSquare(run, 6, 8);
             run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "MT"), "the power's move saved");
 
             JSONNode move = SavedMoves(run, game).Single(m => m["Type"].Value == "MT");
             Assert.Equal(new[] { 6, 6 }, new[] { move["Data"]["R"].AsInt, move["Data"]["C"].AsInt });
             Assert.Equal(0, SavedPlayer(run, game)["Charges"].AsArray[0].AsInt);
             Assert.Equal(SpecialBoardTileType.MR, game.GetBonusTiles()[6, 6]);
+            Assert.NotEqual(SpecialBoardTileType.MR, game.GetBonusTiles()[6, 8]);
             run.Until(() => !UIManager.Instance.IsPopupActive(MenuPopups.MeteorPowerPopup), "the popup closed");
             Assert.Equal(SpecialBoardTileType.MR, BoardMechanic.Instance.boardVisualCreation.gameBoard[6][6].boardType);
             // a tile dropped on the blocked square goes back to the rack
             run.Drop(0, 6, 6);
             Assert.False(game.LocalPlayer.Rack.HasProposedAnything());
+
+            // Double Triple: the double word square tapped becomes a triple word square; a second one tapped at once does not
+            List<(int, int)> dw = Enumerable.Range(0, 225).Select(i => (i / 15, i % 15)).Where(s => game.GetBonusTiles()[s.Item1, s.Item2] == SpecialBoardTileType.DW).ToList();
+            UsePower(run, 1);
+            run.Until(() => UIManager.Instance.IsPopupActive(MenuPopups.DoubleTriplePowerPopup), "the double triple's popup");
+            run.Do(() => Popup<DoubleTriplePowerPopup>(MenuPopups.DoubleTriplePowerPopup).UseIt());
+            Frames(run, 2);
+            TapSquare(run, dw[0].Item1, dw[0].Item2);
+            TapSquare(run, dw[1].Item1, dw[1].Item2);
+            run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "DT"), "the double triple's move saved");
+            Frames(run, 30);
+            Assert.Single(SavedMoves(run, game), m => m["Type"].Value == "DT");
+            Assert.Equal((SpecialBoardTileType.TW, SpecialBoardTileType.DW), (game.GetBonusTiles()[dw[0].Item1, dw[0].Item2], game.GetBonusTiles()[dw[1].Item1, dw[1].Item2]));
+        }
+    }
+
+    // Biggie's Board Growth adds two bonus squares on plain empty squares; with one such square left it adds that one and
+    // finishes
+    [Fact]
+    public async Task BoardGrowthWithOnePlainSquareLeftMakesItABonusSquareAndFinishes()
+    {
+        string data, gameId;
+        using (GameRun run = new GameRun())
+        {
+            Game game = StartBotGame(run, "biggie");
+            (data, gameId) = (run.Data, game.GameId);
+            Assert.Equal(SpecialBoardTileType.None, game.GetBonusTiles()[0, 1]);
+        }
+        // the board as the server keeps it: every plain square but one made a bonus square
+        string file = System.IO.Path.Combine(data, "firebase-database.json");
+        JSONNode database = JSON.Parse(System.IO.File.ReadAllText(file));
+        foreach (JSONNode games in SocialTests.Children(database["local"]["UserGameStates"]))
+            if (games["GameDetail"][gameId] != null)
+                for (int r = 0; r < 15; r++)
+                    for (int c = 0; c < 15; c++)
+                        if (games["GameDetail"][gameId]["BoardSquares"]["r" + r]["c" + c].Value == "" && (r, c) != (0, 1))
+                            games["GameDetail"][gameId]["BoardSquares"]["r" + r]["c" + c] = "DL";
+        System.IO.File.WriteAllText(file, database.ToString());
+
+        using (GameRun run = Reopen(data, gameId, out Game game))
+        {
+            run.Until(() => !run.Page<InGamePage>().IsEmoteScrim && RackView().GetCurrentLetters().Count == 7, "the board and the rack");
+            // the power runs on a thread of its own: one that never finishes fails the test after a while
+            Task power = Task.Run(() =>
+            {
+                UsePower(run, 2);
+                run.Until(() => SavedMoves(run, game).Any(m => m["Type"].Value == "BG"), "the power's move saved");
+            });
+            Assert.True(await Task.WhenAny(power, Task.Delay(30000)) == power, "the power never finished");
+            await power;
+
+            Assert.NotEqual(SpecialBoardTileType.None, game.GetBonusTiles()[0, 1]);
+            Assert.Equal(1, SavedPlayer(run, game)["Charges"].AsArray[2].AsInt);
+            Assert.True(game.CurrentPlayer.IsLocalPlayer);
         }
     }
 
