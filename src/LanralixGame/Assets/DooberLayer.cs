@@ -76,7 +76,7 @@ public class DooberLayer : MonoBehaviour
 				doober.transform.position = spawnPosition;
 				doober.spawnPosition = spawnPosition;
 				doober.restPosition = dest;
-				doober.transform.localScale = new Vector3(item.DoboerScale, item.DoboerScale, item.DoboerScale);
+				doober.transform.localScale = new Vector3(item.DooberScale, item.DooberScale, item.DooberScale);
 				
 				doober.Init(this, item, i, delay);
 				doober.transform.SetAsLastSibling();

@@ -26,7 +26,7 @@ public class Item
         HideDoober = config["HideDoober"];
         UseTopBar = config["UseTopBar"];
         DooberLingerDuration = config["DooberLingerDuration"];
-        DoboerScale = config["DooberScale"] != null ? config["DooberScale"].AsFloat : 1f;
+        DooberScale = config["DooberScale"] != null ? config["DooberScale"].AsFloat : 1f;
     }
 
     public string ItemId { get; private set; }
@@ -47,7 +47,7 @@ public class Item
     public bool HideDoober { get; private set; }
     public bool UseTopBar { get; private set; }
     public float DooberLingerDuration { get; private set; }
-    public float DoboerScale { get; private set; }
+    public float DooberScale { get; private set; }
 
     public void AddNeededAssets()
     {
