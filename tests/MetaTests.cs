@@ -199,6 +199,12 @@ public class MetaTests
             Assert.True(Node(map, 1).transform.Find("timerWidget").gameObject.activeSelf);
             string timer = Node(map, 1).transform.Find("timerText").GetComponent<Text>().text;
             Assert.True(ShowsAbout(timer, 60 * 60), timer);
+
+            // Back on the main page the finished level's game is archived, and tracked as such
+            run.Do(() => map.OnBackButton());
+            run.UntilPage(MenuPages.MainPage);
+            run.Until(() => Singleton<DDNA>.Instance.RecordedEvents.Any(e => e.Name == "archiveMatch"), "the level's game archived");
+            Assert.Equal(game.GameId, Singleton<DDNA>.Instance.RecordedEvents.Last(e => e.Name == "archiveMatch").parameters.AsDictionary()["gameId"]);
         }
     }
 

@@ -610,8 +610,8 @@ public class UserData
 		foreach(string gameId in blackHoledIds)
 		{
 			UnregisterForGameChangesCallbacks(gameId);
-			OnGameDeleted(gameId);
 			AnalyticsManager.Instance.TrackArchiveMatch(GameManager.Instance.userData.GetGameSummary(gameId), true);
+			OnGameDeleted(gameId);
 			GameManager.Instance.saveStateManager.FirebaseDatabaseManager.ArchiveGame(gameId, () => { }, (fail) => { }, (error) => { });
 		}
 	}
